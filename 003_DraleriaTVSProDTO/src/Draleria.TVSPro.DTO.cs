@@ -213,6 +213,102 @@ namespace Draleria.TVSPro.DTO
 	} 
 	
 	/// <summary>
+	/// One row per folder–tag link, keyed on the pair of IDs.
+	/// </summary>
+	[Table]
+	public class FoldersTaggings : INotifyPropertyChanging, INotifyPropertyChanged
+	{
+		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
+		private int _TagID;
+		private int _FolderID;
+		private EntityRef<Tags> _Tags;
+		private EntityRef<Folders> _Folders;
+		public FoldersTaggings() { this._Tags = default(EntityRef<Tags>); this._Folders = default(EntityRef<Folders>); }
+		
+		[Column(Storage="_TagID", DbType="Int NOT NULL", IsPrimaryKey=true)]
+		public int TagID { get { return this._TagID; }
+			set {
+				if (_TagID != value) {
+					if (_Tags.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException();}
+					this.SendPropertyChanging();
+					this._TagID = value;
+					this.SendPropertyChanged("TagID");
+				}
+			}
+		}
+		
+		[Column(Storage="_FolderID", DbType="Int NOT NULL", IsPrimaryKey=true)]
+		public int FolderID { get { return this._FolderID; }
+			set {
+				if (_FolderID != value) {
+					if (_Folders.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException();}
+					this.SendPropertyChanging();
+					this._FolderID = value;
+					this.SendPropertyChanged("FolderID");
+				}
+			}
+		}
+		
+		[Association(Name="Tags_FoldersTaggings", Storage="_Tags", ThisKey="TagID", OtherKey="ID", IsForeignKey=true)]
+		public Tags Tags { get { return this._Tags.Entity; }
+			set { Tags previousValue = this._Tags.Entity;
+				if (((previousValue != value) 
+							|| (this._Tags.HasLoadedOrAssignedValue == false))) {
+					this.SendPropertyChanging();
+					if ((previousValue != null)) {
+						this._Tags.Entity = null;
+						previousValue.FoldersTaggings.Remove(this);
+					}
+					this._Tags.Entity = value;
+					if ((value != null)) {
+						value.FoldersTaggings.Add(this);
+						this._TagID = value.ID;
+					}
+					else {
+						this._TagID = default(int);
+					}
+					this.SendPropertyChanged("Tags");
+				}
+			}
+		}
+		
+		[Association(Name="Folders_FoldersTaggings", Storage="_Folders", ThisKey="FolderID", OtherKey="ID", IsForeignKey=true)]
+		public Folders Folders { get { return this._Folders.Entity; }
+			set { Folders previousValue = this._Folders.Entity;
+				if (((previousValue != value) 
+							|| (this._Folders.HasLoadedOrAssignedValue == false))) {
+					this.SendPropertyChanging();
+					if ((previousValue != null)) {
+						this._Folders.Entity = null;
+						previousValue.FoldersTaggings.Remove(this);
+					}
+					this._Folders.Entity = value;
+					if ((value != null)) {
+						value.FoldersTaggings.Add(this);
+						this._FolderID = value.ID;
+					} else {
+						this._FolderID = default(int);
+					}
+					this.SendPropertyChanged("Folders");
+				}
+			}
+		}
+		
+		public event PropertyChangingEventHandler PropertyChanging;
+		public event PropertyChangedEventHandler PropertyChanged;
+		protected virtual void SendPropertyChanging() {
+			if ((this.PropertyChanging != null)) { 
+				this.PropertyChanging(this, emptyChangingEventArgs); 
+			} 
+		}
+		protected virtual void SendPropertyChanged(String propertyName) { 
+			if ((this.PropertyChanged != null)) { 
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName)); 
+			} 
+		} 
+	}
+	
+	/// <summary>
 	/// Lets property grids and bindings show a Receivers.Function by its description text instead
 	/// of its enum name.
 	/// </summary>

@@ -846,13 +846,13 @@ namespace Draleria.TVSPro.DTO
         {
             switch (relais)
             {
-                case ReceiversTransmitters.Relais.A:
+                case DTO.ReceiversTransmitters.Relais.A:
                     return this.NameRelais1;
-                case ReceiversTransmitters.Relais.B:
+                case DTO.ReceiversTransmitters.Relais.B:
                     return this.NameRelais2;
-                case ReceiversTransmitters.Relais.C:
+                case DTO.ReceiversTransmitters.Relais.C:
                     return this.NameRelais3;
-                case ReceiversTransmitters.Relais.D:
+                case DTO.ReceiversTransmitters.Relais.D:
                     return this.NameRelais4;
             }
 
