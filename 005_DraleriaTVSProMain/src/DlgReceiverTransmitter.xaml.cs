@@ -16,7 +16,6 @@ using Draleria.TVSPro.Lib;
 using log4net;
 using Draleria.TVSPro.Pmgti.Rfid;
 using Draleria.TVSPro.Pmgti;
-using J832.Wpf.BagOTricksLib;
 
 namespace Draleria.TVSPro.Main {
     /// <summary>
@@ -58,11 +57,11 @@ namespace Draleria.TVSPro.Main {
             get {
                 if (receiver != null && receiver.IsRfid == true) {
                     if (cbRelaisA.IsChecked == true)
-                        receiverTransmitterBindings.Key1Relais = ReceiversTransmitters.Relais.RelayA;
-                    else receiverTransmitterBindings.Key1Relais = ReceiversTransmitters.Relais.Invalid;
+                        receiverTransmitterBindings.Key1Relais = ReceiversTransmitters.Relais.A;
+                    else receiverTransmitterBindings.Key1Relais = ReceiversTransmitters.Relais.NotSet;
                     if (cbRelaisB.IsChecked == true)
-                        receiverTransmitterBindings.Key2Relais = ReceiversTransmitters.Relais.RelayB;
-                    else receiverTransmitterBindings.Key2Relais = ReceiversTransmitters.Relais.Invalid;
+                        receiverTransmitterBindings.Key2Relais = ReceiversTransmitters.Relais.B;
+                    else receiverTransmitterBindings.Key2Relais = ReceiversTransmitters.Relais.NotSet;
                 }
                 return receiverTransmitterBindings;
             }
@@ -71,8 +70,8 @@ namespace Draleria.TVSPro.Main {
                 // with no receiver yet the checkboxes are left unset.
                 gridSettings.DataContext = receiverTransmitterBindings = value;
                 if (receiver != null && receiver.IsRfid == true) {
-                    cbRelaisA.IsChecked = value.Key1Relais == ReceiversTransmitters.Relais.RelayA;
-                    cbRelaisB.IsChecked = value.Key2Relais == ReceiversTransmitters.Relais.RelayB;
+                    cbRelaisA.IsChecked = value.Key1Relais == ReceiversTransmitters.Relais.A;
+                    cbRelaisB.IsChecked = value.Key2Relais == ReceiversTransmitters.Relais.B;
                 }
             }
         }
@@ -142,7 +141,7 @@ namespace Draleria.TVSPro.Main {
         }
 
         /// <summary>
-        /// Index 0 is always "Off" (Relais.Invalid); relays follow in order, skipping any whose
+        /// Index 0 is always "Off" (Relais.NotSet); relays follow in order, skipping any whose
         /// function is Off. AutoSelectRelaisAssignments relies on this order when it picks indexes
         /// from 1 upward.
         /// </summary>
@@ -150,15 +149,15 @@ namespace Draleria.TVSPro.Main {
             var items = new ArrayList();
             // All four key combo boxes share one list instance, so every key offers the same
             // choices.
-            items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.Invalid, Lib.EnumHelper.GetDescription(Receivers.Function.Off), receiver));
-            if ((Receivers.Function)receiver.R1Function != Receivers.Function.Off)
-                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.RelayA, receiver.NameAndFunctionRelais1, receiver));
-            if ((Receivers.Function)receiver.R2Function != Receivers.Function.Off)
-                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.RelayB, receiver.NameAndFunctionRelais2, receiver));
-            if ((Receivers.Function)receiver.R3Function != Receivers.Function.Off)
-                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.RelayC, receiver.NameAndFunctionRelais3, receiver));
-            if ((Receivers.Function)receiver.R4Function != Receivers.Function.Off)
-                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.RelayD, receiver.NameAndFunctionRelais4, receiver));
+            items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.NotSet, Lib.EnumHelper.GetDescription(Receivers.Function.NotSet), receiver));
+            if ((Receivers.Function)receiver.R1Function != Receivers.Function.NotSet)
+                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.A, receiver.NameAndFunctionRelais1, receiver));
+            if ((Receivers.Function)receiver.R2Function != Receivers.Function.NotSet)
+                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.B, receiver.NameAndFunctionRelais2, receiver));
+            if ((Receivers.Function)receiver.R3Function != Receivers.Function.NotSet)
+                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.C, receiver.NameAndFunctionRelais3, receiver));
+            if ((Receivers.Function)receiver.R4Function != Receivers.Function.NotSet)
+                items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.D, receiver.NameAndFunctionRelais4, receiver));
             cbRelaisKey1.ItemsSource = items;
             cbRelaisKey2.ItemsSource = items;
             cbRelaisKey3.ItemsSource = items;
@@ -181,7 +180,7 @@ namespace Draleria.TVSPro.Main {
 
             var functionList = new List<Receivers.Function> { receiver.R1Function, receiver.R2Function, receiver.R3Function, receiver.R4Function };
             foreach (Receivers.Function function in functionList) {
-                if (function == Receivers.Function.OnOff) {
+                if (function == Receivers.Function.OnOrOff) {
                     cbRelaisKeys[k].SelectedIndex = selIndex;
                     cbFunctionKeys[k++].SelectedIndex = 0; //OnOff
                     // Stop once all four keys are filled; k would otherwise index past the list.
@@ -193,7 +192,7 @@ namespace Draleria.TVSPro.Main {
                     if (k > 3) break;
                     continue;
                 }
-                if (function != Receivers.Function.Off) {
+                if (function != Receivers.Function.NotSet) {
                     cbRelaisKeys[k].SelectedIndex = selIndex;
                     cbFunctionKeys[k++].SelectedIndex = 0; //OnOff
                     selIndex++;

@@ -17,7 +17,7 @@ namespace Draleria.TVSPro.Main {
         private const string ALL_CUSTOMERS = "AllCustomers";
         private const string CURRENT_CUSTOMER = "CurrentCustomer";
         /// <summary>
-        /// The building choice is stored under this name, so it must stay in step with the PROPERTY
+        /// The building choice is stored under this name, so it must stay in step with the CurrentProperty
         /// report type.
         /// </summary>
         private const string CURRENT_PROPERTY = "CurrentProperty";
@@ -61,17 +61,17 @@ namespace Draleria.TVSPro.Main {
         }
 
         /// <summary>
-        /// Falls back to CUSTOMER when neither of the other two radio buttons is checked.
+        /// Falls back to CurrentCustomer when neither of the other two radio buttons is checked.
         /// </summary>
         public ReportOptions.ReportType ReportType {
                 get {
                     if (rbAllCustomers.IsChecked.GetValueOrDefault() && rbAllCustomers.IsChecked.HasValue) {
-                        return ReportOptions.ReportType.ALL;
+                        return ReportOptions.ReportType.AllCustomers;
                     }
                     if (rbCurrentBuilding.IsChecked.GetValueOrDefault() && rbCurrentBuilding.IsChecked.HasValue) {
-                        return ReportOptions.ReportType.PROPERTY;
+                        return ReportOptions.ReportType.CurrentProperty;
                     }
-                    return ReportOptions.ReportType.CUSTOMER;
+                    return ReportOptions.ReportType.CurrentCustomer;
                 }
             }
 
@@ -93,7 +93,7 @@ namespace Draleria.TVSPro.Main {
         public void CreateReport_Executed(object sender, RoutedEventArgs e) {
             // Writes the choices back only when the report is confirmed; Cancel closes without
             // touching the settings.
-            Properties.Settings.Default.IncludeInReport = (ReportType == ReportOptions.ReportType.ALL ? ALL_CUSTOMERS : (ReportType == ReportOptions.ReportType.PROPERTY ? CURRENT_PROPERTY : CURRENT_CUSTOMER));
+            Properties.Settings.Default.IncludeInReport = (ReportType == ReportOptions.ReportType.AllCustomers ? ALL_CUSTOMERS : (ReportType == ReportOptions.ReportType.CurrentProperty ? CURRENT_PROPERTY : CURRENT_CUSTOMER));
             Properties.Settings.Default.DontIncludeTransmittersInReport = cbDontShowTransmitters.IsChecked.GetValueOrDefault() && cbDontShowTransmitters.IsChecked.HasValue;
             Properties.Settings.Default.DontIncludeVirtualsInReport = cbDontShowVirtual.IsChecked.GetValueOrDefault() && cbDontShowVirtual.IsChecked.HasValue;
             Properties.Settings.Default.DontIncludeTechniciansInReport = cbDontShowTechnicians.IsChecked.GetValueOrDefault() && cbDontShowTechnicians.IsChecked.HasValue;

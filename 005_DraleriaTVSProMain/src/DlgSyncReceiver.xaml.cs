@@ -485,13 +485,13 @@ namespace Draleria.TVSPro.Main
     {
       switch (relais)
       {
-        case IRP_ReceiverTransmitter.Relais._A:
+        case IRP_ReceiverTransmitter.Relais.A:
           return r.RelaisA;
-        case IRP_ReceiverTransmitter.Relais._B:
+        case IRP_ReceiverTransmitter.Relais.B:
           return r.RelaisB;
-        case IRP_ReceiverTransmitter.Relais._C:
+        case IRP_ReceiverTransmitter.Relais.C:
           return r.RelaisC;
-        case IRP_ReceiverTransmitter.Relais._D:
+        case IRP_ReceiverTransmitter.Relais.D:
           return r.RelaisD;
         default:
           // Unspecified relays return null. ConvertOnOff treats null as allowing On.
@@ -521,16 +521,16 @@ namespace Draleria.TVSPro.Main
     {
       switch (relais)
       {
-        case DTO_ReceiversTransmitters.Relais._A:
-          return IRP_ReceiverTransmitter.Relais._A;
-        case DTO_ReceiversTransmitters.Relais._B:
-          return IRP_ReceiverTransmitter.Relais._B;
-        case DTO_ReceiversTransmitters.Relais._C:
-          return IRP_ReceiverTransmitter.Relais._C;
-        case DTO_ReceiversTransmitters.Relais._D:
-          return IRP_ReceiverTransmitter.Relais._D;
+        case DTO_ReceiversTransmitters.Relais.A:
+          return IRP_ReceiverTransmitter.Relais.A;
+        case DTO_ReceiversTransmitters.Relais.B:
+          return IRP_ReceiverTransmitter.Relais.B;
+        case DTO_ReceiversTransmitters.Relais.C:
+          return IRP_ReceiverTransmitter.Relais.C;
+        case DTO_ReceiversTransmitters.Relais.D:
+          return IRP_ReceiverTransmitter.Relais.D;
         default:
-          return IRP_ReceiverTransmitter.Relais.Relais_Unspecified;
+          return IRP_ReceiverTransmitter.Relais.NotSet;
       }
     }
     
@@ -538,25 +538,25 @@ namespace Draleria.TVSPro.Main
     {
       switch (relais)
       {
-        case IRP_ReceiverTransmitter.Relais._A:
-          return DTO_ReceiversTransmitters.Relais._A;
-        case IRP_ReceiverTransmitter.Relais._B:
-          return DTO_ReceiversTransmitters.Relais._B;
-        case IRP_ReceiverTransmitter.Relais._C:
-          return DTO_ReceiversTransmitters.Relais._C;
-        case IRP_ReceiverTransmitter.Relais._D:
-          return DTO_ReceiversTransmitters.Relais._D;
+        case IRP_ReceiverTransmitter.Relais.A:
+          return DTO_ReceiversTransmitters.Relais.A;
+        case IRP_ReceiverTransmitter.Relais.B:
+          return DTO_ReceiversTransmitters.Relais.B;
+        case IRP_ReceiverTransmitter.Relais.C:
+          return DTO_ReceiversTransmitters.Relais.C;
+        case IRP_ReceiverTransmitter.Relais.D:
+          return DTO_ReceiversTransmitters.Relais.D;
         default:
-          return DTO_ReceiversTransmitters.Relais.Relais_Unspecified;
+          return DTO_ReceiversTransmitters.Relais.NotSet;
       }
     }
     
     private static IRP_ReceiverTransmitter.OnOff ConvertOnOff(DTO_ReceiversTransmitters.OnOrOff onOrOff, IRP_Relais relais)
     {
-      // A key stays On only when its relay is Flipflop, or when the key has no relay so
+      // A key stays On only when its relay is Toggle, or when the key has no relay so
       // selectRelais returned null. With any other mode, On is written as Off.
       if (onOrOff.Equals(DTO_ReceiversTransmitters.OnOrOff.On) &&
-          (relais == null || IRP_Relais.Function.Flipflop.Equals(relais.Mode)))
+          (relais == null || IRP_Relais.Function.Toggle.Equals(relais.Mode)))
         return IRP_ReceiverTransmitter.OnOff.On;
       else
         return IRP_ReceiverTransmitter.OnOff.Off;
@@ -572,23 +572,23 @@ namespace Draleria.TVSPro.Main
     }
     
     /// <summary>
-    /// Unknown local functions map to Current, and Current maps back to Alarm, so a round trip
-    /// turns an unknown function into Alarm.
+    /// Unknown local functions map to Impuls, and Impuls maps back to Impuls, so a round trip
+    /// turns an unknown function into Impuls.
     /// </summary>
     private static IRP_Relais.Function ConvertMode(DTO_Receivers.Function function)
     {
       switch (function)
       {
-        case DTO_Receivers.Function.Alarm:
-          return IRP_Relais.Function.Current;
-        case DTO_Receivers.Function.Flipflop:
-          return IRP_Relais.Function.Flipflop;
-        case DTO_Receivers.Function.Light:
-          return IRP_Relais.Function.Flash;
-        case DTO_Receivers.Function.Locking:
-          return IRP_Relais.Function.Nochange;
+        case DTO_Receivers.Function.Impuls:
+          return IRP_Relais.Function.Impuls;
+        case DTO_Receivers.Function.Toggle:
+          return IRP_Relais.Function.Toggle;
+        case DTO_Receivers.Function.Timer:
+          return IRP_Relais.Function.Timer;
+        case DTO_Receivers.Function.OnOrOff:
+          return IRP_Relais.Function.OnOff;
         default:
-          return IRP_Relais.Function.Current;
+          return IRP_Relais.Function.Impuls;
       }
     }
     
@@ -596,15 +596,15 @@ namespace Draleria.TVSPro.Main
     {
       switch (function)
       {
-        case IRP_Relais.Function.Current:
-          return DTO_Receivers.Function.Alarm;
-        case IRP_Relais.Function.Flipflop:
-          return DTO_Receivers.Function.Flipflop;
-        case IRP_Relais.Function.Flash:
-          return DTO_Receivers.Function.Light;
-        // Any module mode that is not listed, including Nochange, reads back as Locking.
+        case IRP_Relais.Function.Impuls:
+          return DTO_Receivers.Function.Impuls;
+        case IRP_Relais.Function.Toggle:
+          return DTO_Receivers.Function.Toggle;
+        case IRP_Relais.Function.Timer:
+          return DTO_Receivers.Function.Timer;
+        // Any module mode that is not listed, including OnOff, reads back as OnOrOff.
         default:
-          return DTO_Receivers.Function.Locking;
+          return DTO_Receivers.Function.OnOrOff;
       }
     }
 
@@ -721,8 +721,8 @@ namespace Draleria.TVSPro.Main
           t.Transmitters = tr;
           // A reader's trigger flags are stored in the key relay fields. Key1 holds relay A and
           // Key2 holds relay B, and a flag that is false is stored as Unspecified.
-          t.Key1Relais = m.RelaisA ? DTO_ReceiversTransmitters.Relais._A : DTO_ReceiversTransmitters.Relais.Relais_Unspecified;
-          t.Key2Relais = m.RelaisB ? DTO_ReceiversTransmitters.Relais._B : DTO_ReceiversTransmitters.Relais.Relais_Unspecified;
+          t.Key1Relais = m.RelaisA ? DTO_ReceiversTransmitters.Relais.A : DTO_ReceiversTransmitters.Relais.NotSet;
+          t.Key2Relais = m.RelaisB ? DTO_ReceiversTransmitters.Relais.B : DTO_ReceiversTransmitters.Relais.NotSet;
           t.IsRfid = true;
           receiver.ReceiversTransmitters.Add(t);
         }

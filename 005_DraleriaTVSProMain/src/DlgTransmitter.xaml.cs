@@ -31,8 +31,8 @@ namespace Draleria.TVSPro.Main
 
         private void ReadTransmitterData()
         {
-            Controller trc = new Controller();
-            trc.TransmitterDataRead += new Controller.TransmitterDataReadHandler(TransmitterDataRead);
+            Pmgti.Controller trc = new Pmgti.Controller();
+            trc.TransmitterDataRead += new Pmgti.Controller.TransmitterDataReadHandler(TransmitterDataRead);
             // When the retrieve call returns false, the controller's dialog is never shown and the
             // current data stays as it is.
             if (trc.RetrieveTransmitterData(App.MSystem) == false) return;

@@ -45,7 +45,7 @@ namespace Draleria.TVSPro.Main
             // Zero, negative or non-numeric counts are rejected and focus returns to the field.
             if (!Int32.TryParse(tbAnzahlVirtuelleTechniker.Text, out this.Technicians) || this.Technicians < 1)
             {
-                MessageBox.Show(Draleria.TVSPro.Resources.I18n.ArgumentErrorAmountVirtualTechnicians, Draleria.TVSPro.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.ArgumentErrorAmountVirtualTechnicians, Draleria.TVSPro.Main.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 
                 tbAnzahlVirtuelleTechniker.Focus();
                 return false;
@@ -61,7 +61,7 @@ namespace Draleria.TVSPro.Main
                     || this.FirstSerialNumber < 1
                     || this.FirstSerialNumber + this.Technicians * this.transmittersPerTechnician > Controller.Controller.VIRTUAL_SERIAL_MIN_VALUE)
                 {
-                    MessageBox.Show(Draleria.TVSPro.Resources.I18n.ArgumentErrorStartSerial, Draleria.TVSPro.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.ArgumentErrorStartSerial, Draleria.TVSPro.Main.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                     
                     tbErsteSeriennummer.Focus();
                     return false;
@@ -74,7 +74,7 @@ namespace Draleria.TVSPro.Main
             {
                 if (numberOfvirtuelleSeriennummernAvalilable < this.Technicians * this.transmittersPerTechnician)
                 {
-                    MessageBox.Show(Draleria.TVSPro.Resources.I18n.NotEnoughVirtualSerials, Draleria.TVSPro.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.NotEnoughVirtualSerials, Draleria.TVSPro.Main.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;
                 }
             }

@@ -23,4 +23,18 @@ namespace Draleria.TVSPro.Main
         }
 
     }
+
+    /// <summary>
+    /// The Win32 WINDOWPLACEMENT structure, kept in the user settings between sessions.
+    /// </summary>
+    [Serializable, StructLayout(LayoutKind.Sequential)]
+    public struct WINDOWPLACEMENT
+    {
+        public int length;
+        public int flags;
+        public int showCmd;
+        public POINT minPosition;
+        public POINT maxPosition;
+        public RECT normalPosition;
+    }
 }

@@ -969,7 +969,7 @@ namespace Draleria.TVSPro.Main
 
         public void CreateCustomerReportPdf_Executed(object sender, RoutedEventArgs e)
         {
-            ReportOptions.OutputFormat format = ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) ? ReportOptions.OutputFormat.Xps : ReportOptions.OutputFormat.Pdf;
+            ReportOptions.OutputFormat format = ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) ? ReportOptions.OutputFormat.XPS : ReportOptions.OutputFormat.PDF;
             CreateReport(format);
         }
 
@@ -980,7 +980,7 @@ namespace Draleria.TVSPro.Main
 
         public void CreateCustomerReport_Executed(object sender, RoutedEventArgs e)
         {
-            ReportOptions.OutputFormat format = ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) ? ReportOptions.OutputFormat.Xml : ReportOptions.OutputFormat.Excel;
+            ReportOptions.OutputFormat format = ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) ? ReportOptions.OutputFormat.XML : ReportOptions.OutputFormat.Excel;
             CreateReport(format);
         }
 
@@ -1001,12 +1001,12 @@ namespace Draleria.TVSPro.Main
 
                 setCustomerAndPropertyId(ro);
 
-                if (ro.reportType == ReportOptions.ReportType.Customer && ro.CustomerID == 0)
+                if (ro.reportType == ReportOptions.ReportType.CurrentCustomer && ro.CustomerID == 0)
                 {
                     MessageBox.Show(I18n.V4NoCustomerSelectedForReport, I18n.V4NoCustomerSelectedForReportTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                     return;
                 }
-                if (ro.reportType == ReportOptions.ReportType.Properties && ro.PropertyID == 0)
+                if (ro.reportType == ReportOptions.ReportType.CurrentProperty && ro.PropertyID == 0)
                 {
                     MessageBox.Show(I18n.V4NoPropertySelectedForReport, I18n.V4NoPropertySelectedForReportTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                     return;
@@ -1038,14 +1038,14 @@ namespace Draleria.TVSPro.Main
                         ReportHelper.SaveReportAsExcel(dlg.FileName, document, I18n.V2XsltTransformReport);
                         openExcelFile(dlg.FileName);
                         break;
-                    case ReportOptions.OutputFormat.Xml:
+                    case ReportOptions.OutputFormat.XML:
                         ReportHelper.SaveReportAsXml(dlg.FileName, document, xsltFilename, I18n.V2XsltTransformReport);
                         break;
                     default:
                         ReportHelper.SaveReportAsPdfOrXps(dlg.FileName, ro.Format, xml, I18n.V3PdfStylesheet);
-                        if (ro.Format == ReportOptions.OutputFormat.Pdf)
+                        if (ro.Format == ReportOptions.OutputFormat.PDF)
                             openPDFFile(dlg.FileName);
-                        if (ro.Format == ReportOptions.OutputFormat.Xps)
+                        if (ro.Format == ReportOptions.OutputFormat.XPS)
                             openXpsFile(dlg.FileName);
                         break;
                 }

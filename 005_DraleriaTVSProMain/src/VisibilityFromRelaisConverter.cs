@@ -2,12 +2,12 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Draleria.TVSPro.DTO.ReceiversTransmitters;
+using Relais = Draleria.TVSPro.DTO.ReceiversTransmitters.Relais;
 
 namespace Draleria.TVSPro.Main
 {
     /// <summary>
-    /// Shows a relay control only when the receiver's function for that relay is Preselect. Any
+    /// Shows a relay control only when the receiver's function for that relay is Timer. Any
     /// other case hides it.
     /// </summary>
     [ValueConversion(typeof(Relais), typeof(Visibility))]
@@ -15,7 +15,7 @@ namespace Draleria.TVSPro.Main
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            Relais relais = Relais.Unknown;
+            Relais relais = Relais.NotSet;
             // Before the binding resolves, the first value is UnsetValue. It then stays Unknown
             // and the control is hidden.
             if (!DependencyProperty.UnsetValue.Equals(values[0]))
@@ -31,17 +31,17 @@ namespace Draleria.TVSPro.Main
             {
                 switch (relais)
                 {
-                    case Relais.Relais1:
-                        result = receiver.R1Function.Equals(DTO.Receivers.Function.Preselect);
+                    case Relais.A:
+                        result = receiver.R1Function.Equals(DTO.Receivers.Function.Timer);
                         break;
-                    case Relais.Relais2:
-                        result = receiver.R2Function.Equals(DTO.Receivers.Function.Preselect);
+                    case Relais.B:
+                        result = receiver.R2Function.Equals(DTO.Receivers.Function.Timer);
                         break;
-                    case Relais.Relais3:
-                        result = receiver.R3Function.Equals(DTO.Receivers.Function.Preselect);
+                    case Relais.C:
+                        result = receiver.R3Function.Equals(DTO.Receivers.Function.Timer);
                         break;
-                    case Relais.Relais4:
-                        result = receiver.R4Function.Equals(DTO.Receivers.Function.Preselect);
+                    case Relais.D:
+                        result = receiver.R4Function.Equals(DTO.Receivers.Function.Timer);
                         break;
                     default:
                         break;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 
 using Draleria.TVSPro.DTO;
 using Draleria.TVSPro.Controller;
-using Draleria.TVSPro.Lib.Filter;
 using System.Windows.Threading;
 using Draleria.TVSPro.Main.Helper;
 

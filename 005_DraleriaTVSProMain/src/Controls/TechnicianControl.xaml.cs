@@ -19,7 +19,6 @@ using System.Xml.Linq;
 using Microsoft.Win32;
 using SaveFileDialog=Microsoft.Win32.SaveFileDialog;
 using Draleria.TVSPro.Main;
-using Draleria.TVSPro.Lib.Common;
 using System.Windows.Threading;
 
 namespace Draleria.TVSPro.Main.Controls
@@ -362,12 +361,12 @@ namespace Draleria.TVSPro.Main.Controls
         {
             ReportOptions options=new ReportOptions()
             {
-                TechnicianId = currentTechnician.ID, Format = ReportOptions.OutputFormat.Pdf
+                TechnicianId = currentTechnician.ID, Format = ReportOptions.OutputFormat.PDF
             };
 
             // if shift pressed also show preview
             if (0!=(Keyboard.Modifiers&ModifierKeys.Shift))
-                options.Format=ReportOptions.OutputFormat.PdfPreview;
+                options.Format=ReportOptions.OutputFormat.XPS;
 
             CreateTechnicianAppointmentsReport(options);
         }
@@ -381,11 +380,11 @@ namespace Draleria.TVSPro.Main.Controls
         public void CreateExcelReport_Executed(object sender, RoutedEventArgs e)
         {
             ReportOptions options=new ReportOptions() { TechnicianId = currentTechnician.ID
-                          , Format = ReportOptions.OutputFormat.Xlsx};
+                          , Format = ReportOptions.OutputFormat.Excel};
 
             // if shift pressed also show preview
             if (0!=(Keyboard.Modifiers&ModifierKeys.Shift))
-                options.Format=ReportOptions.OutputFormat.XltxPreview;
+                options.Format=ReportOptions.OutputFormat.XML;
 
             CreateTechnicianAppointmentsReport(options);
         }
@@ -426,11 +425,11 @@ namespace Draleria.TVSPro.Main.Controls
                 // are built from the bare source element.
                 switch (reportOptions.Format)
                 {
-                    case ReportOptions.OutputFormat.Xlsx:
+                    case ReportOptions.OutputFormat.Excel:
                         ReportHelper.SaveReportAsExcel(myDialog.FileName, resultXml
                             , I18n.ReportTechniciansExcelXSLT);
                         break;
-                    case ReportOptions.OutputFormat.XltxPreview:
+                    case ReportOptions.OutputFormat.XML:
                         ReportHelper.SaveReportAsXml(myDialog.FileName, resultXml, stylesheet
                             , I18n.ReportTechniciansExcelXSLT);
                         break;

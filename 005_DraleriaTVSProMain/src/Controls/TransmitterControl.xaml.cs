@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using Draleria.TVSPro.Controller;
 using Draleria.TVSPro.DTO;
 using Microsoft.VisualBasic;
-using J832.Wpf;
 using System.Collections;
 using System.Globalization;
 using System.ComponentModel;
@@ -184,7 +183,7 @@ namespace Draleria.TVSPro.Main.Controls
                 // start from the type's own defaults.
                 if (currentReceiver.IsRfid == true)
                 {
-                    result = new ReceiversTransmitters() { Key1Relais = ReceiversTransmitters.Relais.Off, Key2Relais = ReceiversTransmitters.Relais.On };
+                    result = new ReceiversTransmitters() { Key1Relais = ReceiversTransmitters.Relais.NotSet, Key2Relais = ReceiversTransmitters.Relais.B };
                 }
                 else
                 {
@@ -438,31 +437,31 @@ namespace Draleria.TVSPro.Main.Controls
 
             switch (sendertyp)
             {
-                case Transmitters.SENDER_TYP.Regular:
+                case Transmitters.SENDER_TYP.NORMAL:
                     return I18n.RegularTransmitters;
 
-                case Transmitters.SENDER_TYP.Virtual:
+                case Transmitters.SENDER_TYP.VIRTUELL:
                     return I18n.VirtualTransmitters;
 
-                case Transmitters.SENDER_TYP.Technican:
+                case Transmitters.SENDER_TYP.TECHNIKER_NORMAL:
                     return I18n.TechnicianTransmitters;
 
-                case Transmitters.SENDER_TYP.VirtualTechnican:
+                case Transmitters.SENDER_TYP.TECHNIKER_VIRTUELL:
                     return I18n.VirtualTechnicianTransmitters;
 
-                case Transmitters.SENDER_TYP.Transponder:
+                case Transmitters.SENDER_TYP.TRANSPONDER_NORMAL:
                     return I18n.Transponder;
 
-                case Transmitters.SENDER_TYP.VirtualTransponder:
+                case Transmitters.SENDER_TYP.TRANSPONDER_VIRTUELL:
                     return I18n.VirtualTransponders;
 
-                case Transmitters.SENDER_TYP.TechnicianTransponder:
+                case Transmitters.SENDER_TYP.TRANSPONDER_TECHNIKER_NORMAL:
                     return I18n.TechnicianTransponders;
 
-                case Transmitters.SENDER_TYP.TechnicianVirtualTransponder:
+                case Transmitters.SENDER_TYP.TRANSPONDER_TECHNIKER_VIRTUELL:
                     return I18n.VirtualTranspondersOfTechnicians;
 
-                case Transmitters.SENDER_TYP.BitechTransponder:
+                case Transmitters.SENDER_TYP.BITECH:
                     return I18n.BiTechTransponders;
 
                 // Any type without its own case, including values added to the enum later, is

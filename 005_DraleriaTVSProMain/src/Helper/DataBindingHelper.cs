@@ -18,7 +18,7 @@ namespace Draleria.TVSPro.Main.Helper
         /// <param name="element">Das Visual Element, von dem aus der Baum
         ///                       durchsucht werden soll</param>
         /// <returns>Ob Eingabefehler vorliegen</returns>
-        public static bool RecursiveUpdateSource(UIElement element)
+        public static bool RecursiveUpdateSource(this UIElement element)
         {
             // Errors are OR-ed instead of returned early, so every binding is pushed and every
             // invalid field gets marked, not just the first one.

@@ -26,10 +26,10 @@ namespace Draleria.TVSPro.Main.Helper
         {
             switch (format)
             {
-                case ReportOptions.OutputFormat.Xml:
+                case ReportOptions.OutputFormat.XML:
                     d.Filter = I18n.V4XmlFileDialog;
                     break;
-                case ReportOptions.OutputFormat.Xps:
+                case ReportOptions.OutputFormat.XPS:
                     d.Filter = I18n.V4XpsFileDialog;
                     break;
                 case ReportOptions.OutputFormat.Excel:
@@ -78,7 +78,7 @@ namespace Draleria.TVSPro.Main.Helper
                 ms.Position = 0;
                 r.Load(ms);
                 // Every format other than XPS is published as PDF.
-                if (ReportOptions.OutputFormat.Xps == format)
+                if (ReportOptions.OutputFormat.XPS == format)
                 {
                     r.Publish(fileName, Siberix.Report.FileFormat.XPS);
                 }

@@ -335,20 +335,20 @@ namespace Draleria.TVSPro.Main.Pmgti
         {
             switch (errorCode)
             {
-                case ProgrammingDevice.Errors.PMGTIs_COUNT: return I18n.PmgtiError_too_many_pmgtis;
+                case ProgrammingDevice.Errors.TOO_MANY_PMGTIS: return I18n.PmgtiError_too_many_pmgtis;
                 case ProgrammingDevice.Errors.NO_LICENCE: return I18n.PmgtiError_no_licence;
-                case ProgrammingDevice.Errors.ERR_OPEN: return I18n.PmgtiError_could_not_open_pmgti;
+                case ProgrammingDevice.Errors.COULD_NOT_OPEN_PMGTI: return I18n.PmgtiError_could_not_open_pmgti;
                 case ProgrammingDevice.Errors.CONNECTION_LOST: return I18n.PmgtiError_connection_lost;
-                case ProgrammingDevice.Errors.ERR_READ_TRANSMITTER: return I18n.PmgtiError_error_reading_transmitter;
-                case ProgrammingDevice.Errors.ERR_WRITE_TRANSMITTER: return I18n.PmgtiError_error_writing_transmitter_;
-                case ProgrammingDevice.Errors.ERR_READ_CHECK: return I18n.PmgtiError_error_checking;
-                case ProgrammingDevice.Errors.ERR_READ_EEPROM: return I18n.PmgtiError_error_reading_eeprom;
-                case ProgrammingDevice.Errors.ERR_WRITE_EEPROM: return I18n.PmgtiError_error_writing_eeprom;
-                case ProgrammingDevice.Errors.RFID_ERR: return I18n.ErrorAccessingRfid;
-                case ProgrammingDevice.Errors.ERR_LOG_FILE: return I18n.ErrorCreatingLogfile;
+                case ProgrammingDevice.Errors.ERROR_READING_TRANSMITTER: return I18n.PmgtiError_error_reading_transmitter;
+                case ProgrammingDevice.Errors.ERROR_WRITING_TRANSMITTER: return I18n.PmgtiError_error_writing_transmitter_;
+                case ProgrammingDevice.Errors.ERROR_CHECKING: return I18n.PmgtiError_error_checking;
+                case ProgrammingDevice.Errors.ERROR_READING_EEPROM: return I18n.PmgtiError_error_reading_eeprom;
+                case ProgrammingDevice.Errors.ERROR_WRITING_EEPROM: return I18n.PmgtiError_error_writing_eeprom;
+                case ProgrammingDevice.Errors.RFID_ERROR: return I18n.ErrorAccessingRfid;
+                case ProgrammingDevice.Errors.ERROR_CREATING_LOG_FILE: return I18n.ErrorCreatingLogfile;
                 case ProgrammingDevice.Errors.RFID_NOT_SUPPORTED: return I18n.RfidNotSupported;
-                case ProgrammingDevice.Errors.NO_TAG: return I18n.NoRfidTag;
-                case ProgrammingDevice.Errors.INVALID_TAG: return I18n.InvalidRfidTag;
+                case ProgrammingDevice.Errors.RFID_NO_TAG: return I18n.NoRfidTag;
+                case ProgrammingDevice.Errors.RFID_INVALID_TAG: return I18n.InvalidRfidTag;
             }
             return I18n.PmgtiError0;
         }
@@ -914,11 +914,11 @@ namespace Draleria.TVSPro.Main.Pmgti
             switch (code)
             {
                     
-                case ProgrammingDevice.Statuus.READ_DATA: return I18n.PmgtiStatusReadingData;                    
-                case ProgrammingDevice.Statuus.SEND_DATA: return I18n.PmgtiStatusSendingBlock;                    
-                case ProgrammingDevice.Statuus.SEND_CMD: return I18n.PmgtiStatusSendingCommand;                    
-                case ProgrammingDevice.Statuus.WAIT_SYNC: return I18n.PmgtiStatusWaitingSync;                    
-                case ProgrammingDevice.Statuus.WRITE_DATA: return I18n.PmgtiStatusWritingData;                
+                case ProgrammingDevice.Statuus.READING_DATA: return I18n.PmgtiStatusReadingData;                    
+                case ProgrammingDevice.Statuus.SENDING_BLOCK: return I18n.PmgtiStatusSendingBlock;                    
+                case ProgrammingDevice.Statuus.SENDING_COMMAND: return I18n.PmgtiStatusSendingCommand;                    
+                case ProgrammingDevice.Statuus.WAITING_SYNC: return I18n.PmgtiStatusWaitingSync;                    
+                case ProgrammingDevice.Statuus.WRITING_DATA: return I18n.PmgtiStatusWritingData;                
             }
             return I18n.PmgtiStatusIdle;
         }
