@@ -242,12 +242,12 @@ namespace Draleria.TVSPro.Main.Controls
             };
             if (rfid)
             {
-                // RFID readers get relays 1 and 2 preset to duration 100 and function 4. Radio
+                // RFID readers get relays 1 and 2 preset to duration 100 and function Timer. Radio
                 // receivers keep the type defaults.
                 rec.Relais1Duration = 100;
                 rec.Relais2Duration = 100;
-                rec.Relais1Function = 4;
-                rec.Relais2Function = 4;
+                rec.R1Function = Receivers.Function.Timer;
+                rec.R2Function = Receivers.Function.Timer;
             }
             DlgReceiver ne2 = new DlgReceiver(currentFolder, rec, true);
             ne2.ShowDialog();
