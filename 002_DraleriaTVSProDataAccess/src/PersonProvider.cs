@@ -222,5 +222,19 @@ namespace Draleria.TVSPro.DataAccess
                 return new ObservableCollection<DTO.People>(context.People.Where(t => t.FolderID == null).ToList());
             }
         }
+
+        public static ObservableCollection<People> GetTechniciansByFolderId(int folderId)
+        {
+            using (var connection = DataProviderBase.GetConnection())
+            using (var context = new Tvs(connection))
+            {
+                var loadOptions = new DataLoadOptions();
+                loadOptions.LoadWith<People>(p => p.Addresses);
+                context.LoadOptions = loadOptions;
+
+                // Technicians are linked to a folder through TechniciansFolders.
+                return new ObservableCollection<DTO.People>(context.TechniciansFolders.Where(tf => tf.FolderID == folderId).Select(tf => tf.People).ToList());
+            }
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace Draleria.TVSPro.DataAccess
                 return
                 new XElement("customers",
                  from f in context.Folders
-                 where f.ParentID == null && (reportOptions.reportType == ReportOptions.ReportTypes.All || f.ID == reportOptions.CustomerID)
+                 where f.ParentID == null && (reportOptions.reportType == ReportOptions.ReportType.AllCustomers || f.ID == reportOptions.CustomerID)
                  orderby f.Name
                  select new XElement("customer",
                          new XElement("name", f.Name),
@@ -42,7 +42,7 @@ namespace Draleria.TVSPro.DataAccess
                              where (p.ParentID == f.ID
                                 || (p.Parent != null &&
                                     p.Parent.ParentID == f.ID))
-                                && (reportOptions.reportType != ReportOptions.ReportTypes.Property || p.ID == reportOptions.PropertyID)
+                                && (reportOptions.reportType != ReportOptions.ReportType.CurrentProperty || p.ID == reportOptions.PropertyID)
                              orderby (p.Parent != null && p.Parent.ParentID == f.ID) ? p.Parent.Name + " - " + p.Name : p.Name
                              select
                                  new XElement("property",

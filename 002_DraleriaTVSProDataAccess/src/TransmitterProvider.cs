@@ -21,20 +21,22 @@ namespace Draleria.TVSPro.DataAccess
         #region Fields
 
         /// <summary>
-        /// Compiled query counting free virtual serials. It must be assigned before
-        /// CountAvailableVirtualSerials runs, or invoking it throws NullReferenceException.
+        /// Compiled query counting free virtual serials, for CountAvailableVirtualSerials.
         /// </summary>
-        public static Func<Tvs, int> CountVirtuals;
+        public static Func<Tvs, int> CountVirtuals = CompiledQuery.Compile(
+            (Tvs tvs) => tvs.Transmitters.Count(t => t.IsFreeVirtual == true));
         /// <summary>
-        /// Compiled query for the transmitters of one folder. It must be assigned before
-        /// GetTransmittersByFolderId runs.
+        /// Compiled query for the transmitters of one folder (their ObjektID), for
+        /// GetTransmittersByFolderId.
         /// </summary>
-        public static Func<Tvs, int, IOrderedQueryable<Transmitters>> Transmitters4Folder;
+        public static Func<Tvs, int, IOrderedQueryable<Transmitters>> Transmitters4Folder = CompiledQuery.Compile(
+            (Tvs tvs, int folderId) => tvs.Transmitters.Where(t => t.ObjektID == folderId).OrderBy(t => t.SerialNo));
         /// <summary>
-        /// Compiled query for the transmitters bound to one receiver. It must be assigned before
-        /// GetTransmittersByReceiverId runs.
+        /// Compiled query for the transmitters bound to one receiver, for
+        /// GetTransmittersByReceiverId.
         /// </summary>
-        public static Func<Tvs, int, IQueryable<Transmitters>> Transmitters4Receiver;
+        public static Func<Tvs, int, IQueryable<Transmitters>> Transmitters4Receiver = CompiledQuery.Compile(
+            (Tvs tvs, int receiverId) => tvs.ReceiversTransmitters.Where(rt => rt.ReceiverID == receiverId).Select(rt => rt.Transmitters));
 
         #endregion
 
