@@ -559,9 +559,8 @@ namespace Draleria.TVSPro.Pmgti
             {
                 ReceiverTransmitterStruct rt = (ReceiverTransmitterStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReceiverTransmitterStruct));
                 convertedArray[i] = new ReceiverTransmitter() {DataAsStruct = rt};
-                // ToInt32 truncates the address to 32 bits, so this walk assumes a 32-bit process.
                 // The native 64-entry block is never freed here.
-                ptr = new IntPtr(ptr.ToInt32() + System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
+                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
             }
             return convertedArray;
         }
@@ -584,7 +583,7 @@ namespace Draleria.TVSPro.Pmgti
 			{
 				for (int i = 0; i < 64; i++)
 				{
-					IntPtr addr = new IntPtr(ptr.ToInt32() + (i * size));
+					IntPtr addr = IntPtr.Add(ptr, (i * size));
 					// fDeleteOld is false because the freshly allocated memory holds no earlier
 					// structures that would need freeing.
 					Marshal.StructureToPtr(rt[i], addr, false);
@@ -997,14 +996,14 @@ namespace Draleria.TVSPro.Pmgti
 
         public static ReaderTransponder[] MarshalNativeReaderTransponderToManaged(IntPtr ptr)
         {
-            // The native pointer is read as 64 consecutive ReaderTransponderStructs, using the
-            // same 32-bit address arithmetic as the transmitter version.
+            // The native pointer is read as 64 consecutive ReaderTransponderStructs, as in the
+            // transmitter version.
             var convertedArray = new ReaderTransponder[CHUNK_SIZE];
             for (int i = 0; i < CHUNK_SIZE; i++)
             {
                 ReaderTransponderStruct rt = (ReaderTransponderStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReaderTransponderStruct));
                 convertedArray[i] = new ReaderTransponder() { DataAsStruct = rt };
-                ptr = new IntPtr(ptr.ToInt32() + System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReaderTransponderStruct)));
+                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReaderTransponderStruct)));
             }
             return convertedArray;
         }
@@ -1025,8 +1024,7 @@ namespace Draleria.TVSPro.Pmgti
 			{
 				for (int i = 0; i < 64; i++)
 				{
-					// ToInt32 makes this address computation valid only in a 32-bit process.
-					IntPtr addr = new IntPtr(ptr.ToInt32() + (i*size));
+					IntPtr addr = IntPtr.Add(ptr, (i*size));
 					Marshal.StructureToPtr(rt[i], addr, false);
 				}
 
