@@ -81,7 +81,7 @@ namespace Draleria.TVSPro.DataAccess
                      new XElement("relaisCEnabled", (r.IsRelais3Disabled != null && !(bool)r.IsRelais3Disabled) ? 1 : 0),
                      new XElement("relaisDEnabled", (r.IsRelais4Disabled != null && !(bool)r.IsRelais4Disabled) ? 1 : 0),
                      new XElement("transmitters",
-                         from t in context.ReceiversTransmitters
+                         from t in r.ReceiversTransmitters
                          where t.ReceiverID == r.ID
                             && !options.DontIncludeTransmitters
                             && (!options.DontIncludeTechnicians
