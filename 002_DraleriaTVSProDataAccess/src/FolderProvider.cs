@@ -173,6 +173,20 @@ namespace Draleria.TVSPro.DataAccess
                 // Subfolders are not removed here, so callers delete children first, as
                 // DeleteAllFolders does.
                 querries[2] = string.Format("DELETE FROM Folders WHERE ID = {0}", id);
+
+                // Tag and technician links hold foreign keys without cascade, so they go first.
+                using (var command = conn.CreateCommand())
+                {
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = "@id";
+                    parameter.Value = id;
+                    command.Parameters.Add(parameter);
+                    foreach (string table in new[] { "FoldersTaggings", "TechniciansFolders" })
+                    {
+                        command.CommandText = "DELETE FROM " + table + " WHERE FolderID = @id";
+                        command.ExecuteNonQuery();
+                    }
+                }
                 
                 DataProviderBase.ExecuteQueries(conn, querries);
             }

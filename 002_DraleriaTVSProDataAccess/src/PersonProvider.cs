@@ -35,7 +35,7 @@ namespace Draleria.TVSPro.DataAccess
             {
                 // Get the existing associations.
                 var existingTechnicianFolders = context.TechniciansFolders
-                        .Where(tf => folderIds.Contains(tf.FolderID) && tf.TechnicianID == technician.ID)
+                        .Where(tf => tf.TechnicianID == technician.ID)
                         .ToList();
 
                 // Create associations that don't already exist in the database.
@@ -56,8 +56,6 @@ namespace Draleria.TVSPro.DataAccess
                 // Delete associations that aren't in the folder ids list (we want to get rid of them).
                 if (isDeleteAssociationsIfNotInFolderIds)
                 {
-                    // Only rows loaded above are candidates, and that query kept only folders
-                    // inside folderIds, so no row here fails the check and nothing is deleted.
                     foreach (var existingTechnicianFolder in existingTechnicianFolders)
                     {
                         if (!folderIds.Contains(existingTechnicianFolder.FolderID))
@@ -166,6 +164,17 @@ namespace Draleria.TVSPro.DataAccess
                     queries.Add(string.Format("DELETE FROM ReceiversTransmitters WHERE TransmitterID IN ({0})", commaSeparatedTransmitterIds));
                 }
                 queries.Add(string.Format("DELETE FROM People WHERE ID = {0}", technician.ID));
+
+                // Tag links hold a foreign key without cascade, so they go before the People row.
+                using (var command = connection.CreateCommand())
+                {
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = "@id";
+                    parameter.Value = technician.ID;
+                    command.Parameters.Add(parameter);
+                    command.CommandText = "DELETE FROM TechniciansTaggings WHERE TechnicianID = @id";
+                    command.ExecuteNonQuery();
+                }
 
                 DataProviderBase.ExecuteQueries(connection, queries.ToArray());
             }
