@@ -23,6 +23,7 @@ namespace Draleria.TVSPro.Main
   using Draleria.TVSPro.Pmgti;
 
   using I18n = Draleria.TVSPro.Main.Resources.I18n;
+  using Settings = Draleria.TVSPro.Main.Properties.Settings;
 
   /// <summary>
   /// Interaction logic for App.xaml
