@@ -1,7 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Xml;
 using System.Xml.Linq;
+using System.Xml.Xsl;
 using Draleria.TVSPro.DTO;
 using Draleria.TVSPro.Lib;
 using Xunit;
@@ -146,6 +151,51 @@ namespace Draleria.TVSPro.Tests
                 Assert.Equal(DateTime.Today, (DateTime)appointments[0].Element("startdate"));
                 Assert.Equal("Eingang Haus Alpha", string.Join(" ", appointments[0].Descendants("property").Select(p => p.Element("name").Value)));
                 Assert.Equal("Bonn", appointments[0].Descendants("city").Last().Value);
+            }
+        }
+
+        /// <summary>
+        /// Transforms a report as ReportHelper does, with the stylesheet embedded in the program under
+        /// the name its I18n text gives; only the exe's resources are read (Mono has no WPF).
+        /// </summary>
+        static XDocument Transform(string i18nKey, XNode report)
+        {
+            Assembly main = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Draleria.TVSPro.Main.exe"));
+            var xslt = new XslCompiledTransform();
+            xslt.Load(XmlReader.Create(main.GetManifestResourceStream(new ResourceManager("Draleria.TVSPro.Main.Resources.I18n", main).GetString(i18nKey))));
+            var result = new XDocument();
+            using (XmlWriter writer = result.CreateWriter())
+                xslt.Transform(report.CreateReader(), writer);
+            return result;
+        }
+
+        [Fact]
+        public void ExcelStylesheetGivesAWorksheetPerCustomerWithItsReceiversAndTransmitters()
+        {
+            using (new TempDatabase())
+            {
+                Seed();
+                var report = new XDocument(new XProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"r.xslt\""), R.CreateCustomerReport(new ReportOptions()));
+                XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+                XElement[] sheets = Transform("V2XsltTransformReport", report).Root.Elements(ss + "Worksheet").ToArray();
+                Assert.Equal("Alpha Beta", string.Join(" ", sheets.Select(s => (string)s.Attribute(ss + "Name"))));
+                string[] rows = sheets[0].Descendants(ss + "Row").Select(r => string.Join("|", r.Elements(ss + "Cell").Select(c => c.Value))).ToArray();
+                Assert.Contains("Empfänger|Tor|Licht: " + EnumHelper.GetDescription(Receivers.Function.Toggle) + "|B: - (gesperrt)|C: - (gesperrt)|D: - (gesperrt)", rows);
+                Assert.Contains("Regulär|1001|||||A An|||", rows);
+            }
+        }
+
+        [Theory]
+        [InlineData("V3PdfStylesheet", "Kunde: Alpha")]
+        [InlineData("ReportTechniciansExcelXSLT", "Alpha - Haus - Eingang")]
+        [InlineData("ReportTechniciansPdfXSLT", "Alpha - Haus - Eingang")]
+        public void OtherStylesheetsCarryTheReport(string i18nKey, string expected)
+        {
+            using (new TempDatabase())
+            {
+                var tech = Seed().Item3;
+                XElement report = i18nKey == "V3PdfStylesheet" ? R.CreateCustomerReport(new ReportOptions()) : C.GetAppointmentReport(new ReportOptions { TechnicianId = tech.ID });
+                Assert.Contains(Transform(i18nKey, report).Descendants(), e => e.Value == expected);
             }
         }
     }
