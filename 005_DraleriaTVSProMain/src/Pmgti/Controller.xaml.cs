@@ -144,10 +144,12 @@ namespace Draleria.TVSPro.Main.Pmgti
                                               GetPmgtiErrorDescriptionFromErrorNo(e.ErrorCode)),
                                 I18n.PmgtiErrorReadingReceiverDataCaption, MessageBoxButton.OK,
                                 MessageBoxImage.Error);
-                // The timer is assigned only after the device calls above succeed. An exception
-                // thrown before that leaves timer null on a first call, and this line would throw
-                // NullReferenceException.
-                timer.Stop();
+                // The timer is assigned only after the device calls above succeed, so it may
+                // still be null here.
+                if (timer != null)
+                {
+                    timer.Stop();
+                }
                 Close();
             }
             finally
@@ -210,7 +212,10 @@ namespace Draleria.TVSPro.Main.Pmgti
                                               GetPmgtiErrorDescriptionFromErrorNo(e.ErrorCode)),
                                 I18n.PmgtiErrorWritingReaderOrReceiverDataCaption, MessageBoxButton.OK,
                                 MessageBoxImage.Error);
-                timer.Stop();
+                if (timer != null)
+                {
+                    timer.Stop();
+                }
                 Close();
             }
             return true;
@@ -263,7 +268,10 @@ namespace Draleria.TVSPro.Main.Pmgti
                                   GetPmgtiErrorDescriptionFromErrorNo(e.ErrorCode)),
                     I18n.PmgtiErrorWritingReaderOrReceiverDataCaption, MessageBoxButton.OK,
                     MessageBoxImage.Error);
-                timer.Stop();
+                if (timer != null)
+                {
+                    timer.Stop();
+                }
                 Close();
             }
             return true;
@@ -795,7 +803,10 @@ namespace Draleria.TVSPro.Main.Pmgti
                                           GetPmgtiErrorDescriptionFromErrorNo(ex.ErrorCode)),
                             I18n.V4ErrorReadingVirtualSerialsFromPmgtiTitle, MessageBoxButton.OK,
                             MessageBoxImage.Error);
-            timer.Stop();
+            if (timer != null)
+            {
+                timer.Stop();
+            }
             Close();
         }
 
@@ -925,12 +936,14 @@ namespace Draleria.TVSPro.Main.Pmgti
 
 
         /// <summary>
-        /// Runs on every close path. The timer stays null if no operation was started, so this line
-        /// throws in that case.
+        /// Runs on every close path. The timer stays null if no operation was started.
         /// </summary>
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            timer.IsEnabled = false;
+            if (timer != null)
+            {
+                timer.IsEnabled = false;
+            }
             tasks = null;
             ProgrammingDevice.Close();
         }
