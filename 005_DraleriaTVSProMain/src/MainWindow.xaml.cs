@@ -79,6 +79,7 @@ namespace Draleria.TVSPro.Main
         public static readonly RoutedCommand GenerateTestdataCommand = new RoutedCommand("GenerateTestdata", typeof(MainWindow));
         public static readonly RoutedCommand GetTransmitterDataCommand = new RoutedCommand("GetTransmitterData", typeof(MainWindow));
         public static readonly RoutedCommand ImportVirtualSerialsCommand = new RoutedCommand("ImportVirtualSerials", typeof(MainWindow));
+        public static readonly RoutedCommand ImportVirtualSerialsFromFileCommand = new RoutedCommand("ImportVirtualSerialsFromFile", typeof(MainWindow));
         public static readonly RoutedCommand OpenConfigDlgCommand = new RoutedCommand("OpenConfigDlg", typeof(MainWindow));
         public static readonly RoutedCommand SwitchToAppointmentsCommand = new RoutedCommand("SwitchToAppointments", typeof(MainWindow));
         public static readonly RoutedCommand SwitchToMainTabTechniciansCommand = new RoutedCommand("SwitchToMainTabTechnicians", typeof(MainWindow));
@@ -539,6 +540,11 @@ namespace Draleria.TVSPro.Main
             }
         }
 
+        void ImportVirtualSerialsFromFile_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ImportVirtualSerialsFromFile();
+        }
+
         private void ImportVirtualSerialsFromFile()
         {
             App.log.Debug("Import virtual serial numbers");
@@ -753,6 +759,17 @@ namespace Draleria.TVSPro.Main
         }
         public void SwitchToWriteMode_Executed(object sender, RoutedEventArgs e)
         {
+            Welcome dlg = new Welcome();
+            dlg.EnterWritePassword = true;
+            dlg.ShowDialog();
+            if (dlg.Result)
+            {
+                App.IsWritePermitted = Controller.Controller.IsWritePasswordCorrect(dlg.tbPassWrite.Password);
+                if (!App.IsWritePermitted)
+                {
+                    MessageBox.Show(I18n.WrongPassword, I18n.WrongPasswordTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                }
+            }
         }
 
         private void SwitchToWriteMode_CanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -23,6 +23,9 @@ namespace Draleria.TVSPro.Main
                 tbNotes.Visibility = Visibility.Collapsed;
                 lblPassRead.Visibility = Visibility.Collapsed;
                 tbPassRead.Visibility = Visibility.Collapsed;
+                lblPassWrite.Visibility = Visibility.Visible;
+                tbPassWrite.Visibility = Visibility.Visible;
+                tbPassWrite.Focus();
 
 
             }
