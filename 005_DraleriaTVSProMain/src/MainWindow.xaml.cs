@@ -217,7 +217,7 @@ namespace Draleria.TVSPro.Main
             // Doubleclick form the main transmitter tab
             ctrTransmitters.lvTransmitter.MouseDoubleClick += new MouseButtonEventHandler(NavigateToTransmitter);
             ctrTransmitters.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTransmitter);
-            technicianControl1.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTransmitter);
+            technicianControl1.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTechnicianTransmitter);
 
             // Doubleclick from the transmitter tab
             transmitterTab1.lvReceiversForTransmitter.MouseDoubleClick += new MouseButtonEventHandler(NavigateToReceiver);
@@ -435,6 +435,21 @@ namespace Draleria.TVSPro.Main
                 tabControl.SelectedItem = tabTransmitters;
                 transmitterTab1.NavigateToTransmitterAndReceiver(t.ID, receiverID);
             }
+        }
+
+        void NavigateToTechnicianTransmitter(object sender, RoutedEventArgs e)
+        {
+            var transmitter = technicianControl1.lvTransmitter.SelectedItem as Transmitters;
+            int objektId = Controller.Controller.FindObjektIdForTransmitter(transmitter.ID);
+            if (objektId == 0)
+            {
+                MessageBox.Show(I18n.V5TransmitterNotAssociatedToReceiver, I18n.V5TransmitterNotAssociatedToReceiverTitle,
+                                MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+            tcChooseTechnicianOrTransmitterReceiver.SelectedItem = tabReceiverTransmitter;
+            ctrFolders.NavigateToFolder(objektId);
+            NavigateToTransmitter(transmitter, 0);
         }
 
         void NavigateToReceiver(object sender, MouseButtonEventArgs e)
