@@ -65,6 +65,7 @@ namespace Draleria.TVSPro.Main
         {
             this.GotoSerial1 = this.TbSerialNo.Text;
             this.GotoSerial2 = this.TbOriginalSerialNo.Text;
+            this.DialogResult = true;
             this.Close();
         }
 
