@@ -235,6 +235,18 @@ namespace Draleria.TVSPro.Main.Controls
 		}
 
 		/// <summary>
+		/// Dragging a technician onto a property or address in the folder tree assigns it there
+		/// (FolderControl.tvFolders_Drop).
+		/// </summary>
+		private void lvTechnicians_MouseMove(object sender, MouseEventArgs e)
+		{
+			if (App.IsWritePermitted && e.LeftButton == MouseButtonState.Pressed && currentTechnician != null)
+			{
+				DragDrop.DoDragDrop(lvTechnicians, new DataObject("DragDropItemsControl", currentTechnician), DragDropEffects.Move);
+			}
+		}
+
+		/// <summary>
 		/// Enabled only by write permission. Missing data is reported when the command runs.
 		/// </summary>
 		private void AddEditCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)

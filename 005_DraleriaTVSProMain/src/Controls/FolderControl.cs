@@ -203,7 +203,9 @@ namespace Draleria.TVSPro.Main.Controls {
                         if (e.Data.GetDataPresent("DragDropItemsControl")) {
                             People p = e.Data.GetData("DragDropItemsControl") as People;
                             bool pIsAlreadyMemberOfFolder = false;
-                            foreach (People localP in folder.People) {
+                            // The tree's folders were loaded without their people, which a
+                            // disposed context cannot load later, so they are read afresh.
+                            foreach (People localP in Controller.FindFolderById(folder.ID).People) {
                                 // This compares references. A People instance that is equal but
                                 // loaded separately is not recognised as already being a member.
                                 if (p == localP) {
@@ -220,6 +222,11 @@ namespace Draleria.TVSPro.Main.Controls {
         }
 
         private void tvFolders_Drop(object sender, DragEventArgs e) {
+            // A drop only arrives where tvFolders_DragOver allowed it: a property or address under
+            // the cursor and a People dragged from the technician list.
+            Folders folder = ItemUnderDragCursor().Header as Folders;
+            People p = e.Data.GetData("DragDropItemsControl") as People;
+            Controller.AddTechnicianToFolder(folder.ID, p.ID);
         }
 
         private void tvFolders_MouseUp(object sender, MouseButtonEventArgs e) {
