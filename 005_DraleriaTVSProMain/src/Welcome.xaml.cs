@@ -25,7 +25,7 @@ namespace Draleria.TVSPro.Main
                 tbPassRead.Visibility = Visibility.Collapsed;
                 lblPassWrite.Visibility = Visibility.Visible;
                 tbPassWrite.Visibility = Visibility.Visible;
-                tbPassWrite.Focus();
+                FocusManager.SetFocusedElement(this, tbPassWrite);
 
 
             }
