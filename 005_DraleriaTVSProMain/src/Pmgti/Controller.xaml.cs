@@ -217,6 +217,7 @@ namespace Draleria.TVSPro.Main.Pmgti
                     timer.Stop();
                 }
                 Close();
+                return false;
             }
             return true;
         }
@@ -273,6 +274,7 @@ namespace Draleria.TVSPro.Main.Pmgti
                     timer.Stop();
                 }
                 Close();
+                return false;
             }
             return true;
         }
@@ -789,6 +791,7 @@ namespace Draleria.TVSPro.Main.Pmgti
             catch (ProgrammingDevice.PmgtiErrorException e)
             {
                 showPmgtiVirtualSerialExeptionAndStop(e);
+                return false;
             }
             return true;
         }
