@@ -79,6 +79,7 @@ namespace Draleria.TVSPro.Main
         public static readonly RoutedCommand GenerateTestdataCommand = new RoutedCommand("GenerateTestdata", typeof(MainWindow));
         public static readonly RoutedCommand GetTransmitterDataCommand = new RoutedCommand("GetTransmitterData", typeof(MainWindow));
         public static readonly RoutedCommand ImportVirtualSerialsCommand = new RoutedCommand("ImportVirtualSerials", typeof(MainWindow));
+        public static readonly RoutedCommand ImportVirtualSerialsFromFileCommand = new RoutedCommand("ImportVirtualSerialsFromFile", typeof(MainWindow));
         public static readonly RoutedCommand OpenConfigDlgCommand = new RoutedCommand("OpenConfigDlg", typeof(MainWindow));
         public static readonly RoutedCommand SwitchToAppointmentsCommand = new RoutedCommand("SwitchToAppointments", typeof(MainWindow));
         public static readonly RoutedCommand SwitchToMainTabTechniciansCommand = new RoutedCommand("SwitchToMainTabTechnicians", typeof(MainWindow));
@@ -216,7 +217,7 @@ namespace Draleria.TVSPro.Main
             // Doubleclick form the main transmitter tab
             ctrTransmitters.lvTransmitter.MouseDoubleClick += new MouseButtonEventHandler(NavigateToTransmitter);
             ctrTransmitters.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTransmitter);
-            technicianControl1.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTransmitter);
+            technicianControl1.NavigationToTransmitterTabRequested += new RoutedEventHandler(NavigateToTechnicianTransmitter);
 
             // Doubleclick from the transmitter tab
             transmitterTab1.lvReceiversForTransmitter.MouseDoubleClick += new MouseButtonEventHandler(NavigateToReceiver);
@@ -436,6 +437,21 @@ namespace Draleria.TVSPro.Main
             }
         }
 
+        void NavigateToTechnicianTransmitter(object sender, RoutedEventArgs e)
+        {
+            var transmitter = technicianControl1.lvTransmitter.SelectedItem as Transmitters;
+            int objektId = Controller.Controller.FindObjektIdForTransmitter(transmitter.ID);
+            if (objektId == 0)
+            {
+                MessageBox.Show(I18n.V5TransmitterNotAssociatedToReceiver, I18n.V5TransmitterNotAssociatedToReceiverTitle,
+                                MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+            tcChooseTechnicianOrTransmitterReceiver.SelectedItem = tabReceiverTransmitter;
+            ctrFolders.NavigateToFolder(objektId);
+            NavigateToTransmitter(transmitter, 0);
+        }
+
         void NavigateToReceiver(object sender, MouseButtonEventArgs e)
         {
             NavigateToReceiver();
@@ -537,6 +553,11 @@ namespace Draleria.TVSPro.Main
                     App.StopUsingPmgti();
                 }
             }
+        }
+
+        void ImportVirtualSerialsFromFile_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ImportVirtualSerialsFromFile();
         }
 
         private void ImportVirtualSerialsFromFile()
@@ -753,6 +774,17 @@ namespace Draleria.TVSPro.Main
         }
         public void SwitchToWriteMode_Executed(object sender, RoutedEventArgs e)
         {
+            Welcome dlg = new Welcome();
+            dlg.EnterWritePassword = true;
+            dlg.ShowDialog();
+            if (dlg.Result)
+            {
+                App.IsWritePermitted = Controller.Controller.IsWritePasswordCorrect(dlg.tbPassWrite.Password);
+                if (!App.IsWritePermitted)
+                {
+                    MessageBox.Show(I18n.WrongPassword, I18n.WrongPasswordTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                }
+            }
         }
 
         private void SwitchToWriteMode_CanExecute(object sender, CanExecuteRoutedEventArgs e)
