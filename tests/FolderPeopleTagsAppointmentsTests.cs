@@ -271,6 +271,7 @@ namespace Draleria.TVSPro.Tests
             {
                 var folder = Folder("Kunde");
                 var technician = Person("Meier");
+                var other = Person("Schulz");
                 var late = Entry("Spaet", technician, folder, DateTime.Today.AddDays(3));
                 Entry("Frueh", technician, folder, DateTime.Today);
                 Entry("Gestern", technician, folder, DateTime.Today.AddMinutes(-1));
@@ -283,12 +284,13 @@ namespace Draleria.TVSPro.Tests
                 var edited = future[1];
                 edited.Name = "Verschoben";
                 edited.StartDate = DateTime.Today.AddDays(-2);
+                edited.TechnicianID = other.ID; // as AppointmentControl saves an edit
                 C.UpdateCalendarEntry(edited);
                 Assert.Equal(new[] { "Frueh" }, C.GetFutureCalendarEntriesByFolderId(folder.ID).Select(e => e.Name));
-                Assert.Equal("Verschoben", C.GetCalendarEntriesByTechnicianId(technician.ID)[0].Name);
+                Assert.Equal("Verschoben", C.GetCalendarEntriesByTechnicianId(other.ID)[0].Name);
 
                 C.DeleteCalendarEntry(late);
-                Assert.Equal(2, C.GetCalendarEntriesByTechnicianId(technician.ID).Count);
+                Assert.Empty(C.GetCalendarEntriesByTechnicianId(other.ID));
                 Assert.ThrowsAny<Exception>(() => C.DeleteCalendarEntry(late));
                 Assert.Throws<ArgumentNullException>(() => C.DeleteCalendarEntry(null));
             }

@@ -167,6 +167,38 @@ namespace Draleria.TVSPro.Tests
             }
         }
 
+        // An address's receivers share the transmitters of its property (Folders.FolderIdForTransmitters).
+        [Fact]
+        public void TransmittersOfAnAddressAreFiledFoundAndMovedUnderItsProperty()
+        {
+            using (new TempDatabase())
+            {
+                var property = Folder();
+                var address = Folder(property.ID, property.ID);
+                var hoftor = Receiver(address, "Hoftor");
+                var garage = Receiver(property, "Garage");
+                C.SaveReceiverTransmitterBindings(New(address, 1002, 1003), Keys(), hoftor);
+                // Keys edited on the address's receiver, then 1002 offered to the property's receiver.
+                C.SaveReceiverTransmitterBindings(C.GetTransmittersByReceiverId(hoftor.ID), Keys(), hoftor);
+                C.SaveReceiverTransmitterBindings(new ObservableCollection<Transmitters>(C.GetTransmittersInRange(1002, 1002)), Keys(), garage);
+                C.SaveReceiverTransmitterBindings(New(property, 1004), Keys(), garage);
+
+                Assert.Equal(new int?[] { 1002, 1003, 1004 }, C.GetTransmittersByFolderId(property.ID).Select(t => t.SerialNo));
+                Assert.Equal(property.ID, C.FindObjektIdForTransmitter(C.FindTransmitterBySerialNo(1003).ID));
+
+                // Unit 1004 replaces the lost 1003 and keeps its binding to the address's receiver.
+                C.RegularMove(1004, 1004, 1003, 1);
+                Assert.Equal(new[] { hoftor.ID }, C.GetReceiverTransmitterBindingsByTransmitterId(C.FindTransmitterBySerialNo(1003).ID).Select(b => b.ReceiverID));
+
+                // The module holds a free virtual serial and an unknown one: both are filed under the property.
+                C.CreateVirtualSerialNumbers(C.VIRTUAL_SERIAL_MIN_VALUE, 2);
+                C.SaveReceiverAndReceiverTransmitterBindings(Module(hoftor, C.VIRTUAL_SERIAL_MIN_VALUE, 0, 1005, 0));
+                Assert.Equal(1, C.CountAvailableVirtualSerials());
+                Assert.Equal(C.VIRTUAL_SERIAL_MIN_VALUE + 1, C.FetchVirtualSerials(2).Single().SerialNo);
+                Assert.Equal(new int?[] { 1005, C.VIRTUAL_SERIAL_MIN_VALUE }, C.GetTransmittersByFolderId(property.ID).Select(t => t.SerialNo).Where(s => s > 1004));
+            }
+        }
+
         [Fact]
         public void TransmittersAreFoundByEachSerialAndByRange()
         {

@@ -165,10 +165,11 @@ namespace Draleria.TVSPro.DataAccess
                     // The receiver's ID decides between insert and update; an ID not found in the
                     // table creates a new row.
                     var newReceiver = CreateOrUpdateReceiver(context, receiver);
+                    int folderIdForTransmitters = context.Folders.Single(f => f.ID == receiver.FolderID).FolderIdForTransmitters;
 
                     foreach (ReceiversTransmitters transfrm in receiver.ReceiversTransmitters)
                     {
-                        var txToBind = CreateOrUpdateTransmitter(context, transfrm);
+                        var txToBind = CreateOrUpdateTransmitter(context, transfrm, folderIdForTransmitters);
 
                         // A new binding object is built rather than reusing the caller's, so it
                         // can point at entities tracked by this context; the copy is done before
@@ -239,8 +240,9 @@ namespace Draleria.TVSPro.DataAccess
         /// </summary>
         /// <param name="context"></param>
         /// <param name="rt"></param>
+        /// <param name="folderIdForTransmitters">the folder that new transmitters are filed under</param>
         /// <returns></returns>
-        private static Transmitters CreateOrUpdateTransmitter(Tvs context, ReceiversTransmitters rt)
+        private static Transmitters CreateOrUpdateTransmitter(Tvs context, ReceiversTransmitters rt, int folderIdForTransmitters)
         {
             var newTransmitter = rt.Transmitters;
             // The match key depends on the binding: the RFID serial when IsRfid is true, the plain
@@ -274,11 +276,20 @@ namespace Draleria.TVSPro.DataAccess
                 foundTransmitter = new Transmitters();
 
                 DataProviderBase.CopyObjectProperties<Transmitters>(newTransmitter, foundTransmitter);
+                foundTransmitter.ObjektID = folderIdForTransmitters;
 
                 // A null Name is replaced by an empty string before insert.
                 if (String.IsNullOrEmpty(foundTransmitter.Name))
                     foundTransmitter.Name = String.Empty;
                 context.Transmitters.InsertOnSubmit(foundTransmitter);
+            }
+
+            // A free virtual serial found on the module is bound now, so it leaves the pool and is
+            // filed with the receiver's transmitters.
+            if (foundTransmitter.IsFreeVirtual == true)
+            {
+                foundTransmitter.IsFreeVirtual = false;
+                foundTransmitter.ObjektID = folderIdForTransmitters;
             }
 
             // Skipped only when the stored index is null and the incoming one is null or zero, so

@@ -119,6 +119,7 @@ namespace Draleria.TVSPro.DataAccess
                     // Entities loaded here are tracked by this context, so the edits in the loop
                     // are saved by the first SubmitChanges.
                     var existingTransmitters = dataContext.Transmitters.Where(t => idsInt.Contains(t.ID)).ToList();
+                    int folderIdForTransmitters = dataContext.Folders.Single(f => f.ID == receiver.FolderID).FolderIdForTransmitters;
                     foreach (var transmitter in existingTransmitters)
                     {
                         // Hack: If the binding was made via Number->Save instead of Rfid->Save, FreeVirtual was not set to false
@@ -126,7 +127,7 @@ namespace Draleria.TVSPro.DataAccess
                         // update the name
                         Transmitters t = serials.Where(t2 => t2.ID == transmitter.ID).Single();
                         transmitter.Name = t.Name;
-                        transmitter.ObjektID = receiver.FolderID;
+                        transmitter.ObjektID = folderIdForTransmitters;
                         transmitter.IsUseKey = receiver.IsUseKey;
                         // Only the serial that belongs to the receiver's kind is copied. The other
                         // serial keeps its stored value.
@@ -717,7 +718,7 @@ namespace Draleria.TVSPro.DataAccess
         {
             foreach (ReceiversTransmitters rt in bindingsToMove)
             {
-                if (rt.Receivers.FolderID == transmitter.ObjektID)
+                if (rt.Receivers.Folders.FolderIdForTransmitters == transmitter.ObjektID)
                 {
                     ReceiversTransmitters newBinding = new ReceiversTransmitters();
                     DataProviderBase.CopyObjectProperties(rt, newBinding);

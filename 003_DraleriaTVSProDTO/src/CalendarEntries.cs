@@ -33,7 +33,7 @@ namespace Draleria.TVSPro.DTO
 		public string Name { get { return this._Name; } set { if ((this._Name != value)) { this.SendPropertyChanging(); this._Name = value; this.SendPropertyChanged("Name"); } } }
 
 		[Column(Storage="_TechnicianID", DbType="Int NOT NULL")]
-		public int TechnicianID { get { return this._TechnicianID; } set { if (_TechnicianID != value) { if (_People.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException(); } this.SendPropertyChanging(); this._TechnicianID = value; this.SendPropertyChanged("TechnicianID"); } } }
+		public int TechnicianID { get { return this._TechnicianID; } set { if (_TechnicianID != value) { if (_People.HasLoadedOrAssignedValue) { this._People = default(EntityRef<People>); } this.SendPropertyChanging(); this._TechnicianID = value; this.SendPropertyChanged("TechnicianID"); } } }
 
 		[Column(Storage="_StartDate", DbType="DateTime")]
 		public System.Nullable<System.DateTime> StartDate { get { return this._StartDate; } set { if ((this._StartDate != value)) { this.SendPropertyChanging(); this._StartDate = value; this.SendPropertyChanged("StartDate"); } } }

@@ -347,7 +347,7 @@ namespace Draleria.TVSPro.Main {
 
                         string msg = string.Format(I18n.joinTransmitters, doingRfid ? I18n.transmitterStr : I18n.Transponder, i);
                         if (MessageBox.Show(msg, "Bi-Technology-Sender?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) == MessageBoxResult.Yes) {
-                            transmitter.ObjektID = currentFolder.ObjektID;
+                            transmitter.ObjektID = currentFolder.FolderIdForTransmitters;
                             transmitter.IsUseKey = CurrentFolder.IsUseKey;
                             if (doingRfid)
                                 transmitter.SerialNoRfid = i;
@@ -529,8 +529,8 @@ namespace Draleria.TVSPro.Main {
                     new ObservableCollection<Transmitters>(regularTransmitters.Union(Serials, serialNoComparer).
                                                                OrderBy(t => t.SerialNo).ToList());
 
-            // Every listed transmitter, including earlier ones, is moved to the folder's ObjektID.
-            foreach (Transmitters t in Serials) t.ObjektID = currentFolder.ObjektID;
+            // Every listed transmitter, including earlier ones, is moved to the folder for transmitters.
+            foreach (Transmitters t in Serials) t.ObjektID = currentFolder.FolderIdForTransmitters;
 
             lvSerials.ItemsSource = Serials;
             this.Cursor = Cursors.Arrow;

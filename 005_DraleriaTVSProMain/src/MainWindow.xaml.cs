@@ -639,7 +639,7 @@ namespace Draleria.TVSPro.Main
 
                     if (dlgTransmitter.DialogResult == true)
                     {
-                        ShowTransmitter(dlgTransmitter.GotoSerial2, dlgTransmitter.GotoSerial2, false);
+                        ShowTransmitter(dlgTransmitter.GotoSerial1, dlgTransmitter.GotoSerial2, false);
                     }
                 }
                 finally
@@ -1248,6 +1248,7 @@ namespace Draleria.TVSPro.Main
                                 }
                                 else
                                 {
+                                    SaveTransponderData(transponder);
                                     ShowTransmitter(serial, serial, true);
                                 }
                             }

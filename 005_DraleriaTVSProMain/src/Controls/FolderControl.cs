@@ -104,8 +104,8 @@ namespace Draleria.TVSPro.Main.Controls {
         private void PopulateSubFolderWorker() {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            // This only walks the top-level items and fills in those left empty by the 18-child
-            // limit in AddTreeviewItems. Each one gets its children from App.AllFolders, so
+            // This only walks the top-level items and fills in those left empty by the
+            // 18-customer limit in AddTreeviewItems. Each one gets its children from App.AllFolders, so
             // LoadData must have set App.AllFolders before this runs.
             foreach (TreeViewItem item in tvFolders.Items) {
                 if (item.Items.Count == 0) {
@@ -395,11 +395,10 @@ namespace Draleria.TVSPro.Main.Controls {
                 TreeViewItem tvitem = CreateTreeViewItemFromFolder(folder, level);
 
                 items.Add(tvitem);
-                // Only the first 18 children of a non-customer node are populated here, so deeper
-                // levels of large properties start empty. Customers always get their properties
-                // populated, whatever their count. PopulateSubFolderWorker fills in the rest later
-                // when the tree is idle.
-                if (i++ < 18 || Level.Customer.Equals(level)) {
+                // Only the first 18 customers are populated here, so the others start empty.
+                // Properties always get their addresses populated, whatever their count.
+                // PopulateSubFolderWorker fills in the rest later when the tree is idle.
+                if (i++ < 18 || !Level.Customer.Equals(level)) {
                     IEnumerable<Folders> subRows = App.AllFolders.Where(f => folder.ID == f.ParentID); // get subrows
                     // The level goes up by one per recursion: Customer (0) gives Property (1), and
                     // Property gives Address (2). A folder nested deeper than Address would be
@@ -418,8 +417,8 @@ namespace Draleria.TVSPro.Main.Controls {
             tvItem.Expanded += new RoutedEventHandler(folderExpanded);
             tvItem.Selected += new RoutedEventHandler(folderSelected);
 
-            // The Tag holds the lower-cased name and folder info, which the filter searches and
-            // the add and edit dialogs use as sibling names. Name and FolderInfo must not be null.
+            // The Tag holds the lower-cased name and folder info, which the filter searches. Name
+            // and FolderInfo must not be null.
             tvItem.Tag = folder.Name.ToLower(CultureInfo.CurrentCulture) + " " + folder.FolderInfo.ToLower(CultureInfo.CurrentCulture);
             tvItem.Style = getItemStyle(level);
             tvItem.Template = this.FindResource("tvics") as ControlTemplate;
@@ -521,11 +520,11 @@ namespace Draleria.TVSPro.Main.Controls {
                 }
             }
             Folders parent = parentItem != null ? parentItem.Header as Folders : null;
-            // The sibling Tags are given to the dialog as forbidden names, so a duplicate among
-            // siblings can be refused. Every item in siblings must be a TreeViewItem with a string
-            // Tag.
+            // The siblings' lower-cased names are given to the dialog as forbidden names, so a
+            // duplicate among siblings can be refused. Every item in siblings must be a
+            // TreeViewItem with a Folders header.
             string[] sibbNames = siblings.Cast<object>().Select((object item) => {
-                return ((TreeViewItem) item).Tag;
+                return ((Folders) ((TreeViewItem) item).Header).Name.ToLower(CultureInfo.CurrentCulture);
             }).Cast<string>().Select((string s) => {
                 return s;
             }).ToArray();
@@ -605,7 +604,7 @@ namespace Draleria.TVSPro.Main.Controls {
             Folders parentFolder = GetParentFolder(selectedItem);
             Level level = getLevel(selectedItem);
             string[] sibbNames = siblings.Cast<object>().Select((object item) => {
-                return ((TreeViewItem) item).Tag;
+                return ((Folders) ((TreeViewItem) item).Header).Name.ToLower(CultureInfo.CurrentCulture);
             }).Cast<string>().Select((string s) => {
                 return s;
             }).ToArray();

@@ -286,6 +286,7 @@ namespace Draleria.TVSPro.Main.Controls
                 thisTransmitter.IsUseKey=false;
                 thisTransmitter.ObjektID=0;
                 thisTransmitter.TechnicianID=p.ID;
+                thisTransmitter.IsFreeVirtual=false;
                 thisTransmitter.SerialNo=dialog.SerialNo;
                 thisTransmitter.SerialNoRfid=dialog.SerialNoRfid;
 

@@ -173,9 +173,9 @@ namespace Draleria.TVSPro.Main.Controls
             ReceiversTransmitters result;
             if (editChosenSerials && serials.Count > 0)
             {
-                // Only the first binding found for that transmitter is used; FirstOrDefault yields
-                // null if it has none.
-                result = Controller.GetReceiverTransmitterBindingsByTransmitterId(serials.First().ID).FirstOrDefault();
+                // The binding of that transmitter to the current receiver is used; FirstOrDefault
+                // yields null if it has none.
+                result = Controller.GetReceiverTransmitterBindingsByTransmitterId(serials.First().ID).FirstOrDefault(rt => rt.ReceiverID == currentReceiver.ID);
             }
             else
             {

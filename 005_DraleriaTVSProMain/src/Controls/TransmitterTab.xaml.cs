@@ -74,7 +74,7 @@ namespace Draleria.TVSPro.Main.Controls
         {
             if (currentFolder == null)
                 return;
-            transmitters = Controller.Controller.GetTransmittersByFolderId(currentFolder.ID);
+            transmitters = Controller.Controller.GetTransmittersByFolderId(currentFolder.FolderIdForTransmitters);
             lvTransmitter.ItemsSource = transmitters;
             try
             {

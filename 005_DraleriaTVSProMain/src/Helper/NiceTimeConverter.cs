@@ -8,7 +8,7 @@ namespace Draleria.TVSPro.Main.Helper
 	/// </summary>
 	public static class NiceTimeConverter
 	{
-		private static readonly string[] formats = { "H:mm", "H:mm:ss", "H.mm", "HHmm", "Hmm", "H" };
+		private static readonly string[] formats = { "H:mm", "H:mm:ss", "H.mm", "HHmm", "Hmm", "%H" };
 
 		/// <summary>
 		/// Returns today with the given time; throws ArgumentException when the text is no time.
