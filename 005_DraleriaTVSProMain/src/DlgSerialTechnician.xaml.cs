@@ -24,6 +24,8 @@ namespace Draleria.TVSPro.Main
         public DlgSerialTechnician()
         {
             InitializeComponent();
+            lblHeader.Content = I18n.TechnicianTransmitters;
+            btnAdd.Content = I18n.addSomething;
             TbSerial.Focus();
         }
 

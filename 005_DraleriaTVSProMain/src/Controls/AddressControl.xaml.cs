@@ -20,7 +20,7 @@ namespace Draleria.TVSPro.Main.Controls {
         public Grid AddressGrid {
             get {
                 // Exposes the named Grid from the XAML, whose five auto-height rows hold the code,
-                // street, postcode, city and country boxes, in that order.
+                // street, postcode, city and country boxes, in that order, each beside its label.
                 return this.Grid;
                 }
             }

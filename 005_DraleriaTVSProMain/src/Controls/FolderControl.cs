@@ -240,11 +240,12 @@ namespace Draleria.TVSPro.Main.Controls {
         /// <summary>
         /// Children are checked before their parent, so the deepest item under the cursor wins. A
         /// parent's descendant bounds include its expanded children, so checking the parent first
-        /// would hide them.
+        /// would hide them. Only the children of expanded items are shown, so only those are
+        /// checked: PointFromScreen throws for an item under a collapsed node.
         /// </summary>
         private TreeViewItem ItemUnderDragCursor(ItemCollection itemIn) {
             foreach (TreeViewItem item in itemIn) {
-                TreeViewItem returnItem = ItemUnderDragCursor(item.Items);
+                TreeViewItem returnItem = item.IsExpanded ? ItemUnderDragCursor(item.Items) : null;
                 if (returnItem != null) {
                     return returnItem;
                 }
