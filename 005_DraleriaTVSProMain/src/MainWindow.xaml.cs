@@ -31,7 +31,6 @@ namespace Draleria.TVSPro.Main
     /// </summary>
     public partial class MainWindow : Window
     {
-        private const string UPDATE_URL = "http://updates.example/updates/rfid.xml";
         private const string UPDATE_URL_DEBUG = "http://updates.example/updates/rfid-debug.xml";
 
         private static readonly BackgroundWorker bw = new BackgroundWorker();
@@ -333,7 +332,7 @@ namespace Draleria.TVSPro.Main
         private void fetchUpdateInfo(object sender, DoWorkEventArgs e)
         {            
 
-            string updateurl = UPDATE_URL + "." + App.GetCurrentLanguage();
+            string updateurl = Properties.Settings.Default.UpdateUrl + "." + App.GetCurrentLanguage();
             App.log.InfoFormat("Checking for updates at {0}", updateurl);
             String xmlresult = Utilities.GetUrlResponse(updateurl, "", "");
             e.Result = xmlresult;

@@ -65,6 +65,16 @@ namespace Draleria.TVSPro.Main.Properties
             get { return (string)this["databasename"]; }
         }
 
+        /// <summary>
+        /// Address of the update feed; the program asks for it with "." and its language appended.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("http://updates.example/updates/rfid.xml")]
+        public string UpdateUrl
+        {
+            get { return (string)this["UpdateUrl"]; }
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string Language
