@@ -41,15 +41,16 @@ namespace Draleria.TVSPro.Tests
         /// <summary>
         /// Customer Alpha (address, contact) with property Haus (address; receiver Tor with a regular,
         /// a technician's, a virtual and a virtual written onto hardware transmitter), the address
-        /// Eingang under Haus, and property Garage; customer Beta with property Lager. Returns
-        /// Alpha, Haus and technician Tom, who has appointments yesterday, today and tomorrow.
+        /// Eingang under Haus with an empty address row, as the folder dialog stores it, and property
+        /// Garage; customer Beta with property Lager. Returns Alpha, Haus and technician Tom, who has
+        /// appointments yesterday, tomorrow and today, entered in that order.
         /// </summary>
         static Tuple<Folders, Folders, People> Seed()
         {
             var alpha = Folder("Alpha", null, new Addresses { Adresse1 = "Hauptstr. 1", City = "Bonn" });
             C.AddPerson(new People { Name = "Muster", FirstName = "Max", FolderID = alpha.ID });
             var haus = Folder("Haus", alpha, new Addresses { City = "Köln" });
-            var eingang = new Folders { Name = "Eingang", ParentID = haus.ID, ObjektID = haus.ID };
+            var eingang = new Folders { Name = "Eingang", ParentID = haus.ID, ObjektID = haus.ID, Addresses = new Addresses() };
             C.CreateFolder(eingang);
             var garage = Folder("Garage", alpha, null);
             var tech = new People { Name = "Techniker", FirstName = "Tom" };
@@ -65,8 +66,8 @@ namespace Draleria.TVSPro.Tests
             Receiver("Tür", eingang);
             Receiver("Rolltor", Folder("Lager", Folder("Beta", null, null), null), new Transmitters { Name = "Beta", SerialNo = 3003 });
             Appointment("Gestern", tech, eingang, -1);
-            Appointment("Heute", tech, eingang, 0);
             Appointment("Morgen", tech, garage, 1);
+            Appointment("Heute", tech, eingang, 0);
             Appointment("Fremd", other, garage, 1);
             return Tuple.Create(alpha, haus, tech);
         }
@@ -182,20 +183,23 @@ namespace Draleria.TVSPro.Tests
                 string[] rows = sheets[0].Descendants(ss + "Row").Select(r => string.Join("|", r.Elements(ss + "Cell").Select(c => c.Value))).ToArray();
                 Assert.Contains("Empfänger|Tor|Licht: " + EnumHelper.GetDescription(Receivers.Function.Toggle) + "|B: - (gesperrt)|C: - (gesperrt)|D: - (gesperrt)", rows);
                 Assert.Contains("Regulär|1001|||||A An|||", rows);
+                Assert.DoesNotContain("Adresse|||", rows);
             }
         }
 
         [Theory]
         [InlineData("V3PdfStylesheet", "Kunde: Alpha")]
-        [InlineData("ReportTechniciansExcelXSLT", "Alpha - Haus - Eingang")]
-        [InlineData("ReportTechniciansPdfXSLT", "Alpha - Haus - Eingang")]
+        [InlineData("ReportTechniciansExcelXSLT", "Alpha - Haus - Eingang|Köln")]
+        [InlineData("ReportTechniciansPdfXSLT", "Alpha - Haus - Eingang|Köln")]
         public void OtherStylesheetsCarryTheReport(string i18nKey, string expected)
         {
             using (new TempDatabase())
             {
                 var tech = Seed().Item3;
                 XElement report = i18nKey == "V3PdfStylesheet" ? R.CreateCustomerReport(new ReportOptions()) : C.GetAppointmentReport(new ReportOptions { TechnicianId = tech.ID });
-                Assert.Contains(Transform(i18nKey, report).Descendants(), e => e.Value == expected);
+                XElement[] result = Transform(i18nKey, report).Descendants().ToArray();
+                foreach (string value in expected.Split('|'))
+                    Assert.Contains(result, e => e.Value == value);
             }
         }
     }

@@ -188,10 +188,11 @@ namespace Draleria.TVSPro.DataAccess
                 DateTime now = DateTime.Now;
                 dtStartOfDay = new DateTime(now.Year, now.Month, now.Day);
             }
-            // Appointments stay in stored order, since no sort is applied.
+            // Appointments are listed by start date, as the appointment screen lists them.
             return new XElement("appointments",
                 from ce in f.CalendarEntries
                 where ce.StartDate >= dtStartOfDay
+                orderby ce.StartDate
                 select new XElement("appointment",
                     new XElement("startdate", ce.StartDate),
                     new XElement("description", ce.Name),
