@@ -52,8 +52,10 @@ namespace Draleria.TVSPro.Tests
         public void ReceiverDataWrittenIsReadBackOverThreeBlocks()
         {
             Place("radio");
+            int id = ProgrammingDevice.ReadReceiverGeneral().SpeicherModulId;
             var written = new Receiver
             {
+                SpeicherModulId = id + 1,
                 Locked = true,
                 DeviceKey = "0123456789ABCDEF",
                 RelaisA = new IrpRelais { Duration = 5, Mode = IrpRelais.Function.Timer },
@@ -71,6 +73,7 @@ namespace Draleria.TVSPro.Tests
             ProgrammingDevice.WriteAllReceiverData(written, null);
 
             Receiver read = ProgrammingDevice.ReadAllReceiverData(null);
+            Assert.Equal(id, read.SpeicherModulId);
             Assert.True(read.Locked);
             Assert.Equal("0123456789ABCDEF", read.DeviceKey);
             Assert.Equal(new[] { 5, 6, 7, 8 }, new[] { read.RelaisA, read.RelaisB, read.RelaisC, read.RelaisD }.Select(r => r.Duration));
@@ -123,6 +126,9 @@ namespace Draleria.TVSPro.Tests
         public void RfidTagIsReadAndWritten()
         {
             Place("none", null, "5000,1,4000");
+            // The key parts go first, as for any transponder; there is no transmitter on the device.
+            ProgrammingDevice.SetAnlagenschluesselLowPart("0123456789ABCDEF");
+            Assert.False(ProgrammingDevice.GetError().IsError);
             RfidTransponder tag = ProgrammingDevice.GetRfidData();
             Assert.Equal(5000u, tag.SerialNo);
             Assert.True(ProgrammingDevice.WriteRfidSerialNoAndLostIndex(6000, 2));

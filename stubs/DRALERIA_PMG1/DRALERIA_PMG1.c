@@ -5,7 +5,7 @@
  * 2048 transmitter slots read and written in blocks of 64) and of an RFID reader (relays A-B,
  * 2048 transponder slots), the virtual serial range of a module, a transmitter and an RFID tag
  * lying on the device, the status (always idle) and the last error. What is written is kept and
- * read back until the process ends.
+ * read back until the process ends; a module keeps its own id, whatever id is written to it.
  *
  * What lies on the device is set through environment variables; a changed value is taken at the
  * next PmgtiOpen, as if the thing were placed on the device then:
@@ -137,8 +137,11 @@ Receiver *PmgtiMemReadEinmal(void)
 
 uint32_t PmgtiMemWriteEinmal(const Receiver *r)
 {
-    if (need(RADIO, ERROR_WRITING_EEPROM))
+    if (need(RADIO, ERROR_WRITING_EEPROM)) {
+        int32_t id = receiver.speicherModulId;
         receiver = *r;
+        receiver.speicherModulId = id;
+    }
     return lastError;
 }
 
@@ -215,8 +218,11 @@ Reader *PmgtiRfidMemReadEinmal(void)
 
 uint32_t PmgtiRfidMemWriteEinmal(const Reader *r)
 {
-    if (need(RFID, ERROR_WRITING_EEPROM))
+    if (need(RFID, ERROR_WRITING_EEPROM)) {
+        int32_t id = reader.speicherModulId;
         reader = *r;
+        reader.speicherModulId = id;
+    }
     return lastError;
 }
 
@@ -277,8 +283,8 @@ BOOL PmgtiOpen(uint32_t systemProgDevice, uint32_t systemRadio, uint32_t systemR
     return 1;
 }
 
-BOOL PmgtiTestRfid(void) { return 1; }
-BOOL PmgtiTestFunk(void) { return 1; }
+BOOL PmgtiTestRfid(void) { return module == RFID; }
+BOOL PmgtiTestFunk(void) { return module == RADIO; }
 BOOL PmgtiClose(BOOL logging) { return 1; }
 
 char *PmgtiGetStatus(uint32_t *status)
@@ -300,7 +306,7 @@ char *PmgtiGetError(uint32_t *error)
 {
     char text[32];
     *error = lastError;
-    snprintf(text, sizeof text, lastError ? "N%%-Fehler %u" : "kein Fehler", lastError);
+    snprintf(text, sizeof text, lastError ? "Fehler %u" : "kein Fehler", lastError);
     return strdup(text);
 }
 
@@ -349,11 +355,10 @@ BOOL PmgtiRfidTagWrite(const RfidTransponder *t)
     return 1;
 }
 
-/* high: false writes the low part of the Anlagenschlüssel, true the high part. */
+/* high: false writes the low part of the Anlagenschlüssel, true the high part. The part is kept
+ * for the transmitter or tag written next, so it needs no transmitter on the device. */
 BOOL PmgtiTxSetAnlage(BOOL high, uint32_t part)
 {
-    if (!transmitterPresent)
-        return fail(ERROR_WRITING_TRANSMITTER);
     anlage[high != 0] = part;
     return 1;
 }
