@@ -184,6 +184,7 @@ namespace Draleria.TVSPro.DataAccess
                     foreach (string table in new[] { "FoldersTaggings", "TechniciansFolders" })
                     {
                         command.CommandText = "DELETE FROM " + table + " WHERE FolderID = @id";
+                        DataProviderBase.log.DebugFormat("Executing query: {0}", command.CommandText);
                         command.ExecuteNonQuery();
                     }
                 }

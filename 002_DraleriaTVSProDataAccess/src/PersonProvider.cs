@@ -173,6 +173,7 @@ namespace Draleria.TVSPro.DataAccess
                     parameter.Value = technician.ID;
                     command.Parameters.Add(parameter);
                     command.CommandText = "DELETE FROM TechniciansTaggings WHERE TechnicianID = @id";
+                    DataProviderBase.log.DebugFormat("Executing query: {0}", command.CommandText);
                     command.ExecuteNonQuery();
                 }
 

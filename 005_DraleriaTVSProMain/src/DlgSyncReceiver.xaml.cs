@@ -720,7 +720,7 @@ namespace Draleria.TVSPro.Main
           // Capture Data
           t.Transmitters = tr;
           // A reader's trigger flags are stored in the key relay fields. Key1 holds relay A and
-          // Key2 holds relay B, and a flag that is false is stored as Unspecified.
+          // Key2 holds relay B, and a flag that is false is stored as NotSet.
           t.Key1Relais = m.RelaisA ? DTO_ReceiversTransmitters.Relais.A : DTO_ReceiversTransmitters.Relais.NotSet;
           t.Key2Relais = m.RelaisB ? DTO_ReceiversTransmitters.Relais.B : DTO_ReceiversTransmitters.Relais.NotSet;
           t.IsRfid = true;

@@ -440,16 +440,9 @@ namespace Draleria.TVSPro.Main
         void NavigateToTechnicianTransmitter(object sender, RoutedEventArgs e)
         {
             var transmitter = technicianControl1.lvTransmitter.SelectedItem as Transmitters;
-            int objektId = Controller.Controller.FindObjektIdForTransmitter(transmitter.ID);
-            if (objektId == 0)
-            {
-                MessageBox.Show(I18n.V5TransmitterNotAssociatedToReceiver, I18n.V5TransmitterNotAssociatedToReceiverTitle,
-                                MessageBoxButton.OK, MessageBoxImage.Information);
-                return;
-            }
+            string serialNo = (transmitter.SerialNo ?? transmitter.SerialNoRfid).ToString();
             tcChooseTechnicianOrTransmitterReceiver.SelectedItem = tabReceiverTransmitter;
-            ctrFolders.NavigateToFolder(objektId);
-            NavigateToTransmitter(transmitter, 0);
+            ShowTransmitter(serialNo, serialNo, false);
         }
 
         void NavigateToReceiver(object sender, MouseButtonEventArgs e)

@@ -16,7 +16,7 @@ namespace Draleria.TVSPro.Main
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             Relais relais = Relais.NotSet;
-            // Before the binding resolves, the first value is UnsetValue. It then stays Unknown
+            // Before the binding resolves, the first value is UnsetValue. It then stays NotSet
             // and the control is hidden.
             if (!DependencyProperty.UnsetValue.Equals(values[0]))
             {

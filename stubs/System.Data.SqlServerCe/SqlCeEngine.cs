@@ -1,6 +1,4 @@
 // Part of the SQL Server Compact replacement (see SqlCeConnection.cs).
-using System.IO;
-
 namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeEngine : IDisposable
@@ -19,22 +17,13 @@ namespace System.Data.SqlServerCe
 
         /// <summary>
         /// Opens the database with this engine's password, then moves it to the password of
-        /// newConnectionString; a different DataSource there gets a copy of the database.
+        /// newConnectionString, in the same file.
         /// </summary>
         public void Compact(string newConnectionString)
         {
-            string source = SqlCeConnection.ReadDataSource(connectionString);
-            string target = SqlCeConnection.ReadDataSource(newConnectionString ?? "");
             using (var connection = new SqlCeConnection { ConnectionString = connectionString })
             {
                 connection.Open();
-                if (target.Length > 0 && Path.GetFullPath(target) != Path.GetFullPath(source))
-                {
-                    connection.Close();
-                    File.Copy(source, target);
-                    connection.ConnectionString = connectionString.Replace(source, target);
-                    connection.Open();
-                }
                 connection.SetPassword(string.IsNullOrEmpty(newConnectionString) ? connectionString : newConnectionString);
             }
         }
