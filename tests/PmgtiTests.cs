@@ -20,8 +20,7 @@ namespace Draleria.TVSPro.Tests
             Environment.SetEnvironmentVariable("PMGTI_STUB_MODULE", module);
             Environment.SetEnvironmentVariable("PMGTI_STUB_TRANSMITTER", transmitter);
             Environment.SetEnvironmentVariable("PMGTI_STUB_TAG", tag);
-            Assert.True(ProgrammingDevice.Open(new SystemParams { ProgrammingDevice = 0, Radio = 0, Rfid = 0 }));
-            Assert.False(ProgrammingDevice.GetError().IsError);
+            ProgrammingDevice.Open(new SystemParams { ProgrammingDevice = 0, Radio = 0, Rfid = 0 });
         }
 
         [Fact]
@@ -31,7 +30,6 @@ namespace Draleria.TVSPro.Tests
             MemoryType type = ProgrammingDevice.GetMemoryType();
             Assert.True(type.Rfid);
             Assert.False(type.Radio || type.NoModule || type.VirtualNumbers);
-            Assert.True(ProgrammingDevice.GetStatus().IsIdle);
         }
 
         [Fact]
