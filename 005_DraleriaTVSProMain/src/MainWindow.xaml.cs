@@ -441,7 +441,7 @@ namespace Draleria.TVSPro.Main
             var transmitter = technicianControl1.lvTransmitter.SelectedItem as Transmitters;
             string serialNo = (transmitter.SerialNo ?? transmitter.SerialNoRfid).ToString();
             tcChooseTechnicianOrTransmitterReceiver.SelectedItem = tabReceiverTransmitter;
-            ShowTransmitter(serialNo, serialNo, false);
+            ShowTransmitter(serialNo, serialNo, transmitter.SerialNo == null);
         }
 
         void NavigateToReceiver(object sender, MouseButtonEventArgs e)
