@@ -234,12 +234,12 @@ namespace Draleria.TVSPro.DataAccess
                             join r in tvs.Receivers
                             on rt.ReceiverID equals r.ID
                             where rt.TransmitterID == id
-                                    select r.Folders.ObjektID ?? r.FolderID;
+                                    select r.Folders;
                 // If no binding exists this returns 0, which callers cannot tell apart from a real
                 // folder ID of 0.
-                var folderId = query.FirstOrDefault<int>();
+                var folder = query.FirstOrDefault();
                
-                return folderId;        
+                return folder == null ? 0 : folder.FolderIdForTransmitters;        
             }
         }
     }
