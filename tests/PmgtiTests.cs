@@ -49,11 +49,10 @@ namespace Draleria.TVSPro.Tests
         [Fact]
         public void ReceiverDataWrittenIsReadBackOverThreeBlocks()
         {
-            Place("radio");
-            int id = ProgrammingDevice.ReadReceiverGeneral().SpeicherModulId;
+            Place("radio:4711");
             var written = new Receiver
             {
-                SpeicherModulId = id + 1,
+                SpeicherModulId = 4712,
                 Locked = true,
                 DeviceKey = "0123456789ABCDEF",
                 RelaisA = new IrpRelais { Duration = 5, Mode = IrpRelais.Function.Timer },
@@ -71,7 +70,7 @@ namespace Draleria.TVSPro.Tests
             ProgrammingDevice.WriteAllReceiverData(written, null);
 
             Receiver read = ProgrammingDevice.ReadAllReceiverData(null);
-            Assert.Equal(id, read.SpeicherModulId);
+            Assert.Equal(4711, read.SpeicherModulId);
             Assert.True(read.Locked);
             Assert.Equal("0123456789ABCDEF", read.DeviceKey);
             Assert.Equal(new[] { 5, 6, 7, 8 }, new[] { read.RelaisA, read.RelaisB, read.RelaisC, read.RelaisD }.Select(r => r.Duration));

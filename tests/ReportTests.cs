@@ -176,7 +176,11 @@ namespace Draleria.TVSPro.Tests
             using (new TempDatabase())
             {
                 Seed();
-                var report = new XDocument(new XProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"r.xslt\""), R.CreateCustomerReport(new ReportOptions()));
+                // Saved indented as the XML output does, and read back with its whitespace.
+                string file = Path.GetTempFileName();
+                new XDocument(new XProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"r.xslt\""), R.CreateCustomerReport(new ReportOptions())).Save(file);
+                var report = XDocument.Load(file, LoadOptions.PreserveWhitespace);
+                File.Delete(file);
                 XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
                 XElement[] sheets = Transform("V2XsltTransformReport", report).Root.Elements(ss + "Worksheet").ToArray();
                 Assert.Equal("Alpha Beta", string.Join(" ", sheets.Select(s => (string)s.Attribute(ss + "Name"))));

@@ -5,11 +5,13 @@
  * 2048 transmitter slots read and written in blocks of 64) and of an RFID reader (relays A-B,
  * 2048 transponder slots), the virtual serial range of a module, a transmitter and an RFID tag
  * lying on the device, the status (always idle) and the last error. What is written is kept and
- * read back until the process ends; a module keeps its own id, whatever id is written to it.
+ * read back until the process ends; a module keeps its own id, whatever id is written to it or
+ * when it is cleared.
  *
  * What lies on the device is set through environment variables; a changed value is taken at the
  * next PmgtiOpen, as if the thing were placed on the device then:
- *   PMGTI_STUB_MODULE       radio | rfid | virtual:START,COUNT | none (also when unset)
+ *   PMGTI_STUB_MODULE       radio[:ID] | rfid[:ID] | virtual:START,COUNT | none (also when unset);
+ *                           ID is the module's id (0 when left out)
  *   PMGTI_STUB_TRANSMITTER  SERIAL,LOSTINDEX,ORIGINALSERIAL,BATTERY (unset: no transmitter)
  *   PMGTI_STUB_TAG          SERIAL,LOSTINDEX,ORIGINALSERIAL (unset: no tag)
  * Memory calls for a module that isn't in the device fail with the device's error numbers
@@ -88,9 +90,18 @@ static void place(void)
     static char *seenModule, *seenTransmitter, *seenTag;
     const char *v;
     if ((v = changed("PMGTI_STUB_MODULE", &seenModule))) {
+        char kind[6] = "";
+        int32_t id = 0;
+        int end = 0;
         memset(&virtualSerial, 0, sizeof virtualSerial);
-        module = !*v || !strcmp(v, "none") ? NONE : !strcmp(v, "radio") ? RADIO : !strcmp(v, "rfid") ? RFID
-            : sscanf(v, "virtual:%u,%u", &virtualSerial.start, &virtualSerial.count) == 2 ? VIRTUAL : UNKNOWN;
+        sscanf(v, "%5[a-z]%n:%d%n", kind, &end, &id, &end);
+        module = !*v || !strcmp(v, "none") ? NONE
+            : sscanf(v, "virtual:%u,%u", &virtualSerial.start, &virtualSerial.count) == 2 ? VIRTUAL
+            : v[end] ? UNKNOWN : !strcmp(kind, "radio") ? RADIO : !strcmp(kind, "rfid") ? RFID : UNKNOWN;
+        if (module == RADIO)
+            receiver.speicherModulId = id;
+        if (module == RFID)
+            reader.speicherModulId = id;
     }
     if ((v = changed("PMGTI_STUB_TRANSMITTER", &seenTransmitter))) {
         memset(anlage, 0, sizeof anlage);
@@ -198,7 +209,9 @@ uint32_t PmgtiMemWriteSender(uint32_t i, const ReceiverTransmitter *data)
 uint32_t PmgtiMemClear(void)
 {
     if (need(RADIO, ERROR_WRITING_EEPROM)) {
+        int32_t id = receiver.speicherModulId;
         memset(&receiver, 0, sizeof receiver);
+        receiver.speicherModulId = id;
         memset(relais, 0, sizeof relais);
         memset(senders, 0, sizeof senders);
     }
@@ -265,7 +278,9 @@ uint32_t PmgtiRfidMemWriteTag64(uint32_t block, const ReaderTransponder *data)
 uint32_t PmgtiRfidMemClear(void)
 {
     if (need(RFID, ERROR_WRITING_EEPROM)) {
+        int32_t id = reader.speicherModulId;
         memset(&reader, 0, sizeof reader);
+        reader.speicherModulId = id;
         memset(rfidRelais, 0, sizeof rfidRelais);
         memset(tags, 0, sizeof tags);
     }

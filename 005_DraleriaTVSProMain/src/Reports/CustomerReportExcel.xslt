@@ -49,7 +49,7 @@
     </xsl:template>
 
     <!-- An empty address (none entered) gives no row. -->
-    <xsl:template match="address[string()]">
+    <xsl:template match="address[normalize-space()]">
         <Row>
             <Cell><Data ss:Type="String">Adresse</Data></Cell>
             <xsl:apply-templates select="street1 | street2" mode="cell" />

@@ -35,7 +35,7 @@
     </xsl:template>
 
     <!-- An empty address (none entered) gives no paragraph. -->
-    <xsl:template match="address[string()]">
+    <xsl:template match="address[normalize-space()]">
         <paragraph>Adresse: <xsl:for-each select="street1[string()] | street2[string()]"><xsl:value-of select="concat(., ', ')" /></xsl:for-each>
             <xsl:value-of select="normalize-space(concat(zip, ' ', city))" />
             <xsl:if test="string(digicode)">, Digicode <xsl:value-of select="digicode" /></xsl:if>

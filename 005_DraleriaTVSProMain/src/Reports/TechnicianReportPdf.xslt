@@ -39,7 +39,7 @@
          customer: the object is named from the customer down, address and contact are the nearest
          folder's that has one. -->
     <xsl:template match="appointment">
-        <xsl:variable name="address" select="(property/descendant-or-self::property[string(address)])[1]/address" />
+        <xsl:variable name="address" select="(property/descendant-or-self::property[normalize-space(address)])[1]/address" />
         <xsl:variable name="contact" select="(property/descendant-or-self::property/contactpeople/contactperson)[1]" />
         <row>
             <cell><xsl:value-of select="concat(substring(startdate, 9, 2), '.', substring(startdate, 6, 2), '.', substring(startdate, 1, 4), ' ', substring(startdate, 12, 5))" /></cell>
