@@ -76,8 +76,7 @@ namespace Draleria.TVSPro.Tests
             Assert.Equal(new[] { 5, 6, 7, 8 }, new[] { read.RelaisA, read.RelaisB, read.RelaisC, read.RelaisD }.Select(r => r.Duration));
             Assert.Equal(IrpRelais.Function.Timer, read.RelaisA.Mode);
             Assert.True(read.RelaisB.IsDisabled);
-            Assert.Equal(130, read.Mappings.Length);
-            Assert.Equal(150000130, read.Mappings[129].SerialNo);
+            Assert.Equal(written.Mappings.Select(m => m.SerialNo), read.Mappings.Select(m => m.SerialNo));
             Assert.Equal(1, read.Mappings[129].LostIndex);
             Assert.Equal(ReceiverTransmitter.Relais.D, read.Mappings[129].Key2.Rel);
             Assert.Equal(2, read.Mappings[129].DataAsStruct.Tcode1D);
@@ -99,8 +98,7 @@ namespace Draleria.TVSPro.Tests
             Reader read = ProgrammingDevice.RfidReadAllReceiverData(null);
             Assert.Equal(3, read.RelaisA.Duration);
             Assert.True(read.RelaisB.IsDisabled);
-            Assert.Equal(130, read.Mappings.Length);
-            Assert.Equal(7129, read.Mappings[129].SerialNo);
+            Assert.Equal(written.Mappings.Select(m => m.SerialNo), read.Mappings.Select(m => m.SerialNo));
             Assert.Equal(999, read.Mappings[129].LostIndex);
             Assert.True(read.Mappings[129].RelaisB && !read.Mappings[129].RelaisA);
         }

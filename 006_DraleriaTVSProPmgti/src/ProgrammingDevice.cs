@@ -240,7 +240,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <param name="pStatus">[OUT] Statusnummer (IDLE, WAITING_SYNC, SENDING_BLOCK, SENDING_COMMAND,...)</param>
 		/// <returns>Statustext (*) (z.B. „bereit", „warten auf Sync")</returns>
 		[DllImport("DRALERIA_PMG1.dll")]
-		private static extern string PmgtiGetStatus(ref uint pStatus);
+		private static extern IntPtr PmgtiGetStatus(ref uint pStatus);
 
 		/// <summary>
 		/// Prüft den Speicher des angeschlossenen Pmgti.
@@ -255,7 +255,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <param name="PFehler">[OUT] N%-Fehlernummer</param>
 		/// <returns>Fehlertext zum PFehler falls übergeben, wenn nicht der letzte</returns>
 		[DllImport("DRALERIA_PMG1.dll")]
-		private static extern string PmgtiGetError(ref uint PFehler);
+		private static extern IntPtr PmgtiGetError(ref uint PFehler);
 
 		/// <summary>
 		/// Bricht den letzten Programmiervorgang ab
@@ -276,7 +276,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// </summary>
 		/// <returns>Zeichenfolge der Versionsnummer und des Erstellungsdatumm</returns>
 		[DllImport("DRALERIA_PMG1.dll")]
-		private static extern string PmgtiGetDllVersion();
+		private static extern IntPtr PmgtiGetDllVersion();
 
 		/// <summary>
 		/// Aktuell unterstützt werden nur Nummern von 0000 0000 bis 1677 7215
@@ -529,7 +529,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <summary>
 		/// Liest die Senderzuordnungen eines 64- Sender- Blocks
 		/// </summary>
-		/// <param name="offset">block counter (0, 64, 128, ...)</param>
+		/// <param name="offset">first transmitter of the block (0, 64, 128, ...)</param>
 		/// <returns>Zeiger auf 64 Senderzuordnungen</returns>
 		public static ReceiverTransmitter[] ReadReceiverTransmitter64(int offset)
 		{
@@ -703,9 +703,7 @@ namespace Draleria.TVSPro.Pmgti
 				log.DebugFormat("Lese Senderdaten Block {0}...", cnt + 1);
 
 				p.SetStatus("ReadingTransmitterData", cnt*CHUNK_SIZE, Convert.ToInt32(r.LastUsedTransmitter), 1);
-				// The loop counter cnt is passed as the offset, so the native read receives the
-				// block number (0, 1, 2, ...), not the first transmitter index.
-				ReceiverTransmitter[] tx = ReadReceiverTransmitter64(cnt);
+				ReceiverTransmitter[] tx = ReadReceiverTransmitter64(cnt*CHUNK_SIZE);
 				ThrowEEpromExceptionIfPmgtiError();
 
 				log.Debug("Schreibe Senderdaten in Array...");
@@ -768,33 +766,37 @@ namespace Draleria.TVSPro.Pmgti
 			ResetError();
 			ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteGeneralReceiverData", null, stepWriteGeneralData);
-			WriteReceiverGeneral(r);
-			ThrowEEpromExceptionIfPmgtiError();
+			try
+			{
+				p.SetStatus("WriteGeneralReceiverData", null, stepWriteGeneralData);
+				WriteReceiverGeneral(r);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "A", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRelais(ReceiverTransmitter.Relais.A, r.RelaisA);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "A", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRelais(ReceiverTransmitter.Relais.A, r.RelaisA);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "B", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRelais(ReceiverTransmitter.Relais.B, r.RelaisB);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "B", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRelais(ReceiverTransmitter.Relais.B, r.RelaisB);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "C", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRelais(ReceiverTransmitter.Relais.C, r.RelaisC);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "C", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRelais(ReceiverTransmitter.Relais.C, r.RelaisC);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "D", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRelais(ReceiverTransmitter.Relais.D, r.RelaisD);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "D", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRelais(ReceiverTransmitter.Relais.D, r.RelaisD);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			// The first argument is stepWriteMappingsEachStepOneEntry, which is 0, so each block
-			// call adds no progress steps.
-			WriteTransmitterData64ItemsAtATime(stepWriteMappingsEachStepOneEntry, p, r);
-
-			// The native memory is released only after every block has been written. An exception
-			// from an earlier step skips this release.
-			ReleaseReceiver();
+				// The first argument is stepWriteMappingsEachStepOneEntry, which is 0, so each block
+				// call adds no progress steps.
+				WriteTransmitterData64ItemsAtATime(stepWriteMappingsEachStepOneEntry, p, r);
+			}
+			finally
+			{
+				// The native memory is released after the last block, and also when a step fails.
+				ReleaseReceiver();
+			}
 			ThrowEEpromExceptionIfPmgtiError();
 		}
 
@@ -817,9 +819,7 @@ namespace Draleria.TVSPro.Pmgti
 					if (mapIndex < r.LastUsedTransmitter)
 						chunk64Items[j] = r.Mappings[mapIndex].DataAsStruct;
 				}
-				// As with the read, the block counter is passed where the native call's parameter
-				// is documented as a transmitter offset.
-				WriteReceiverTransmitter64(blockCnt, chunk64Items);
+				WriteReceiverTransmitter64(blockCnt*CHUNK_SIZE, chunk64Items);
 				ThrowEEpromExceptionIfPmgtiError();
 			}
 
@@ -977,7 +977,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <summary>
 		/// Liest die Transponderzuordnungen eines 64- Transponder- Blocks
 		/// </summary>
-		/// <param name="offset">Block counter (0, 64, 128, ...)</param>
+		/// <param name="offset">First transponder of the block (0, 64, 128, ...)</param>
 		/// <returns>Zeiger auf 64 Transponderzuordnungen</returns>
 		public static ReaderTransponder[] ReadRfidReaderTransponder64(int offset)
 		{
@@ -1060,9 +1060,7 @@ namespace Draleria.TVSPro.Pmgti
 			p.SetStatus("ReadGeneralReaderData", null, stepsReadGeneral);
 			Reader r = ReadReaderGeneral();
 
-			// This recomputation counts 4 relay steps, although only relays A and B are read
-			// below.
-			p.StepsTotal = stepsReadGeneral + (stepsReadRelaisOrAnlagenSchluessel * 4) + (int)(relayReadsEquivalentToStepsPerSender * r.LastUsedTransponder);
+			p.StepsTotal = stepsReadGeneral + (stepsReadRelaisOrAnlagenSchluessel * 2) + (int)(relayReadsEquivalentToStepsPerSender * r.LastUsedTransponder);
 			ThrowEEpromExceptionIfPmgtiError();
 
 			log.Debug("Lese Daten Relais A...");
@@ -1088,8 +1086,7 @@ namespace Draleria.TVSPro.Pmgti
 
 				p.SetStatus("ReadingTransponderData", cnt * CHUNK_SIZE,
 				            Convert.ToInt32(r.LastUsedTransponder), 1);
-				// The block counter is passed as the offset argument.
-				ReaderTransponder[] tx = ReadRfidReaderTransponder64(cnt);
+				ReaderTransponder[] tx = ReadRfidReaderTransponder64(cnt * CHUNK_SIZE);
 				ThrowEEpromExceptionIfPmgtiError();
 
 				log.Debug("Schreibe Transponderdaten in Array...");
@@ -1115,33 +1112,35 @@ namespace Draleria.TVSPro.Pmgti
 			const int stepWriteMappingsBlock = 1;
 			int stepWriteMappingsEachStepOneEntry = 0;
 			Progress p = new Progress(callback);
-			// The total is computed with 4 relay steps, while only relays A and B are written.
 			p.StepsTotal = stepWriteMappingsBlock + stepWriteGeneralData +
-			               (stepWriteRelaisOrAnlagenSchluessel * 4) +
+			               (stepWriteRelaisOrAnlagenSchluessel * 2) +
 			               (int)(stepWriteMappingsEachStepOneEntry * r.LastUsedTransponder);
 
 			ResetError();
 			ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteGeneralReaderData", null, stepWriteGeneralData);
-			WriteReaderGeneral(r);
-			ThrowEEpromExceptionIfPmgtiError();
+			try
+			{
+				p.SetStatus("WriteGeneralReaderData", null, stepWriteGeneralData);
+				WriteReaderGeneral(r);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "A", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRfidRelais(ReaderTransponder.Relais.A, r.RelaisA);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "A", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRfidRelais(ReaderTransponder.Relais.A, r.RelaisA);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			p.SetStatus("WriteRelayData", "B", stepWriteRelaisOrAnlagenSchluessel);
-			WriteRfidRelais(ReaderTransponder.Relais.B, r.RelaisB);
-			ThrowEEpromExceptionIfPmgtiError();
+				p.SetStatus("WriteRelayData", "B", stepWriteRelaisOrAnlagenSchluessel);
+				WriteRfidRelais(ReaderTransponder.Relais.B, r.RelaisB);
+				ThrowEEpromExceptionIfPmgtiError();
 
-			// The stepWriteMappingsEachStepOneEntry argument is 0, so block writes add no
-			// progress.
-			WriteTransponderData64ItemsAtATime(stepWriteMappingsEachStepOneEntry, p, r);
-
-			// This calls ReleaseReceiver, which frees through PmgtiMemFree, not through
-			// PmgtiRfidMemFree.
-			ReleaseReceiver();
+				// The stepWriteMappingsEachStepOneEntry argument is 0, so block writes add no
+				// progress.
+				WriteTransponderData64ItemsAtATime(stepWriteMappingsEachStepOneEntry, p, r);
+			}
+			finally
+			{
+				ReleaseReader();
+			}
 			ThrowEEpromExceptionIfPmgtiError();
 		}
 
@@ -1164,7 +1163,7 @@ namespace Draleria.TVSPro.Pmgti
 				    
                     chunk64Items[j] = r.Mappings[mapIndex].DataAsStruct;
 				}
-				WriteRfidReaderTransponder64(blockCnt, chunk64Items);
+				WriteRfidReaderTransponder64(blockCnt * CHUNK_SIZE, chunk64Items);
 				ThrowEEpromExceptionIfPmgtiError();
 			}
 
@@ -1268,7 +1267,7 @@ namespace Draleria.TVSPro.Pmgti
 			Status s = new Status();
 			uint status = 0;
 			// The native call fills status through the ref argument and returns the text.
-			s.StatusDescription = PmgtiGetStatus(ref status);
+			s.StatusDescription = Marshal.PtrToStringAnsi(PmgtiGetStatus(ref status));
 			s.StatusCode = (Statuus)status;
 			return s;
 		}
@@ -1296,7 +1295,7 @@ namespace Draleria.TVSPro.Pmgti
 			uint error = 0;
 			// The code comes out through the ref argument. Zero means no error, which is what
 			// Error.IsError tests.
-			e.ErrorDescription = PmgtiGetError(ref error);
+			e.ErrorDescription = Marshal.PtrToStringAnsi(PmgtiGetError(ref error));
 			e.ErrorCode = error;
 			return e;
 		}

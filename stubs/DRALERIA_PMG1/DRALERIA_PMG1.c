@@ -17,9 +17,9 @@
  * Memory calls for a module that isn't in the device fail with the device's error numbers
  * (ProgrammingDevice.Errors), as do transmitter and tag calls with nothing on the device.
  *
- * Ownership follows the runtime's marshalling: strings and by-value classes are returned in fresh
- * malloc'd memory, which the runtime frees; IntPtr returns point to buffers owned here. bool is a
- * 4-byte BOOL.
+ * Ownership follows the runtime's marshalling: by-value classes are returned in fresh malloc'd
+ * memory, which the runtime frees; strings and IntPtr returns point to buffers owned here. bool is
+ * a 4-byte BOOL.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -179,17 +179,17 @@ uint32_t PmgtiMemWriteRelais(uint8_t n, const Relais *r)
     return lastError;
 }
 
-/* block is the block number (0, 1, 2 …); a block holds 64 slots. */
-ReceiverTransmitter *PmgtiMemReadSender64(uint32_t block)
+/* first is the first slot of the block (0, 64, 128 …); a block holds 64 slots. */
+ReceiverTransmitter *PmgtiMemReadSender64(uint32_t first)
 {
     static ReceiverTransmitter empty[BLOCK];
-    return need(RADIO, ERROR_READING_EEPROM) ? &senders[block * BLOCK] : empty;
+    return need(RADIO, ERROR_READING_EEPROM) ? &senders[first] : empty;
 }
 
-uint32_t PmgtiMemWriteSender64(uint32_t block, const ReceiverTransmitter *data)
+uint32_t PmgtiMemWriteSender64(uint32_t first, const ReceiverTransmitter *data)
 {
     if (need(RADIO, ERROR_WRITING_EEPROM))
-        memcpy(&senders[block * BLOCK], data, BLOCK * sizeof *data);
+        memcpy(&senders[first], data, BLOCK * sizeof *data);
     return lastError;
 }
 
@@ -262,16 +262,16 @@ uint32_t PmgtiRfidMemWriteRelais(uint8_t n, const Relais *r)
     return lastError;
 }
 
-ReaderTransponder *PmgtiRfidMemReadTag64(uint32_t block)
+ReaderTransponder *PmgtiRfidMemReadTag64(uint32_t first)
 {
     static ReaderTransponder empty[BLOCK];
-    return need(RFID, ERROR_READING_EEPROM) ? &tags[block * BLOCK] : empty;
+    return need(RFID, ERROR_READING_EEPROM) ? &tags[first] : empty;
 }
 
-uint32_t PmgtiRfidMemWriteTag64(uint32_t block, const ReaderTransponder *data)
+uint32_t PmgtiRfidMemWriteTag64(uint32_t first, const ReaderTransponder *data)
 {
     if (need(RFID, ERROR_WRITING_EEPROM))
-        memcpy(&tags[block * BLOCK], data, BLOCK * sizeof *data);
+        memcpy(&tags[first], data, BLOCK * sizeof *data);
     return lastError;
 }
 
@@ -305,7 +305,7 @@ BOOL PmgtiClose(BOOL logging) { return 1; }
 char *PmgtiGetStatus(uint32_t *status)
 {
     *status = 0;
-    return strdup("bereit");
+    return "bereit";
 }
 
 MemoryType *PmgtiMemChk(void)
@@ -319,10 +319,10 @@ MemoryType *PmgtiMemChk(void)
 
 char *PmgtiGetError(uint32_t *error)
 {
-    char text[32];
+    static char text[32];
     *error = lastError;
     snprintf(text, sizeof text, lastError ? "Fehler %u" : "kein Fehler", lastError);
-    return strdup(text);
+    return text;
 }
 
 uint32_t PmgtiCancel(void) { return 0; }
@@ -333,7 +333,7 @@ uint32_t PmgtiResetError(void)
     return 0;
 }
 
-char *PmgtiGetDllVersion(void) { return strdup("DRALERIA_PMG1 stand-in"); }
+char *PmgtiGetDllVersion(void) { return "DRALERIA_PMG1 stand-in"; }
 
 /* The stand-in device's own serial number: low part 1, high part 0. */
 uint32_t PmgtiSerial(BOOL high) { return high ? 0 : 1; }
