@@ -165,6 +165,14 @@ namespace Draleria.TVSPro.Tests
                 Assert.Equal("0123", C.FindFolderById(folder.ID).People.Single().Phone1);
                 Assert.ThrowsAny<Exception>(() => C.UpdatePerson(new People { ID = technician.ID + 100, Name = "x" }));
 
+                // A contact stored without an address gets the one supplied.
+                var bare = new People { Name = "Ohne", FolderID = folder.ID };
+                C.AddPerson(bare);
+                bare.Addresses = new Addresses { City = "Ort" };
+                C.UpdatePerson(bare);
+                Assert.Equal("Ort", Draleria.TVSPro.DataAccess.PersonProvider.FindPersonById(bare.ID).Addresses.City);
+                C.DeletePerson(bare);
+
                 var receiver = new Receivers { Name = "Tor", FolderID = folder.ID };
                 C.AddReceiver(receiver);
                 var transmitter = new Transmitters { SerialNo = 4711, Name = "Sender", TechnicianID = technician.ID };

@@ -26,6 +26,16 @@ namespace Draleria.TVSPro.Tests
             }
         }
 
+        // TransmitterTab's filter passes a transmitter's name as it is stored.
+        [Fact]
+        public void FilterMatchesTextWhateverItsCase()
+        {
+            var filter = new Filter();
+            filter.Parse("Tor");
+            Assert.True(filter.Matches("Sender Tor Nord"));
+            Assert.False(filter.Matches("Sender Garage"));
+        }
+
         [Fact]
         public void SetStatusAddsStepsAndReportsEachCall()
         {

@@ -386,6 +386,7 @@ namespace Draleria.TVSPro.Tests
                 var reader = Receiver(folder, "Leser", true);
                 var radio = Bound(receiver, new Transmitters { SerialNo = 110, OriginalSerialNo = 900 });
                 var rfid = Bound(reader, new Transmitters { SerialNoRfid = 110 });
+                Bound(receiver, rfid);
 
                 C.StoreLostIndicesAndOriginalSerNo(rfid.ID, 2, 3, 900);
                 var stored = C.FindTransmitterByOriginalSerialNo(900);

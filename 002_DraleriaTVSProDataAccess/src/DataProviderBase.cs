@@ -61,11 +61,15 @@ namespace Draleria.TVSPro.DataAccess
             {
                 throw new InvalidPasswordException();
             }
-            SqlCeEngine engine = new SqlCeEngine(getConnectionString());
-
-            password = EncryptPassword(newPassword);
-            log.Debug("Compacting now...");
-            engine.Compact(getConnectionString());
+            using (SqlCeEngine engine = new SqlCeEngine(getConnectionString()))
+            {
+                log.Debug("Compacting now...");
+                // An empty Data Source compacts the file in place; the new password counts only
+                // once the compact has succeeded.
+                engine.Compact(String.Format(@"Data Source=; Password=""{0}"";Encrypt Database=True;",
+                                             EncryptPassword(newPassword)));
+                password = EncryptPassword(newPassword);
+            }
             log.Debug("Finished compacting db and setting passwd.");
         }
 
@@ -110,8 +114,10 @@ namespace Draleria.TVSPro.DataAccess
             {
                 log.InfoFormat("Database file does not exist in location {0}.", databaseFilePath);
                 CreateAppDirectoryUnlessExists();
-                SqlCeEngine engine = new SqlCeEngine(getConnectionString());
-                engine.CreateDatabase();
+                using (SqlCeEngine engine = new SqlCeEngine(getConnectionString()))
+                {
+                    engine.CreateDatabase();
+                }
             }
         }
 

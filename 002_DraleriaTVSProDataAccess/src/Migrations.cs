@@ -487,6 +487,10 @@ namespace Draleria.TVSPro.DataAccess
             catch (InvalidCastException)
             {
             }
+            finally
+            {
+                command.Dispose();
+            }
             return currentVersion;
         }
 

@@ -105,9 +105,9 @@ namespace Draleria.TVSPro.DataAccess
                 {
                     if (person.Addresses != null)
                     {
-                        // The new Addresses is left blank because the copy below runs only for
-                        // technicians, so a non-technician gets an empty address row.
+                        // The new Addresses takes the supplied values, whoever the person is.
                         personInDb.Addresses = new Addresses();
+                        DataProviderBase.CopyObjectProperties(person.Addresses, personInDb.Addresses);
                     }
                 }
                 else 

@@ -56,12 +56,12 @@ namespace Draleria.TVSPro.DataAccess
             }
         }
         /// <summary>
-        /// Removes the characters \ / ? * [ ] from a name used as an Excel sheet name. A null name
+        /// Removes the characters \ / ? * [ ] : from a name used as an Excel sheet name. A null name
         /// throws in Regex.Replace.
         /// </summary>
         private static String remove_invalid_excel_sheetname_characters(string txt)
         {
-            return Regex.Replace(txt, @"[\\/?*\[\]]", "");
+            return Regex.Replace(txt, @"[\\/?*\[\]:]", "");
         }
 
         private static XElement Receiver(Receivers r, Tvs context, ReportOptions options)

@@ -490,9 +490,9 @@ namespace Draleria.TVSPro.DataAccess
                     if (null != uniteWith && null != separated && uniteWith.ObjektID == separated.ObjektID)
                     {
                         // Links of the removed record carry over only where the receiver sits in
-                        // the same folder. Others are deleted.
+                        // the same folder and the kept record has no link to it yet. Others are deleted.
                         List<ReceiversTransmitters> separatedBindings = separated.ReceiversTransmitters.ToList();
-                        addBindings(uniteWith, separatedBindings);
+                        addBindings(uniteWith, separatedBindings.Where(b => uniteWith.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
                         dataContext.ReceiversTransmitters.DeleteAllOnSubmit(separatedBindings);
                         dataContext.Transmitters.DeleteOnSubmit(separated);
                         dataContext.SubmitChanges();
@@ -558,7 +558,7 @@ namespace Draleria.TVSPro.DataAccess
                             moveToTr.SerialNoRfid = moveFromTr.SerialNoRfid;
                             moveToTr.LostIndexRfid = lostIndex;
                             var rtv1 = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
-                            addBindings(moveToTr, rtv1);
+                            addBindings(moveToTr, rtv1.Where(b => moveToTr.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
                             dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv1);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();
@@ -664,7 +664,7 @@ namespace Draleria.TVSPro.DataAccess
                             moveToTr.SerialNo = moveFromTr.SerialNo;
                             moveToTr.LostIndex = lostIndex;
                             var rtv = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
-                            addBindings(moveToTr, rtv);
+                            addBindings(moveToTr, rtv.Where(b => moveToTr.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
                             dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();

@@ -490,7 +490,7 @@ namespace Draleria.TVSPro.DTO
             }
         }
 
-        public string ToString() {
+        public override string ToString() {
             return String.Format("Ser{0}, RFID{1}, Orig{2}", SerialNo, SerialNoRfid, OriginalSerialNo);
         }
 

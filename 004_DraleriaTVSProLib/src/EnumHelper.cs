@@ -30,10 +30,11 @@ namespace Draleria.TVSPro.Lib
             }
 
             // The field name from ToString is used for the lookup. This only finds a field when
-            // the value is exactly one named member.
+            // the value is exactly one named member; other values are described by their
+            // ToString text.
             string description = value.ToString();
             FieldInfo fieldInfo = value.GetType().GetField(description);
-            EnumDescriptionAttribute[] attributes =
+            EnumDescriptionAttribute[] attributes = fieldInfo == null ? null :
                 (EnumDescriptionAttribute[])fieldInfo.GetCustomAttributes(
                     typeof(EnumDescriptionAttribute), 
                     false);

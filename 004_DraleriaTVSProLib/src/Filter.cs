@@ -30,9 +30,9 @@ namespace Draleria.TVSPro.Lib
         /// kein Filter gesetzt</returns>
         public bool Matches(string text)
         {
-            // Before Parse, filterText is null and nothing matches. The comparison is ordinal and
-            // case-sensitive on text as passed.
-            return (filterText != null && text != null && text.Contains(filterText));
+            // Before Parse, or after an empty one, nothing matches. The text is lowercased with the
+            // current culture, as the filter is.
+            return (!IsEmpty && text != null && text.ToLower(CultureInfo.CurrentCulture).Contains(filterText));
         }
 
         /// <summary>

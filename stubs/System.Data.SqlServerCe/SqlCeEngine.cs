@@ -1,4 +1,6 @@
 // Part of the SQL Server Compact replacement (see SqlCeConnection.cs).
+using System.IO;
+
 namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeEngine : IDisposable
@@ -17,10 +19,21 @@ namespace System.Data.SqlServerCe
 
         /// <summary>
         /// Opens the database with this engine's password, then moves it to the password of
-        /// newConnectionString, in the same file.
+        /// newConnectionString. As in SQL Server Compact, the new connection string names the
+        /// file to create, which must not exist; only an empty Data Source (in place) is
+        /// supported here.
         /// </summary>
         public void Compact(string newConnectionString)
         {
+            string destination = SqlCeConnection.ReadDataSource(newConnectionString ?? "");
+            if (File.Exists(destination))
+            {
+                throw new SqlCeException("The database file already exists. Path = " + destination, SqlCeConnection.FILE_EXISTS);
+            }
+            if (destination.Length > 0)
+            {
+                throw new NotSupportedException("Only compacting in place is supported.");
+            }
             using (var connection = new SqlCeConnection { ConnectionString = connectionString })
             {
                 connection.Open();
