@@ -254,6 +254,7 @@ namespace Draleria.TVSPro.Main
 
       Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
       Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+      Draleria.TVSPro.Main.Properties.Resources.Culture = Thread.CurrentThread.CurrentUICulture;
     }
 
     /// <summary>
@@ -336,9 +337,9 @@ namespace Draleria.TVSPro.Main
 
       //Close the remaining password dialogs if they are open.
       int i;
-      // Closes the dialogs not yet shown: after success on pass 1, counter is 1 and dlgs[0..2] are
-      // closed. The loop stops below index 3, so dlgs[3] is never closed here.
-      for (i = counter - 1; i < 3; i++)
+      // Closes the dialogs not yet shown: after success on pass 1, counter is 1 and dlgs[0..3] are
+      // closed, dlgs[3] being the one no pass shows.
+      for (i = counter - 1; i < dlgs.Length; i++)
         dlgs[i].Close();
 
       //If we failed to open the database terminate the application.

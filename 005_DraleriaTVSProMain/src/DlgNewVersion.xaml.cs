@@ -17,6 +17,7 @@ namespace Draleria.TVSPro.Main
         public static readonly RoutedCommand CancelCommand = new RoutedCommand("Cancel", typeof(DlgNewVersion));
 
         string downloadedFile;
+        WebClient client;
 
         public DlgNewVersion(Version version, string info, string url)
         {
@@ -51,7 +52,7 @@ namespace Draleria.TVSPro.Main
                 downloadedFile = dlg.FileName;
                 try
                 {
-                    var client = new WebClient();
+                    client = new WebClient();
                     pbDownload.Visibility = Visibility.Visible;
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_DownloadDataCompleted);
@@ -59,6 +60,8 @@ namespace Draleria.TVSPro.Main
                 }
                 catch (Exception ex)
                 {
+                    // Download can be started again.
+                    downloadedFile = null;
                     MessageBox.Show(string.Format(I18n.ErrorDownloadingUpdate, ex), 
                         I18n.ErrorDownloadingUpdateTitle, 
                         MessageBoxButton.OK, 
@@ -69,6 +72,10 @@ namespace Draleria.TVSPro.Main
 
         void client_DownloadDataCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            client.Dispose();
+            // A download cancelled with the window needs no message.
+            if (e.Cancelled)
+                return;
             if (e.Error != null)
             {
                 MessageBox.Show(string.Format(I18n.ErrorDownloadingUpdate, e.Error), I18n.ErrorDownloadingUpdateTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -94,6 +101,8 @@ namespace Draleria.TVSPro.Main
 
         public void Cancel_Executed(object sender, RoutedEventArgs e)
         {
+            if (client != null)
+                client.CancelAsync();
             Close();
         }
     }

@@ -580,8 +580,8 @@ namespace Draleria.TVSPro.Main {
 
         private void StartPollingRfid() {
             timer = new DispatcherTimer();
-            // The device is opened and closed on every 2.5-second tick on the UI thread, so each
-            // message box blocks further polling until answered.
+            // The device is opened and closed on every 2.5-second tick on the UI thread. The timer
+            // is stopped while a message box waits for an answer.
             timer.Interval = new TimeSpan(0, 0, 0, 0, 2500);
             timer.IsEnabled = true;
             timer.Tick += CheckRfidTag;
@@ -604,10 +604,12 @@ namespace Draleria.TVSPro.Main {
                             return;
                         }
 
+                        timer.Stop();
                         var messageBoxResult =
                             MessageBox.Show(string.Format(I18n.TransponderRead, transponder.SerialNo),
                                             I18n.TransponderReadTitle, MessageBoxButton.YesNo,
                                             MessageBoxImage.Question, MessageBoxResult.Yes);
+                        timer.Start();
                         if (messageBoxResult == MessageBoxResult.Yes)
                             tbSerialNoStart.Text = transponder.SerialNo.ToString();
                         else lastRejectedRfidSerial = (int) transponder.SerialNo;

@@ -43,16 +43,13 @@ namespace Draleria.TVSPro.Main
 
         private void AddCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Only filled boxes are converted; an empty box leaves its property unchanged, which
-            // the checks below then treat as nothing to validate.
-            if (TbSerial.Text != null && TbSerial.Text != string.Empty)
-            {
-                SerialNo = Convert.ToInt32(TbSerial.Text);
-            }
-            if (TbSerialRfid.Text != null && TbSerialRfid.Text != string.Empty)
-            {
-                SerialNoRfid = Convert.ToInt32(TbSerialRfid.Text);
-            }
+            // An empty box sets its property to null, which the checks below treat as nothing to
+            // validate; text that is no number gives 0, which they reject.
+            int serialNo, serialNoRfid;
+            int.TryParse(TbSerial.Text, out serialNo);
+            int.TryParse(TbSerialRfid.Text, out serialNoRfid);
+            SerialNo = string.IsNullOrEmpty(TbSerial.Text) ? (int?)null : serialNo;
+            SerialNoRfid = string.IsNullOrEmpty(TbSerialRfid.Text) ? (int?)null : serialNoRfid;
             // The dialog closes with a true result only after both entered serials pass; on
             // failure a message has already been shown and the dialog stays open.
             if (SerialNoValid())

@@ -756,7 +756,7 @@ namespace Draleria.TVSPro.Main
         return false;
 
       List<ReaderTransponder> t = new List<ReaderTransponder>(pmgtiReader.Mappings);
-      return (null != t.Find((t1) => t1.SerialNo > 0));
+      return (null != t.Find((t1) => t1 != null && t1.SerialNo > 0));
     }
 
     //
@@ -768,7 +768,7 @@ namespace Draleria.TVSPro.Main
         return false;
 
       List<IRP_ReceiverTransmitter> t = new List<IRP_ReceiverTransmitter>(pmgtiReceiver.Mappings);
-      return (null != t.Find((t1) => t1.SerialNo > 0));
+      return (null != t.Find((t1) => t1 != null && t1.SerialNo > 0));
     }
 
     //

@@ -59,7 +59,7 @@ namespace Draleria.TVSPro.Main
                 // is at least 100.
                 if (!Int32.TryParse(tbErsteSeriennummer.Text, out this.FirstSerialNumber)
                     || this.FirstSerialNumber < 1
-                    || this.FirstSerialNumber + this.Technicians * this.transmittersPerTechnician > Controller.Controller.VIRTUAL_SERIAL_MIN_VALUE)
+                    || (long)this.FirstSerialNumber + this.Technicians * this.transmittersPerTechnician > Controller.Controller.VIRTUAL_SERIAL_MIN_VALUE)
                 {
                     MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.ArgumentErrorStartSerial, Draleria.TVSPro.Main.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                     

@@ -288,8 +288,19 @@ namespace Draleria.TVSPro.Main
                 return;
             }
 
-            XElement xml = XElement.Parse((string)e.Result);
-            Version serverVersion = new Version((string)xml.Element("Version"));
+            XElement xml;
+            Version serverVersion;
+            try
+            {
+                xml = XElement.Parse((string)e.Result);
+                serverVersion = new Version((string)xml.Element("Version"));
+            }
+            catch (Exception ex)
+            {
+                App.log.WarnFormat("Error reading update info: {0}", ex.Message);
+                CheckAgainInOneHour();
+                return;
+            }
             string url = (string)xml.Element("Url");
             string updateText = (string)xml.Element("Info");
 
@@ -373,6 +384,9 @@ namespace Draleria.TVSPro.Main
             Folders selectedFolder = fc.CurrentFolder;
             if (selectedFolder == null || currentFolder == null || currentFolder.ID != selectedFolder.ID)
                 currentFolder = selectedFolder;
+            // With no folder selected, the captions keep their last values.
+            if (currentFolder == null)
+                return;
 
             tbTermine.Text = string.Format(I18n.AppointmentsFor, currentFolder.Name);
             SetEditMenuTitles();
@@ -581,7 +595,7 @@ namespace Draleria.TVSPro.Main
                 int version = (int)doc.Element("Version");
                 if (version != correct_version)
                 {
-                    MessageBox.Show(string.Format(I18n.importVirtualSerialFileRangeExceededMsg, file_name),
+                    MessageBox.Show(string.Format(I18n.importVirtualSerialFileFailedMsg, file_name),
                                     I18n.importVirtualSerialFileFailedTitle, MessageBoxButton.OK, MessageBoxImage.Stop);
                     return;
                 }
@@ -1146,7 +1160,8 @@ namespace Draleria.TVSPro.Main
                 }
 
                 reportOptions.CustomerID = inner.ID;
-                reportOptions.PropertyID = customer.ID;
+                // A customer selected alone has no property.
+                reportOptions.PropertyID = customer == inner ? 0 : customer.ID;
             }
         }
 

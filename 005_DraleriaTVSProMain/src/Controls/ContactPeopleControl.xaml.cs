@@ -155,6 +155,7 @@ namespace Draleria.TVSPro.Main.Controls
                 {
                     Controller.Controller.DeletePerson(deletePersons);
                     this.contactPeople.Remove(deletePersons);
+                    this.RaiseEvent(new RoutedEventArgs(ContactPeopleChangingEvent));
                 }
                 else
                 {
@@ -240,7 +241,9 @@ namespace Draleria.TVSPro.Main.Controls
 
         private void lvContactPeople_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            this.editContactPerson();
+            // Like the edit command, only with write permission.
+            if (App.IsWritePermitted)
+                this.editContactPerson();
         }
 
         public void AddVirtualTechnicians_Executed(object sender, RoutedEventArgs e)

@@ -304,7 +304,10 @@ namespace Draleria.TVSPro.Main.Controls {
                 // collapse.
                 if (tvItem.IsExpanded == false || tvItem.Items.Count <= 0) {
                     tvItem.IsExpanded = true;
-                    this.EditCurrentFolder();
+                    // Like the edit command, the editor opens only with write permission.
+                    if (App.IsWritePermitted) {
+                        this.EditCurrentFolder();
+                    }
                 }
             }
         }
@@ -622,9 +625,9 @@ namespace Draleria.TVSPro.Main.Controls {
                 selectedFolder = Controller.FindFolderById(selectedFolder.ID);
                 selectedItem.Header = selectedFolder;
                 selectedItem.BringIntoView();
-                // Unlike CreateTreeViewItemFromFolder, this Tag is set from the name alone, so the
-                // filter no longer sees FolderInfo for an edited item until LoadData rebuilds it.
-                selectedItem.Tag = selectedFolder.Name.ToLower(CultureInfo.CurrentCulture);
+                // The Tag is set as in CreateTreeViewItemFromFolder, so the filter sees the new
+                // name and folder info.
+                selectedItem.Tag = selectedFolder.Name.ToLower(CultureInfo.CurrentCulture) + " " + selectedFolder.FolderInfo.ToLower(CultureInfo.CurrentCulture);
                 this.RaiseEvent(new RoutedEventArgs(FolderSelectedEvent));
             }
             this.Cursor = Cursors.Arrow;

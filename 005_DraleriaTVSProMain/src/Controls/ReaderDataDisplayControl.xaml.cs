@@ -147,7 +147,7 @@ namespace Draleria.TVSPro.Main.Controls
 			}
 			catch (Exception exc)
 			{
-				MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.ErrorDisplayingReceiverData + exc, Draleria.TVSPro.Main.Resources.I18n.ErrorDisplayingReceiverDataTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+				MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.ErrorDisplayingReceiverData + exc, Draleria.TVSPro.Main.Resources.I18n.ErrorDisplayingReceiverDataTitle, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 

@@ -311,9 +311,9 @@ namespace Draleria.TVSPro.Main.Controls
                 MessageBoxResult res = MessageBox.Show(msg, I18n.receiverDeleteMsgBoxHeader, MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No);
                 if (res == MessageBoxResult.Yes)
                 {
-                    // The row leaves the list before the database call.
-                    receivers.Remove(rec);
+                    // The row leaves the list once the database delete has succeeded.
                     Controller.Controller.DeleteReceiver(rec.ID);
+                    receivers.Remove(rec);
                 }
             }
             Cursor = Cursors.Arrow;
@@ -382,7 +382,9 @@ namespace Draleria.TVSPro.Main.Controls
         /// <param name="e">Event argument</param>
         private void lvReceiver_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            editReceiver();
+            // Like the edit command, only with write permission.
+            if (App.IsWritePermitted)
+                editReceiver();
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace Draleria.TVSPro.Main.Controls
             {
                 // A failure partway leaves the rows already added in place; the message includes
                 // the full exception text.
-                MessageBox.Show(I18n.ErrorDisplayingReceiverData + ex, I18n.ErrorDisplayingReceiverDataTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(I18n.ErrorDisplayingReceiverData + ex, I18n.ErrorDisplayingReceiverDataTitle, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -65,10 +65,13 @@ namespace Draleria.TVSPro.Main.Controls
         #region Eventhandler
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Handlers are attached after the technician list is loaded.
+            // Handlers are attached after the technician list is loaded, once however often the
+            // control is loaded.
             LoadAllTechnicians();
 
+            ContactPeople1.lvContactPeople.SelectionChanged-=ContactPersonChanged;
             ContactPeople1.lvContactPeople.SelectionChanged+=ContactPersonChanged;
+            ContactPeople1.ContactPersonChaging-=ContactPeople1_ContactPersonChaging;
             ContactPeople1.ContactPersonChaging+=ContactPeople1_ContactPersonChaging;
 
             ContactPeople1.groupBox.Header=I18n.technicianHeaderSingle;
@@ -135,6 +138,9 @@ namespace Draleria.TVSPro.Main.Controls
         /// </summary>
         private void updateAppointmentsAndTags()
         {
+            // The selection may have been cleared since this was queued.
+            if (null==currentTechnician) return;
+
             // Termine
             appointments=BL.Controller.GetCalendarEntriesByTechnicianId(currentTechnician.ID);
             lvAppointment.ItemsSource=appointments;
@@ -171,10 +177,11 @@ namespace Draleria.TVSPro.Main.Controls
             if (null!=currentAppointment)
             {
                 Cursor=System.Windows.Input.Cursors.Wait;
-                // The entry leaves the bound collection before the controller delete runs, so the
-                // list updates even if the delete call takes time.
-                appointments.Remove(currentAppointment);
-                BL.Controller.DeleteCalendarEntry(currentAppointment);
+                // Removing the entry from the bound collection clears the selection, and with it
+                // currentAppointment, so the entry is held here for the controller delete.
+                var appointment=currentAppointment;
+                appointments.Remove(appointment);
+                BL.Controller.DeleteCalendarEntry(appointment);
                 Cursor=System.Windows.Input.Cursors.Arrow;
             }
         }

@@ -72,8 +72,13 @@ namespace Draleria.TVSPro.Main.Controls
 
         private void loadTransmittersForFolder()
         {
+            // With no folder selected the list is emptied, so no transmitter of the previous
+            // folder stays to act on.
             if (currentFolder == null)
+            {
+                lvTransmitter.ItemsSource = null;
                 return;
+            }
             transmitters = Controller.Controller.GetTransmittersByFolderId(currentFolder.FolderIdForTransmitters);
             lvTransmitter.ItemsSource = transmitters;
             try

@@ -729,13 +729,14 @@ namespace Draleria.TVSPro.Main.Pmgti
         {
             App.log.Debug("PMGTI write transponder data...");
             TransponderDataRetrieved = null;
-            // Polls the reader in a tight loop until a transponder with a nonzero original serial
+            // Polls the reader in a loop until a transponder with a nonzero original serial
             // answers. The loop also ends when the timer is disabled, for example by cancel.
-            // Because this runs on the UI thread, the Cancel button's click cannot be handled
-            // while the loop spins.
+            // Because this runs on the UI thread, pending input such as a click on Cancel is
+            // handled between two polls; the timer's own ticks, of lower priority, wait.
             while (timer.IsEnabled && (TransponderDataRetrieved == null || TransponderDataRetrieved.OriginalSerialNo == 0))
             {
                 TransponderDataRetrieved = ProgrammingDevice.GetRfidData();
+                Dispatcher.Invoke(DispatcherPriority.Input, new Action(delegate { }));
             }
             // The loop ended because the timer was stopped, not because a tag was found. Returning
             // here skips the write so nothing is written to an unread transponder.
