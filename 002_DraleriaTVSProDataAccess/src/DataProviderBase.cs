@@ -61,14 +61,15 @@ namespace Draleria.TVSPro.DataAccess
             {
                 throw new InvalidPasswordException();
             }
+            string encryptedNewPassword = EncryptPassword(newPassword);
             using (SqlCeEngine engine = new SqlCeEngine(getConnectionString()))
             {
                 log.Debug("Compacting now...");
                 // An empty Data Source compacts the file in place; the new password counts only
                 // once the compact has succeeded.
                 engine.Compact(String.Format(@"Data Source=; Password=""{0}"";Encrypt Database=True;",
-                                             EncryptPassword(newPassword)));
-                password = EncryptPassword(newPassword);
+                                             encryptedNewPassword));
+                password = encryptedNewPassword;
             }
             log.Debug("Finished compacting db and setting passwd.");
         }

@@ -492,7 +492,7 @@ namespace Draleria.TVSPro.DataAccess
                         // Links of the removed record carry over only where the receiver sits in
                         // the same folder and the kept record has no link to it yet. Others are deleted.
                         List<ReceiversTransmitters> separatedBindings = separated.ReceiversTransmitters.ToList();
-                        addBindings(uniteWith, separatedBindings.Where(b => uniteWith.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
+                        addBindings(uniteWith, bindingsToUnlinkedReceivers(uniteWith, separatedBindings));
                         dataContext.ReceiversTransmitters.DeleteAllOnSubmit(separatedBindings);
                         dataContext.Transmitters.DeleteOnSubmit(separated);
                         dataContext.SubmitChanges();
@@ -558,7 +558,7 @@ namespace Draleria.TVSPro.DataAccess
                             moveToTr.SerialNoRfid = moveFromTr.SerialNoRfid;
                             moveToTr.LostIndexRfid = lostIndex;
                             var rtv1 = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
-                            addBindings(moveToTr, rtv1.Where(b => moveToTr.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
+                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, rtv1));
                             dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv1);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();
@@ -664,7 +664,7 @@ namespace Draleria.TVSPro.DataAccess
                             moveToTr.SerialNo = moveFromTr.SerialNo;
                             moveToTr.LostIndex = lostIndex;
                             var rtv = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
-                            addBindings(moveToTr, rtv.Where(b => moveToTr.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList());
+                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, rtv));
                             dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();
@@ -725,6 +725,15 @@ namespace Draleria.TVSPro.DataAccess
                     transmitter.ReceiversTransmitters.Add(newBinding);
                 }
             }
+        }
+
+        //
+        // The bindings to receivers the transmitter has no link to yet, for merging into a record
+        // that keeps its own links.
+        //
+        private static List<ReceiversTransmitters> bindingsToUnlinkedReceivers(Transmitters transmitter, List<ReceiversTransmitters> bindings)
+        {
+            return bindings.Where(b => transmitter.ReceiversTransmitters.All(u => u.ReceiverID != b.ReceiverID)).ToList();
         }
 
         /// <summary>

@@ -423,11 +423,15 @@ namespace Draleria.TVSPro.Main.Controls {
 
             // The Tag holds the lower-cased name and folder info, which the filter searches. Name
             // and FolderInfo must not be null.
-            tvItem.Tag = folder.Name.ToLower(CultureInfo.CurrentCulture) + " " + folder.FolderInfo.ToLower(CultureInfo.CurrentCulture);
+            tvItem.Tag = getItemTag(folder);
             tvItem.Style = getItemStyle(level);
             tvItem.Template = this.FindResource("tvics") as ControlTemplate;
 
             return tvItem;
+        }
+
+        string getItemTag(Folders folder) {
+            return folder.Name.ToLower(CultureInfo.CurrentCulture) + " " + folder.FolderInfo.ToLower(CultureInfo.CurrentCulture);
         }
 
         Style getItemStyle(Level level) {
@@ -627,7 +631,7 @@ namespace Draleria.TVSPro.Main.Controls {
                 selectedItem.BringIntoView();
                 // The Tag is set as in CreateTreeViewItemFromFolder, so the filter sees the new
                 // name and folder info.
-                selectedItem.Tag = selectedFolder.Name.ToLower(CultureInfo.CurrentCulture) + " " + selectedFolder.FolderInfo.ToLower(CultureInfo.CurrentCulture);
+                selectedItem.Tag = getItemTag(selectedFolder);
                 this.RaiseEvent(new RoutedEventArgs(FolderSelectedEvent));
             }
             this.Cursor = Cursors.Arrow;
