@@ -1,6 +1,6 @@
 /*
  * Stand-in for DRALERIA_PMG1.dll, the driver of the PMGTI programming device, which can't be had
- * here. It exports the functions that 006_DraleriaTVSProPmgti/src/ProgrammingDevice.cs imports and
+ * here. It exports the functions that Draleria.TVSPro.Pmgti/ProgrammingDevice.cs imports and
  * plays a device in memory: the memory modules of a receiver (one-time data, relays A-D, password,
  * 2048 transmitter slots read and written in blocks of 64) and of an RFID reader (relays A-B,
  * 2048 transponder slots), the virtual serial range of a module, a transmitter and an RFID tag
@@ -34,7 +34,7 @@ enum Module { NONE, RADIO, RFID, VIRTUAL, UNKNOWN };
 #define SLOTS 2048
 #define BLOCK 64
 
-/* Layouts of the C# classes and structs in 006_DraleriaTVSProPmgti/src, field by field. */
+/* Layouts of the C# classes and structs in Draleria.TVSPro.Pmgti, field by field. */
 typedef struct { int32_t speicherModulId; BOOL locked; uint32_t lastUsed; char deviceKey[17]; } Receiver;
 typedef struct { int32_t speicherModulId; BOOL locked; uint32_t lastUsed; } Reader;
 typedef struct { uint32_t sltRel; uint8_t ba, rSperre; uint32_t rZeit; } Relais;
