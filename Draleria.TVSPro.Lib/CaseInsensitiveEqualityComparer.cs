@@ -30,7 +30,7 @@ namespace Draleria.TVSPro.Lib
                 return false;
             }
 
-            return (x.ToLower(culture) == y.ToLower(culture));
+            return x.ToLower(culture) == y.ToLower(culture);
         }
 
         public int GetHashCode(string obj)

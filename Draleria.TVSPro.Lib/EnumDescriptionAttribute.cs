@@ -31,11 +31,11 @@ namespace Draleria.TVSPro.Lib
             {
                 // The language is read from the current thread's culture on every access, so the
                 // text follows culture changes made after attribute creation.
-                string nowLanguage = System.Threading.Thread.CurrentThread.
+                string language = System.Threading.Thread.CurrentThread.
                     CurrentCulture.
                     TwoLetterISOLanguageName;
 
-                switch (nowLanguage)
+                switch (language)
                 {
                     case "fr":
                         return fr;

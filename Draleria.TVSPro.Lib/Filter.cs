@@ -32,7 +32,7 @@ namespace Draleria.TVSPro.Lib
         {
             // Before Parse, or after an empty one, nothing matches. The text is lowercased with the
             // current culture, as the filter is.
-            return (!IsEmpty && text != null && text.ToLower(CultureInfo.CurrentCulture).Contains(filterText));
+            return !IsEmpty && text != null && text.ToLower(CultureInfo.CurrentCulture).Contains(filterText);
         }
 
         /// <summary>

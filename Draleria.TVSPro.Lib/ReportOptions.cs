@@ -8,9 +8,8 @@ namespace Draleria.TVSPro.Lib
         /// <summary>
         /// Left unset, this is AllCustomers, the first enum value.
         /// </summary>
-        public Draleria.TVSPro.Lib.ReportOptions.ReportType reportType;
-        public Draleria.TVSPro.Lib.ReportOptions.OutputFormat Format =
-            Draleria.TVSPro.Lib.ReportOptions.OutputFormat.Excel;
+        public ReportType reportType;
+        public OutputFormat Format = OutputFormat.Excel;
 
         /// <summary>
         /// All three flags default to false, so a new instance includes transmitters, technicians
