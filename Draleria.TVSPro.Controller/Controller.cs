@@ -399,8 +399,8 @@ namespace Draleria.TVSPro.Controller
         }
 
         /// <summary>
-        /// Suggests technicians for the folder, presumably by matching their tags against the
-        /// folder's tags.
+        /// Suggests the technicians tagged with every tag of the folder, or all technicians when
+        /// the folder has no tags.
         /// </summary>
         public static ObservableCollection<People> GetRecommendedTechniciansForFolder(int folderId) {
             return TagProvider.GetRecommendedTechniciansForFolder(folderId);
@@ -497,8 +497,8 @@ namespace Draleria.TVSPro.Controller
         /// Records the lost index, the RFID lost index and the original serial for the transmitter
         /// with this id.
         /// </summary>
-        public static void StoreLostIndicesAndOriginalSerNo(int transmitterID, int lostindex, int lostindeRfid, int serial) {
-             TransmitterProvider.StoreLostIndicesAndOriginalSerNo(transmitterID, lostindex, lostindeRfid, serial);
+        public static void StoreLostIndicesAndOriginalSerNo(int transmitterId, int lostindex, int lostindexRfid, int serial) {
+             TransmitterProvider.StoreLostIndicesAndOriginalSerNo(transmitterId, lostindex, lostindexRfid, serial);
         }
     }
 }
