@@ -15,16 +15,15 @@ namespace Draleria.TVSPro.DataAccess
 		public static ObservableCollection<Tags> GetTagsByFolderId(int id)
 		{
 			using (SqlCeConnection connection = DataProviderBase.GetConnection())
-			using (Tvs tasDataContext = new Tvs(connection))
+			using (Tvs tvsDataContext = new Tvs(connection))
 			{
-				var categories = (from t in tasDataContext.Tags
-				                  join tf in tasDataContext.FoldersTaggings
+				var tags = (from t in tvsDataContext.Tags
+				                  join tf in tvsDataContext.FoldersTaggings
 				                  	on t.ID equals tf.TagID
                                   where tf.FolderID == id
 								  select t).ToList();
 				
-				var observableCollection = new ObservableCollection<Tags>(categories);
-				return observableCollection;
+				return new ObservableCollection<Tags>(tags);
 			}
 		}
 
@@ -40,8 +39,7 @@ namespace Draleria.TVSPro.DataAccess
 				         where tt.TechnicianID == id
 				         select t).ToList();
 
-				var observableCollection = new ObservableCollection<Tags>(tags);
-				return observableCollection;
+				return new ObservableCollection<Tags>(tags);
 			}
 		}
 
@@ -53,7 +51,7 @@ namespace Draleria.TVSPro.DataAccess
 				var comparer = new CaseInsensitiveEqualityComparer(CultureInfo.CurrentCulture);
 				// Duplicates differing only in case are removed before lookup, so the loop never
 				// queues two new rows for one tag name.
-				IEnumerable<string> spaceSeparatedTagsArray = SplitTagStringByColonOrSpace(spaceSeparatedTags, comparer);
+				IEnumerable<string> spaceSeparatedTagsArray = SplitTagStringByCommaOrSpace(spaceSeparatedTags, comparer);
 
 				
 				var technician = tvsDataContext.People.Where(p => p.ID == technicianId).FirstOrDefault();
@@ -103,7 +101,7 @@ namespace Draleria.TVSPro.DataAccess
 			using (Tvs tvsDataContext = new Tvs(connection))
 			{
 				var comparer = new CaseInsensitiveEqualityComparer(CultureInfo.CurrentCulture);
-				IEnumerable<string> spaceSeparatedTagsArray = SplitTagStringByColonOrSpace(spaceSeparatedTags, comparer);
+				IEnumerable<string> spaceSeparatedTagsArray = SplitTagStringByCommaOrSpace(spaceSeparatedTags, comparer);
 				
 				var folder = tvsDataContext.Folders.Where(p => p.ID == folderId).FirstOrDefault();
 				if (folder == null)
@@ -132,8 +130,8 @@ namespace Draleria.TVSPro.DataAccess
 							storedTag.Name = tag;
 						}
 
-						var techTag = new FoldersTaggings { FolderID = folder.ID, Tags = storedTag };
-						tvsDataContext.FoldersTaggings.InsertOnSubmit(techTag);
+						var folderTag = new FoldersTaggings { FolderID = folder.ID, Tags = storedTag };
+						tvsDataContext.FoldersTaggings.InsertOnSubmit(folderTag);
 					}
 				}
 
@@ -145,13 +143,13 @@ namespace Draleria.TVSPro.DataAccess
 		{
 			using (SqlCeConnection connection = DataProviderBase.GetConnection())
 			{
-				using (Tvs tasDataContext = new Tvs(connection))
+				using (Tvs tvsDataContext = new Tvs(connection))
 				{
 					// Loads each technician's addresses with the query so they remain readable
 					// after the context is disposed.
 					var dlo = new System.Data.Linq.DataLoadOptions();
 					dlo.LoadWith<People>(p => p.Addresses);
-					tasDataContext.LoadOptions = dlo;
+					tvsDataContext.LoadOptions = dlo;
 
 					var folderTags = GetTagsByFolderId(folderId);
 
@@ -168,7 +166,7 @@ namespace Draleria.TVSPro.DataAccess
 					// size must equal the folder's tag count. Example: folder tags {3,7};
 					// technician with tags 3,7,9 gives 2 matching rows and qualifies, one with
 					// only 3 gives 1 and does not.
-					var technicianIds = (from ft in tasDataContext.TechniciansTaggings
+					var technicianIds = (from ft in tvsDataContext.TechniciansTaggings
 					            	where tagIds.Contains(ft.TagID)
 					            	group ft by ft.TechnicianID
 					            	into g
@@ -176,13 +174,13 @@ namespace Draleria.TVSPro.DataAccess
 					            	select g.Key ).ToList();
 
 					return new ObservableCollection<People>(
-								tasDataContext.People.Where(p => technicianIds.Contains(p.ID)).ToList()
+								tvsDataContext.People.Where(p => technicianIds.Contains(p.ID)).ToList()
 						);
 				}
 			}
 		}
 
-		private static IEnumerable<String> SplitTagStringByColonOrSpace(string spaceSeparatedTags, CaseInsensitiveEqualityComparer caseInsensitiveComparer)
+		private static IEnumerable<String> SplitTagStringByCommaOrSpace(string spaceSeparatedTags, CaseInsensitiveEqualityComparer caseInsensitiveComparer)
 		{
 			IEnumerable<String> spaceSeparatedTagsArray;
 			// If the text contains any comma, commas separate tags and inner spaces become
