@@ -41,10 +41,9 @@ namespace Draleria.TVSPro.DataAccess
                 // Create associations that don't already exist in the database.
                 foreach (var folderId in folderIds)
                 {
-                    var id = folderId;
                     // Skipping folders already linked avoids inserting a duplicate
                     // technician-folder pair on submit.
-                    if (existingTechnicianFolders.Any(tf => tf.FolderID == id && tf.TechnicianID == technician.ID))
+                    if (existingTechnicianFolders.Any(tf => tf.FolderID == folderId && tf.TechnicianID == technician.ID))
                     {
                         continue;
                     }
@@ -195,8 +194,8 @@ namespace Draleria.TVSPro.DataAccess
                 var targetTechnicianTags = TagProvider.GetTagsByTechnicianId(targetTechnician.ID);
                 // Tags are joined with spaces into a single string and passed to
                 // SetTagsForTechnician.
-                var technicianCommaSeparatedTags = string.Join(" ", targetTechnicianTags.Union(sourceTechnicianTags).Select(t => t.Name).ToArray());
-                TagProvider.SetTagsForTechnician(technicianCommaSeparatedTags, targetTechnician.ID);
+                var technicianSpaceSeparatedTags = string.Join(" ", targetTechnicianTags.Union(sourceTechnicianTags).Select(t => t.Name).ToArray());
+                TagProvider.SetTagsForTechnician(technicianSpaceSeparatedTags, targetTechnician.ID);
 
 
                 // Order matters: calendar entries, transmitters and link rows are moved or removed
