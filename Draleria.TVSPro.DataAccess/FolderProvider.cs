@@ -164,15 +164,15 @@ namespace Draleria.TVSPro.DataAccess
         {
             using (var conn = DataProviderBase.GetConnection())
             {
-                string[] querries = new string[3];
+                string[] queries = new string[3];
                 
                 // People and calendar entries are deleted before the folder row so that nothing
                 // still points at the folder when it is removed.
-                querries[0] = string.Format("DELETE FROM People WHERE FolderID = {0}", id);
-                querries[1] = string.Format("DELETE FROM CalendarEntries WHERE FolderID = {0}", id);
+                queries[0] = string.Format("DELETE FROM People WHERE FolderID = {0}", id);
+                queries[1] = string.Format("DELETE FROM CalendarEntries WHERE FolderID = {0}", id);
                 // Subfolders are not removed here, so callers delete children first, as
                 // DeleteAllFolders does.
-                querries[2] = string.Format("DELETE FROM Folders WHERE ID = {0}", id);
+                queries[2] = string.Format("DELETE FROM Folders WHERE ID = {0}", id);
 
                 // Tag and technician links hold foreign keys without cascade, so they go first.
                 using (var command = conn.CreateCommand())
@@ -189,7 +189,7 @@ namespace Draleria.TVSPro.DataAccess
                     }
                 }
                 
-                DataProviderBase.ExecuteQueries(conn, querries);
+                DataProviderBase.ExecuteQueries(conn, queries);
             }
         }
 
@@ -201,7 +201,7 @@ namespace Draleria.TVSPro.DataAccess
             using (var connection = DataProviderBase.GetConnection())
             using (var tvs = new Draleria.TVSPro.DTO.Tvs(connection))
             {
-                return (tvs.Folders.Where(f => f.ParentID == id).Any());
+                return tvs.Folders.Where(f => f.ParentID == id).Any();
             }
         }
 
