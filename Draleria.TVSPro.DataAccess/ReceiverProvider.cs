@@ -62,13 +62,13 @@ namespace Draleria.TVSPro.DataAccess
 
        #region AddReceiver
 
-        public static void AddReceiver(Receivers Receiver)
+        public static void AddReceiver(Receivers receiver)
         {
             using (SqlCeConnection conn = DataProviderBase.GetConnection())
             {
                 using (Tvs context = new Tvs(conn))
                 {
-                    context.Receivers.InsertOnSubmit(Receiver);
+                    context.Receivers.InsertOnSubmit(receiver);
                     context.SubmitChanges();
                 }
             }
@@ -167,19 +167,19 @@ namespace Draleria.TVSPro.DataAccess
                     var newReceiver = CreateOrUpdateReceiver(context, receiver);
                     int folderIdForTransmitters = context.Folders.Single(f => f.ID == receiver.FolderID).FolderIdForTransmitters;
 
-                    foreach (ReceiversTransmitters transfrm in receiver.ReceiversTransmitters)
+                    foreach (ReceiversTransmitters binding in receiver.ReceiversTransmitters)
                     {
-                        var txToBind = CreateOrUpdateTransmitter(context, transfrm, folderIdForTransmitters);
+                        var txToBind = CreateOrUpdateTransmitter(context, binding, folderIdForTransmitters);
 
                         // A new binding object is built rather than reusing the caller's, so it
                         // can point at entities tracked by this context; the copy is done before
                         // setting the references so they are not overwritten.
-                        var newTransfrm = new ReceiversTransmitters();
-                        DataProviderBase.CopyObjectProperties<ReceiversTransmitters>(transfrm, newTransfrm);
+                        var newBinding = new ReceiversTransmitters();
+                        DataProviderBase.CopyObjectProperties<ReceiversTransmitters>(binding, newBinding);
 
-                        newTransfrm.Transmitters = txToBind;
-                        newTransfrm.Receivers = newReceiver;
-                        context.ReceiversTransmitters.InsertOnSubmit(newTransfrm);
+                        newBinding.Transmitters = txToBind;
+                        newBinding.Receivers = newReceiver;
+                        context.ReceiversTransmitters.InsertOnSubmit(newBinding);
                     }
 
                     // Receiver, transmitters and bindings are written in one submit, so any
@@ -249,7 +249,7 @@ namespace Draleria.TVSPro.DataAccess
             // serial otherwise. Only the first match is used if several share a serial.
             var foundTransmitter = context.Transmitters.Where(t => (rt.IsRfid==true ? t.SerialNoRfid == newTransmitter.SerialNoRfid : t.SerialNo == newTransmitter.SerialNo )).FirstOrDefault();
 
-            if ((foundTransmitter == null))
+            if (foundTransmitter == null)
             {
                 // No exact match: look for a transmitter recorded under the other kind of serial
                 // whose own slot for this kind is still empty, so one device known by both serials
@@ -328,14 +328,13 @@ namespace Draleria.TVSPro.DataAccess
                 {
                     // True when at least one transmitter bound to this receiver has a TechnicianID
                     // above zero; a null TechnicianID does not count.
-                    bool flag =
+                    return
                         (from rt in context.ReceiversTransmitters
                          where rt.ReceiverID == id
                          join t in context.Transmitters
                                   on rt.TransmitterID equals t.ID
                          where t.TechnicianID > 0
                          select t).Any();
-                    return flag;
                 }
             }
         }
