@@ -73,16 +73,16 @@ namespace Draleria.TVSPro.DataAccess
                     opt.LoadWith<Transmitters>(t => t.ReceiversTransmitters);
                     dataContext.LoadOptions = opt;
 
-                    var transmitter = dataContext.Transmitters;
+                    var transmitters = dataContext.Transmitters;
                     var bindings = dataContext.ReceiversTransmitters;
                     // A join per link row. A transmitter linked twice to the same receiver would
                     // appear twice.
-                    var result2 = transmitter.Join(bindings, t => t.ID, r => r.TransmitterID, (t, r) => new {t, r})
-                        .Where(h => h.r.ReceiverID == receiverId && h.r.ReceiverID == receiverId)
+                    var query = transmitters.Join(bindings, t => t.ID, r => r.TransmitterID, (t, r) => new {t, r})
+                        .Where(h => h.r.ReceiverID == receiverId)
                         .OrderBy(h => h.t.SerialNo)
                         .ThenBy(h => h.t.Name)
                         .Select(h => h.t);
-                    result = new ObservableCollection<Transmitters>(result2.ToList());
+                    result = new ObservableCollection<Transmitters>(query.ToList());
                 }
             }
 
@@ -101,10 +101,10 @@ namespace Draleria.TVSPro.DataAccess
                 using (Tvs dataContext = new Tvs(connection))
                 {
                     // delete existing bindings
-                    string strSerials = string.Join(",", serials.Where(t => 0 != t.ID).Select(t => t.ID.ToString()).ToArray());
-                    if (!string.IsNullOrEmpty(strSerials))
+                    string transmitterIds = string.Join(",", serials.Where(t => 0 != t.ID).Select(t => t.ID.ToString()).ToArray());
+                    if (!string.IsNullOrEmpty(transmitterIds))
                     {
-                        string deleteQuery = string.Format("Delete FROM ReceiversTransmitters WHERE TransmitterID IN ({0}) AND ReceiverID = {1};", strSerials, receiver.ID);
+                        string deleteQuery = string.Format("Delete FROM ReceiversTransmitters WHERE TransmitterID IN ({0}) AND ReceiverID = {1};", transmitterIds, receiver.ID);
                         // This runs on a separate connection outside dataContext, so the delete is
                         // committed on its own and is not rolled back if SubmitChanges below
                         // fails.
@@ -115,10 +115,10 @@ namespace Draleria.TVSPro.DataAccess
                     // decides which entries Except below treats as new.
                     comparer.CompareByRfid = receiver.IsRfid == true;
                     // Existing transmitters are identified by their Ids and updated
-                    IEnumerable<int> idsInt = serials.Select(s => s.ID);
+                    IEnumerable<int> ids = serials.Select(s => s.ID);
                     // Entities loaded here are tracked by this context, so the edits in the loop
                     // are saved by the first SubmitChanges.
-                    var existingTransmitters = dataContext.Transmitters.Where(t => idsInt.Contains(t.ID)).ToList();
+                    var existingTransmitters = dataContext.Transmitters.Where(t => ids.Contains(t.ID)).ToList();
                     int folderIdForTransmitters = dataContext.Folders.Single(f => f.ID == receiver.FolderID).FolderIdForTransmitters;
                     foreach (var transmitter in existingTransmitters)
                     {
@@ -185,8 +185,7 @@ namespace Draleria.TVSPro.DataAccess
                     opt.LoadWith<Transmitters>(t => t.ReceiversTransmitters);
                     opt.LoadWith<ReceiversTransmitters>(rt => rt.Receivers);
                     dataContext.LoadOptions = opt;
-                    var ret = dataContext.Transmitters.Where(t => t.SerialNo == serialNo).FirstOrDefault();
-                    return ret;
+                    return dataContext.Transmitters.Where(t => t.SerialNo == serialNo).FirstOrDefault();
                 }
             }
         }
@@ -203,8 +202,7 @@ namespace Draleria.TVSPro.DataAccess
                     dataContext.LoadOptions = opt;
                     // Matches either serial field. If one record has the number as SerialNo and
                     // another as SerialNoRfid, which one is returned is not defined.
-                    var ret = dataContext.Transmitters.Where(t => t.SerialNo == serialNo || t.SerialNoRfid == serialNo).FirstOrDefault();
-                    return ret;
+                    return dataContext.Transmitters.Where(t => t.SerialNo == serialNo || t.SerialNoRfid == serialNo).FirstOrDefault();
                 }
             }
         }
@@ -219,8 +217,7 @@ namespace Draleria.TVSPro.DataAccess
                     opt.LoadWith<Transmitters>(t => t.ReceiversTransmitters);
                     opt.LoadWith<ReceiversTransmitters>(rt => rt.Receivers);
                     dataContext.LoadOptions = opt;
-                    var ret = dataContext.Transmitters.Where(t => t.SerialNoRfid == serialNoRfid).FirstOrDefault();
-                    return ret;
+                    return dataContext.Transmitters.Where(t => t.SerialNoRfid == serialNoRfid).FirstOrDefault();
                 }
             }
         }
@@ -235,8 +232,7 @@ namespace Draleria.TVSPro.DataAccess
                     opt.LoadWith<Transmitters>(t => t.ReceiversTransmitters);
                     opt.LoadWith<ReceiversTransmitters>(rt => rt.Receivers);
                     dataContext.LoadOptions = opt;
-                    var ret = dataContext.Transmitters.Where(t => t.OriginalSerialNo == serialNo).FirstOrDefault();
-                    return ret;
+                    return dataContext.Transmitters.Where(t => t.OriginalSerialNo == serialNo).FirstOrDefault();
                 }
             }
         }
@@ -260,10 +256,8 @@ namespace Draleria.TVSPro.DataAccess
             {
                 using (Tvs dataContext = new Tvs(connection))
                 {
-                    var serials = new ObservableCollection<Transmitters>(
+                    return new ObservableCollection<Transmitters>(
                         dataContext.Transmitters.Where(t => t.TechnicianID == id).ToList());
-
-                    return serials;
                 }
             }
         }
@@ -364,8 +358,7 @@ namespace Draleria.TVSPro.DataAccess
                 {
                     // Counts every record with a plain serial in the inclusive range, not only
                     // virtual ones.
-                    int count = dataContext.Transmitters.Where(v => v.SerialNo >= start && v.SerialNo <= stop).Count();
-                    return count;
+                    return dataContext.Transmitters.Where(v => v.SerialNo >= start && v.SerialNo <= stop).Count();
                 }
             }
         }
@@ -376,16 +369,16 @@ namespace Draleria.TVSPro.DataAccess
             // An empty list is skipped because it would produce an invalid "IN ()" clause.
             if (transmitters.Count > 0)
             {
-                string serials = string.Join(",", transmitters.Select(t => t.ID.ToString()).ToArray());
-                string delete1 = string.Format("Delete FROM ReceiversTransmitters WHERE TransmitterID IN ({0}) AND ReceiverID = {1};", serials, receiver.ID);
+                string ids = string.Join(",", transmitters.Select(t => t.ID.ToString()).ToArray());
+                string deleteBindings = string.Format("Delete FROM ReceiversTransmitters WHERE TransmitterID IN ({0}) AND ReceiverID = {1};", ids, receiver.ID);
 
                 // Only numbers in the virtual range go back to the free pool. Real hardware
                 // serials keep IsFreeVirtual unchanged.
-                string delete2 = string.Format("UPDATE Transmitters SET IsFreeVirtual = 1 WHERE ID IN ({0}) AND SerialNo BETWEEN {1} AND {2} AND NOT EXISTS(SELECT 1 FROM ReceiversTransmitters AS RT WHERE RT.TransmitterID = Transmitters.ID)", serials, Transmitters.VIRTUAL_SERIAL_MIN_VALUE, Transmitters.VIRTUAL_SERIAL_MAX_VALUE);
+                string freeVirtuals = string.Format("UPDATE Transmitters SET IsFreeVirtual = 1 WHERE ID IN ({0}) AND SerialNo BETWEEN {1} AND {2} AND NOT EXISTS(SELECT 1 FROM ReceiversTransmitters AS RT WHERE RT.TransmitterID = Transmitters.ID)", ids, Transmitters.VIRTUAL_SERIAL_MIN_VALUE, Transmitters.VIRTUAL_SERIAL_MAX_VALUE);
 
-                string delete3 = string.Format("UPDATE Transmitters SET ObjektId = NULL WHERE ID IN ({0}) AND NOT EXISTS(SELECT 1 FROM ReceiversTransmitters AS RT WHERE RT.TransmitterID = Transmitters.ID)", serials);
+                string clearFolders = string.Format("UPDATE Transmitters SET ObjektId = NULL WHERE ID IN ({0}) AND NOT EXISTS(SELECT 1 FROM ReceiversTransmitters AS RT WHERE RT.TransmitterID = Transmitters.ID)", ids);
               
-                string[] queries = new string[] { delete1, delete2, delete3 };
+                string[] queries = new string[] { deleteBindings, freeVirtuals, clearFolders };
                 DataProviderBase.ExecuteQueries(DataProviderBase.GetConnection(), queries);
             }
         }
@@ -402,7 +395,7 @@ namespace Draleria.TVSPro.DataAccess
                 string updt;
                 // A virtual serial also loses its original serial and returns to the free pool. A
                 // hardware serial keeps OriginalSerialNo.
-                if ((((t.SerialNo >= Transmitters.VIRTUAL_SERIAL_MIN_VALUE) && (t.SerialNo <= Transmitters.VIRTUAL_SERIAL_MAX_VALUE))))
+                if (t.SerialNo >= Transmitters.VIRTUAL_SERIAL_MIN_VALUE && t.SerialNo <= Transmitters.VIRTUAL_SERIAL_MAX_VALUE)
                 {
                     updt = String.Format("UPDATE Transmitters SET IsFreeVirtual = 1, OriginalSerialNo = NULL, ObjektId=NULL, TechnicianId=Null, Name='' WHERE ID = {0}", t.ID);
                 }
@@ -557,9 +550,9 @@ namespace Draleria.TVSPro.DataAccess
                         {
                             moveToTr.SerialNoRfid = moveFromTr.SerialNoRfid;
                             moveToTr.LostIndexRfid = lostIndex;
-                            var rtv1 = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
-                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, rtv1));
-                            dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv1);
+                            var mergedBindings = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
+                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, mergedBindings));
+                            dataContext.ReceiversTransmitters.DeleteAllOnSubmit(mergedBindings);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();
                             return moveToTr;
@@ -589,9 +582,9 @@ namespace Draleria.TVSPro.DataAccess
                     // update moveTo transmitter Id
                     moveToTr.SerialNoRfid = moveTo;
                     moveToTr.LostIndexRfid = lostIndex;
-                    var rtv = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
-                    addBindings(moveToTr, rtv);
-                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv);
+                    var movedBindings = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid == true).ToList();
+                    addBindings(moveToTr, movedBindings);
+                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(movedBindings);
                     // The original serial must be set after the bindings are moved. Nulling the
                     // source's RFID serial next keeps two records from answering to moveTo.
                     moveToTr.OriginalSerialNo = moveFromOriginalSerial;
@@ -663,9 +656,9 @@ namespace Draleria.TVSPro.DataAccess
                         {
                             moveToTr.SerialNo = moveFromTr.SerialNo;
                             moveToTr.LostIndex = lostIndex;
-                            var rtv = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
-                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, rtv));
-                            dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rtv);
+                            var mergedBindings = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
+                            addBindings(moveToTr, bindingsToUnlinkedReceivers(moveToTr, mergedBindings));
+                            dataContext.ReceiversTransmitters.DeleteAllOnSubmit(mergedBindings);
                             dataContext.Transmitters.DeleteOnSubmit(moveFromTr);
                             dataContext.SubmitChanges();
                             return moveToTr;
@@ -686,16 +679,16 @@ namespace Draleria.TVSPro.DataAccess
                     dataContext.Transmitters.InsertOnSubmit(newTransmitter);
 
                     // assign ID=0 transmitter instance to parent receivers
-                    var rt1 = moveToTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
-                    addBindings(newTransmitter, rt1);
-                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rt1);
+                    var garbageBindings = moveToTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
+                    addBindings(newTransmitter, garbageBindings);
+                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(garbageBindings);
 
                     // update moveTo transmitter Id
                     moveToTr.SerialNo = moveTo;
                     moveToTr.LostIndex = lostIndex;
-                    var rt2 = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
-                    addBindings(moveToTr, rt2);
-                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(rt2);
+                    var movedBindings = moveFromTr.ReceiversTransmitters.Where(rt => rt.Receivers.IsRfid != true).ToList();
+                    addBindings(moveToTr, movedBindings);
+                    dataContext.ReceiversTransmitters.DeleteAllOnSubmit(movedBindings);
                     moveToTr.OriginalSerialNo = moveFromOriginalSerial;
 
                     // Clears the source's serial so that moveTo stays unique after the target
