@@ -159,27 +159,27 @@ namespace Draleria.TVSPro.DataAccess
             using (var context = new Tvs(conn))
             {
                 var loadOptions = new DataLoadOptions();
-                loadOptions.LoadWith<People>(f => f.CalendarEntries);
+                loadOptions.LoadWith<People>(p => p.CalendarEntries);
                 loadOptions.LoadWith<CalendarEntries>(ce => ce.Folders);
                 context.LoadOptions = loadOptions;
                 // The root holds one technician element when TechnicianId matches a person, and
                 // stays empty when none does.
                 return new XElement("technicianReport",
-                    from f in context.People
-                    where f.ID == options.TechnicianId
+                    from technician in context.People
+                    where technician.ID == options.TechnicianId
                     select
                         new XElement("technician",
-                        new XElement("name", f.Name),
-                        new XElement("excel_sheet_name", remove_invalid_excel_sheetname_characters(f.Name)),
-                        new XElement("firstname", f.FirstName),
-                        new XElement("phone", f.Phone1),
-                        new XElement("fax", f.Fax),
-                        new XElement("email", f.Email1),
-                        GetAppointments(f)));
+                        new XElement("name", technician.Name),
+                        new XElement("excel_sheet_name", remove_invalid_excel_sheetname_characters(technician.Name)),
+                        new XElement("firstname", technician.FirstName),
+                        new XElement("phone", technician.Phone1),
+                        new XElement("fax", technician.Fax),
+                        new XElement("email", technician.Email1),
+                        GetAppointments(technician)));
             }
         }
 
-        private static XElement GetAppointments(People f)
+        private static XElement GetAppointments(People technician)
         {
             // Midnight today in local time, so appointments earlier today are still listed and
             // only those from past days are dropped.
@@ -190,7 +190,7 @@ namespace Draleria.TVSPro.DataAccess
             }
             // Appointments are listed by start date, as the appointment screen lists them.
             return new XElement("appointments",
-                from ce in f.CalendarEntries
+                from ce in technician.CalendarEntries
                 where ce.StartDate >= dtStartOfDay
                 orderby ce.StartDate
                 select new XElement("appointment",
