@@ -7,7 +7,7 @@ namespace Draleria.TVSPro.DataAccess
     public class SettingProvider
     {
         private const string WRITE_PASSWORD = "WritePassword";
-        private const string VIRTUAL_SERAILS_WARN_THRESHOLD = "MinSerials";
+        private const string VIRTUAL_SERIALS_WARN_THRESHOLD = "MinSerials";
 
         public static bool IsWritePasswordCorrect(string password)
         {
@@ -94,13 +94,13 @@ namespace Draleria.TVSPro.DataAccess
         {
             return new SettingsCollection
             {
-                MinSerials = GetIntSettingByKey(VIRTUAL_SERAILS_WARN_THRESHOLD, 25)
+                MinSerials = GetIntSettingByKey(VIRTUAL_SERIALS_WARN_THRESHOLD, 25)
             };
         }
 
         public static void StoreSettings(SettingsCollection settings)
         {
-            SetSettingByKey(VIRTUAL_SERAILS_WARN_THRESHOLD, settings.MinSerials);
+            SetSettingByKey(VIRTUAL_SERIALS_WARN_THRESHOLD, settings.MinSerials);
         }
     }
 }
