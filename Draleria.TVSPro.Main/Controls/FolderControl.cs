@@ -76,11 +76,11 @@ namespace Draleria.TVSPro.Main.Controls {
 
         public Folders CurrentFolder {
             get {
-                TreeViewItem _item= this.tvFolders.SelectedItem as TreeViewItem;
-                if (_item == null) {
+                TreeViewItem selectedItem = this.tvFolders.SelectedItem as TreeViewItem;
+                if (selectedItem == null) {
                     return null;
                 }
-                return _item.Header as Folders;
+                return selectedItem.Header as Folders;
             }
         }
         
@@ -531,16 +531,14 @@ namespace Draleria.TVSPro.Main.Controls {
             // The siblings' lower-cased names are given to the dialog as forbidden names, so a
             // duplicate among siblings can be refused. Every item in siblings must be a
             // TreeViewItem with a Folders header.
-            string[] sibbNames = siblings.Cast<object>().Select((object item) => {
+            string[] siblingNames = siblings.Cast<object>().Select((object item) => {
                 return ((Folders) ((TreeViewItem) item).Header).Name.ToLower(CultureInfo.CurrentCulture);
-            }).Cast<string>().Select((string s) => {
-                return s;
             }).ToArray();
             
-            Folders selFolder = new Folders() { IsUseKey = false };
-            selFolder.Addresses = new Addresses();
-            DlgFolder dlg = new DlgFolder(selFolder, ((parent != null) ? parent.Name : null), level, true);
-            dlg.ForbiddenItems = sibbNames;
+            Folders newFolder = new Folders() { IsUseKey = false };
+            newFolder.Addresses = new Addresses();
+            DlgFolder dlg = new DlgFolder(newFolder, ((parent != null) ? parent.Name : null), level, true);
+            dlg.ForbiddenItems = siblingNames;
             dlg.ShowDialog();
             if ((dlg.DialogResult.HasValue && dlg.DialogResult.Value)) {
                 Folders folder = dlg.Folder;
@@ -600,7 +598,7 @@ namespace Draleria.TVSPro.Main.Controls {
             }
             
             ItemCollection siblings = GetTreeViewItemSiblings(selectedItem);
-            var currentFolder = (selectedItem as TreeViewItem).Header as Folders;
+            var currentFolder = selectedItem.Header as Folders;
             if (currentFolder == null) {
                 return;
             }
@@ -611,14 +609,12 @@ namespace Draleria.TVSPro.Main.Controls {
             }
             Folders parentFolder = GetParentFolder(selectedItem);
             Level level = getLevel(selectedItem);
-            string[] sibbNames = siblings.Cast<object>().Select((object item) => {
+            string[] siblingNames = siblings.Cast<object>().Select((object item) => {
                 return ((Folders) ((TreeViewItem) item).Header).Name.ToLower(CultureInfo.CurrentCulture);
-            }).Cast<string>().Select((string s) => {
-                return s;
             }).ToArray();
             
             DlgFolder dlg = new DlgFolder(selectedFolder, (parentFolder == null) ? null : parentFolder.Name, level, false);
-            dlg.ForbiddenItems = sibbNames;
+            dlg.ForbiddenItems = siblingNames;
             dlg.ShowDialog();
             if (dlg.DialogResult.HasValue && dlg.DialogResult.Value) {
                 selectedFolder.Name = selectedFolder.Name.Trim();
