@@ -60,7 +60,7 @@ namespace Draleria.TVSPro.Main.Controls
 		private void AddEditAppointmentCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 
-			if (!String.IsNullOrEmpty(appID.Text.ToString()))
+			if (!String.IsNullOrEmpty(appID.Text))
 			{
 				// edit
 				e.CanExecute = App.IsWritePermitted && lvAppointment.SelectedItems.Count > 0;
@@ -105,10 +105,10 @@ namespace Draleria.TVSPro.Main.Controls
 				return;
 			}
 			
-			CalendarEntries app = currentAppointment;
+			CalendarEntries appointment = currentAppointment;
 			bool isCreateNew = false;
 			if (String.IsNullOrEmpty(appID.Text)) {
-				app = new CalendarEntries();
+				appointment = new CalendarEntries();
 				isCreateNew = true;
 			}
 			// beware - an invalid NiceTimeConverter.String2Time may cause an invalid (e.g., default) DateTime object
@@ -117,8 +117,8 @@ namespace Draleria.TVSPro.Main.Controls
 				// Start and end both take their date from the one calendar selection, so an entry
 				// never spans days. With no date selected, AddTime returns the parsed time
 				// unchanged.
-				app.StartDate = appStartDate.SelectedDate.AddTime(NiceTimeConverter.String2Time(appStartTime.Text));
-				app.EndDate = appStartDate.SelectedDate.AddTime(NiceTimeConverter.String2Time(appEndTime.Text));
+				appointment.StartDate = appStartDate.SelectedDate.AddTime(NiceTimeConverter.String2Time(appStartTime.Text));
+				appointment.EndDate = appStartDate.SelectedDate.AddTime(NiceTimeConverter.String2Time(appEndTime.Text));
 			}
 			catch (ArgumentException){
 				MessageBox.Show(Main.Resources.I18n.InvalidTimeEntered,Main.Resources.I18n.InvalidTimeEnteredTitle,
@@ -128,10 +128,10 @@ namespace Draleria.TVSPro.Main.Controls
 			
 			// currentTechnician follows the technician list selection checked above. currentFolder
 			// is set by FolderSelected before this form can be used.
-			app.Name = appDesc.Text;
-			app.Notes = notes.Text;
-			app.TechnicianID = currentTechnician.ID;
-			app.FolderID = currentFolder.ID;
+			appointment.Name = appDesc.Text;
+			appointment.Notes = notes.Text;
+			appointment.TechnicianID = currentTechnician.ID;
+			appointment.FolderID = currentFolder.ID;
 			lvAppointment.ItemsSource = appointments;
 
 			// Only a new entry needs the list reloaded. An edited entry is the same object already
@@ -139,7 +139,7 @@ namespace Draleria.TVSPro.Main.Controls
 			if (isCreateNew)
 			{
 				this.Cursor = Cursors.Wait;
-				Controller.Controller.CreateCalendarEntry(app);
+				Controller.Controller.CreateCalendarEntry(appointment);
 				this.updateAppointmentsList();
 			}
 			else
@@ -160,10 +160,9 @@ namespace Draleria.TVSPro.Main.Controls
 		private void DeleteAppointmentCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			this.Cursor = Cursors.Wait;
-			foreach (object app in lvAppointment.SelectedItems) {
-				CalendarEntries ap = (CalendarEntries)app;
+			foreach (CalendarEntries appointment in lvAppointment.SelectedItems) {
 				this.Cursor = Cursors.Wait;
-				Controller.Controller.DeleteCalendarEntry(ap);
+				Controller.Controller.DeleteCalendarEntry(appointment);
 				this.Cursor = Cursors.Arrow;
 			}
 			appointments = Controller.Controller.GetFutureCalendarEntriesByFolderId(currentFolder.ID);
@@ -207,8 +206,7 @@ namespace Draleria.TVSPro.Main.Controls
 			if (currentFolder == null) {
 				return;
 			}
-			ObservableCollection<People> persons = Controller.Controller.GetRecommendedTechniciansForFolder(currentFolder.ID);
-			lvTechnicians.ItemsSource = persons;
+			lvTechnicians.ItemsSource = Controller.Controller.GetRecommendedTechniciansForFolder(currentFolder.ID);
 			appointments = Controller.Controller.GetFutureCalendarEntriesByFolderId(currentFolder.ID);
 			lvAppointment.ItemsSource = appointments;
 			if (lvTechnicians.Items.Count > 0)
