@@ -23,7 +23,7 @@ namespace Draleria.TVSPro.Main.Controls
 		//************************************************************
 		/// <summary>
 		/// Set the data in the table.
-		/// Add rows and columns according to the mappings and the cpmponents
+		/// Add rows and columns according to the mappings and the components
 		/// </summary>
 		//************************************************************
 		public void SetData(Draleria.TVSPro.Pmgti.Rfid.Reader reader, string caption)
@@ -75,7 +75,7 @@ namespace Draleria.TVSPro.Main.Controls
 
 					};
 
-					var cellNumberOfTags = new TableCell()
+					var cellSerialNo = new TableCell()
 					{
 						Style = regularCellStyle,
 						Blocks =
@@ -89,7 +89,7 @@ namespace Draleria.TVSPro.Main.Controls
 
 					};
 
-					var cellReceiver = new TableCell()
+					var cellLostIndex = new TableCell()
 					{
 						Style = regularCellStyle,
 						Blocks =
@@ -102,8 +102,6 @@ namespace Draleria.TVSPro.Main.Controls
 					}
 
 					};
-
-					var data = mapping.DataAsStruct;
 
 					var cellRelais1 = new TableCell()
 					{
@@ -136,8 +134,8 @@ namespace Draleria.TVSPro.Main.Controls
 					// The cells are added in the order index, serial number, lost index, relay A,
 					// relay B; this order decides which column each value lands in.
 					row.Cells.Add(cellIndex);
-					row.Cells.Add(cellNumberOfTags);
-					row.Cells.Add(cellReceiver);
+					row.Cells.Add(cellSerialNo);
+					row.Cells.Add(cellLostIndex);
 					row.Cells.Add(cellRelais1);
 					row.Cells.Add(cellRelais2);
 

@@ -29,8 +29,8 @@ namespace Draleria.TVSPro.Main.Controls
                 var evenRowStyle = (Style)FindResource("EvenRow");
                 var oddRowStyle = (Style)FindResource("OddRow");
                 var cellStyle = (Style)FindResource("RegularCell");
-                var cellContentStyle = (Style)FindResource("RegularCellContentRight");
-                var cellContentStlye2 = (Style)FindResource("RegularCellContent");
+                var cellContentStyleRight = (Style)FindResource("RegularCellContentRight");
+                var cellContentStyle = (Style)FindResource("RegularCellContent");
                 // Captions and rows are appended, never cleared, so calling this twice on one
                 // control shows both data sets.
                 title.Inlines.Add(caption);
@@ -55,74 +55,74 @@ namespace Draleria.TVSPro.Main.Controls
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
-							Style = cellContentStyle, 
+							Style = cellContentStyleRight, 
 							Inlines = { rowIndex.ToString() }
 						}}
                     };
-                    var idCell = new TableCell
+                    var serialNoCell = new TableCell
                     {
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
-							Style = cellContentStyle, 
+							Style = cellContentStyleRight, 
 							Inlines = { receiverTransmitter.SerialNo.ToString() }
 						}}
                     };
-                    var lostIndexCelll = new TableCell
+                    var lostIndexCell = new TableCell
+                    {
+                        Style = cellStyle,
+                        Blocks = { new Paragraph 
+						{
+							Style = cellContentStyleRight, 
+							Inlines = { receiverTransmitter.LostIndex.ToString() }
+						}}
+                    };
+                    var data = receiverTransmitter.DataAsStruct;
+                    var slotACell = new TableCell
                     {
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
 							Style = cellContentStyle, 
-							Inlines = { receiverTransmitter.LostIndex.ToString() }
+							Inlines = { keyCodeCaption(data.Tcode1A, data.Tcode2A) }
 						}}
                     };
-                    var transmitters = receiverTransmitter.DataAsStruct;
-                    var transmit1ACell = new TableCell
+                    var slotBCell = new TableCell
                     {
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
-							Style = cellContentStlye2, 
-							Inlines = { keyCodeCaption(transmitters.Tcode1A, transmitters.Tcode2A) }
+							Style = cellContentStyle, 
+							Inlines = { keyCodeCaption(data.Tcode1B, data.Tcode2B) }
 						}}
                     };
-                    var transmit1BCell = new TableCell
+                    var slotCCell = new TableCell
                     {
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
-							Style = cellContentStlye2, 
-							Inlines = { keyCodeCaption(transmitters.Tcode1B, transmitters.Tcode2B) }
+							Style = cellContentStyle, 
+							Inlines = { keyCodeCaption(data.Tcode1C, data.Tcode2C) }
 						}}
                     };
-                    var transmit1CCell = new TableCell
+                    var slotDCell = new TableCell
                     {
                         Style = cellStyle,
                         Blocks = { new Paragraph 
 						{
-							Style = cellContentStlye2, 
-							Inlines = { keyCodeCaption(transmitters.Tcode1C, transmitters.Tcode2C) }
-						}}
-                    };
-                    var transmit1DCell = new TableCell
-                    {
-                        Style = cellStyle,
-                        Blocks = { new Paragraph 
-						{
-							Style = cellContentStlye2, 
-							Inlines = { keyCodeCaption(transmitters.Tcode1D, transmitters.Tcode2D) }
+							Style = cellContentStyle, 
+							Inlines = { keyCodeCaption(data.Tcode1D, data.Tcode2D) }
 						}}
                     };
                     // The cell order here sets the column order: row number, serial number, lost
                     // index, then slots A to D.
                     row.Cells.Add(rowIndexCell);
-                    row.Cells.Add(idCell);
-                    row.Cells.Add(lostIndexCelll);
-                    row.Cells.Add(transmit1ACell);
-                    row.Cells.Add(transmit1BCell);
-                    row.Cells.Add(transmit1CCell);
-                    row.Cells.Add(transmit1DCell);
+                    row.Cells.Add(serialNoCell);
+                    row.Cells.Add(lostIndexCell);
+                    row.Cells.Add(slotACell);
+                    row.Cells.Add(slotBCell);
+                    row.Cells.Add(slotCCell);
+                    row.Cells.Add(slotDCell);
 
                     rowGroup.Rows.Add(row);
                 }
