@@ -45,7 +45,7 @@ namespace Draleria.TVSPro.Main.Controls
         public static readonly RoutedCommand AddReaderCommand = new RoutedCommand("AddReader", typeof(ReceiverControl));
 
         /// <summary>
-        /// Used as a rou8ted event to notify the receiver about the fact that
+        /// Used as a routed event to notify the receiver about the fact that
         /// an existing receiver is supposed to be deleted.
         /// </summary>
         public static readonly RoutedCommand DeleteReceiverCommand = new RoutedCommand("DeleteReceiver", typeof(ReceiverControl), new InputGestureCollection(new List<KeyGesture>() { new KeyGesture(Key.Delete) }));
@@ -153,9 +153,8 @@ namespace Draleria.TVSPro.Main.Controls
         public void FolderSelected(object sender, RoutedEventArgs e)
         {
             // The sender must be a FolderControl; any other sender throws on this cast.
-            FolderControl fc = (FolderControl)sender;
-            Folders fol = fc.CurrentFolder;
-            currentFolder = fol;
+            FolderControl folderControl = (FolderControl)sender;
+            currentFolder = folderControl.CurrentFolder;
             loadReceiversForFolder();
         }
 
@@ -249,20 +248,20 @@ namespace Draleria.TVSPro.Main.Controls
                 rec.R1Function = Receivers.Function.Timer;
                 rec.R2Function = Receivers.Function.Timer;
             }
-            DlgReceiver ne2 = new DlgReceiver(currentFolder, rec, true);
-            ne2.ShowDialog();
+            DlgReceiver dlg = new DlgReceiver(currentFolder, rec, true);
+            dlg.ShowDialog();
             // DialogResult is null when the dialog closes without a result, and that is treated
             // like cancel.
-            if (ne2.DialogResult != null && ne2.DialogResult.Value == true)
+            if (dlg.DialogResult != null && dlg.DialogResult.Value == true)
             {
                 // The receiver is stored before it enters the list, so if AddReceiver throws, the
                 // list is unchanged.
-                Controller.Controller.AddReceiver(ne2.Receiver);
-                receivers.Add(ne2.Receiver);
+                Controller.Controller.AddReceiver(dlg.Receiver);
+                receivers.Add(dlg.Receiver);
                 // Selecting it raises SelectionChanged, which sets the reader or receiver captions
                 // and raises ReceiverSelected.
-                lvReceiver.SelectedItem = ne2.Receiver;
-                lvReceiver.ScrollIntoView(ne2.Receiver);
+                lvReceiver.SelectedItem = dlg.Receiver;
+                lvReceiver.ScrollIntoView(dlg.Receiver);
             }
         }
 
@@ -341,9 +340,9 @@ namespace Draleria.TVSPro.Main.Controls
             Receivers rec = lvReceiver.SelectedItem as Receivers;
             if (rec != null)
             {
-                DlgReceiver ne2 = new DlgReceiver(currentFolder, rec, false);
-                ne2.ShowDialog();
-                if (ne2.DialogResult != null && ne2.DialogResult.Value == true)
+                DlgReceiver dlg = new DlgReceiver(currentFolder, rec, false);
+                dlg.ShowDialog();
+                if (dlg.DialogResult != null && dlg.DialogResult.Value == true)
                 {
                     Controller.Controller.UpdateReceiver(rec);
                     lvReceiver.ScrollIntoView(rec);
@@ -476,9 +475,8 @@ namespace Draleria.TVSPro.Main.Controls
                     // and selection, so the ID is used to select the fresh row.
                     // TransmittersCreated is raised whether or not the sync dialog was confirmed.
                     loadReceiversForFolder();
-                    int id = win.Receiver.ID;
                     //Re-select the receiver in case it's currently selected
-                    ReReadReceiver(id);
+                    ReReadReceiver(win.Receiver.ID);
 
                     //Notify the window about the fact that there are possibly some new transmitters to read.
                     this.RaiseEvent(new RoutedEventArgs(TransmittersCreatedEvent));
