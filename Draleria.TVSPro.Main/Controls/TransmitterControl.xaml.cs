@@ -75,8 +75,8 @@ namespace Draleria.TVSPro.Main.Controls
         public void ReceiverSelected(object sender, RoutedEventArgs e)
         {
 
-            ReceiverControl r = (ReceiverControl)sender;
-            Receivers receiver = r.lvReceiver.SelectedItem as Receivers;
+            ReceiverControl receiverControl = (ReceiverControl)sender;
+            Receivers receiver = receiverControl.lvReceiver.SelectedItem as Receivers;
 
             currentReceiver = receiver;
             if (null != receiver)
@@ -102,7 +102,7 @@ namespace Draleria.TVSPro.Main.Controls
         }
 
 
-        public void AddTransmitter_Executed(object Transmitter, RoutedEventArgs e)
+        public void AddTransmitter_Executed(object sender, RoutedEventArgs e)
         {
             ShowAddTransmittersDialog(false);
 
@@ -135,23 +135,23 @@ namespace Draleria.TVSPro.Main.Controls
                     {
                         serials = new ObservableCollection<Transmitters>();
                     }
-                    DlgReceiverTransmitter tim = new DlgReceiverTransmitter();
-                    tim.Receiver = currentReceiver;
-                    tim.CurrentFolder = currentFolder;
+                    DlgReceiverTransmitter dlg = new DlgReceiverTransmitter();
+                    dlg.Receiver = currentReceiver;
+                    dlg.CurrentFolder = currentFolder;
 
-                    tim.Serials = serials;
+                    dlg.Serials = serials;
 
                     // Must run after serials is built: when editing, the existing binding of the
                     // first selected transmitter is loaded and used for the whole selection.
-                    tim.ReceiverTransmitterBindings = getBindings(editChosenSerials, serials);
+                    dlg.ReceiverTransmitterBindings = getBindings(editChosenSerials, serials);
 
-                    tim.ShowDialog();
+                    dlg.ShowDialog();
                     // The dialog sets DialogResult; only an accepted dialog saves, a cancel leaves
                     // the bindings untouched.
-                    if (tim.DialogResult.Value)
+                    if (dlg.DialogResult.Value)
                     {
                         this.Cursor = Cursors.Wait;
-                        Controller.SaveReceiverTransmitterBindings(tim.Serials, tim.ReceiverTransmitterBindings, currentReceiver);
+                        Controller.SaveReceiverTransmitterBindings(dlg.Serials, dlg.ReceiverTransmitterBindings, currentReceiver);
 
                         // Reloading is queued at ApplicationIdle so the list is rebuilt after the
                         // dialog has closed and pending UI work has run, not inside this handler.
@@ -229,7 +229,7 @@ namespace Draleria.TVSPro.Main.Controls
             }
         }
 
-        public void AddTransmitter_CanExecute(object Transmitter, CanExecuteRoutedEventArgs e)
+        public void AddTransmitter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = App.IsWritePermitted && (null != currentReceiver);
         }
@@ -240,13 +240,13 @@ namespace Draleria.TVSPro.Main.Controls
             return (null != currentReceiver && currentReceiver.IsRfid == true);
         }
 
-        public void EditTransmitter_Executed(object Transmitter, RoutedEventArgs e)
+        public void EditTransmitter_Executed(object sender, RoutedEventArgs e)
         {
         }
 
-        public void EditTransmitter_CanExecute(object Transmitter, CanExecuteRoutedEventArgs e)
+        public void EditTransmitter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = App.IsWritePermitted && !(null == lvTransmitter.SelectedItem);
+            e.CanExecute = App.IsWritePermitted && null != lvTransmitter.SelectedItem;
         }
 
         /// <summary>
@@ -255,11 +255,10 @@ namespace Draleria.TVSPro.Main.Controls
         /// </summary>
         private void lvTransmitter_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var t = lvTransmitter.SelectedItem;
-            if (null != t)
+            var selectedItem = lvTransmitter.SelectedItem;
+            if (null != selectedItem)
             {
-                ObservableCollection<ReceiversTransmitters> receivers = Controller.GetReceiverTransmitterBindingsByTransmitterId(((Transmitters)lvTransmitter.SelectedItem).ID);
-                LvReceiver.ItemsSource = receivers;
+                LvReceiver.ItemsSource = Controller.GetReceiverTransmitterBindingsByTransmitterId(((Transmitters)selectedItem).ID);
             }
         }
 
@@ -302,9 +301,9 @@ namespace Draleria.TVSPro.Main.Controls
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new TransmitterLoader(loadTransmittersWorker));
         }
 
-        public void DeleteTransmitter_CanExecute(object Transmitter, CanExecuteRoutedEventArgs e)
+        public void DeleteTransmitter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = App.IsWritePermitted && !(null == lvTransmitter.SelectedItem);
+            e.CanExecute = App.IsWritePermitted && null != lvTransmitter.SelectedItem;
         }
 
         /// <summary>
@@ -312,8 +311,8 @@ namespace Draleria.TVSPro.Main.Controls
         /// </summary>
         public void FolderSelected(object sender, RoutedEventArgs e)
         {
-            FolderControl f = (FolderControl)sender;
-            currentFolder = f.CurrentFolder;
+            FolderControl folderControl = (FolderControl)sender;
+            currentFolder = folderControl.CurrentFolder;
         }
 
 
@@ -324,26 +323,26 @@ namespace Draleria.TVSPro.Main.Controls
 
         private void DeleteThisTransmitter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = App.IsWritePermitted && !(null == lvTransmitter.SelectedItem);
+            e.CanExecute = App.IsWritePermitted && null != lvTransmitter.SelectedItem;
         }
 
         public void RenameTransmitter_Executed(object sender, RoutedEventArgs e)
         {
-            Transmitters t = lvTransmitter.SelectedItem as Transmitters;
-            if (t == null)
+            Transmitters transmitter = lvTransmitter.SelectedItem as Transmitters;
+            if (transmitter == null)
             {
                 return;
             }
             // Interaction.InputBox returns an empty string when cancelled, so an empty result is
             // treated as no rename.
-            string name = Interaction.InputBox(string.Format(I18n.RenameTransmitter, t.Name), 
-                I18n.RenameTransmitterTitle, t.Name, 200, 200);
+            string name = Interaction.InputBox(string.Format(I18n.RenameTransmitter, transmitter.Name), 
+                I18n.RenameTransmitterTitle, transmitter.Name, 200, 200);
 
             if (!String.IsNullOrEmpty(name))
             {
                 // Changes the shown item in place and saves it; the list is not reloaded here.
-                t.Name = name;
-                Controller.SaveTransmitter(t);
+                transmitter.Name = name;
+                Controller.SaveTransmitter(transmitter);
                 RaiseEvent(new RoutedEventArgs(TransmittersModifiedEvent));
             }
 
