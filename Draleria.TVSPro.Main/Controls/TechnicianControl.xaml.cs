@@ -97,14 +97,14 @@ namespace Draleria.TVSPro.Main.Controls
         private void updateContactPersonData()
         {
             currentTechnician=ContactPeople1.lvContactPeople.SelectedItem as DTO.People;
-            if ((null==currentTechnician)) return;
+            if (null==currentTechnician) return;
 
             // The last four characters of the localized default technician name are cut off, and
             // the rest is used as a prefix. Technicians whose name starts with that prefix get the
             // "Add virtual" button; all others have it collapsed.
-            string luecke=I18n.TechnikerDefaultName;
-            luecke=luecke.Substring(0, luecke.Length-4);
-            btnAddVirtualTransmitter.Visibility=currentTechnician.Name.StartsWith(luecke) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            string namePrefix=I18n.TechnikerDefaultName;
+            namePrefix=namePrefix.Substring(0, namePrefix.Length-4);
+            btnAddVirtualTransmitter.Visibility=currentTechnician.Name.StartsWith(namePrefix) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
 
             gbAppointments.Header=String.Format(I18n.AppointmentsFor, currentTechnician.FullName);
@@ -269,7 +269,7 @@ namespace Draleria.TVSPro.Main.Controls
 
 
 
-                DTO.People p=ContactPeople1.currentContactPerson;
+                DTO.People technician=ContactPeople1.currentContactPerson;
                 if (null==thisTransmitter)
                 {
                     thisTransmitter=new DTO.Transmitters()
@@ -287,12 +287,12 @@ namespace Draleria.TVSPro.Main.Controls
                 }
 
                 // Save Serial
-                thisTransmitter.Name=p.FullName;
+                thisTransmitter.Name=technician.FullName;
                 // A technician transmitter is never a use key and is bound to object 0. The typed
                 // serial numbers overwrite those stored on a found transmitter.
                 thisTransmitter.IsUseKey=false;
                 thisTransmitter.ObjektID=0;
-                thisTransmitter.TechnicianID=p.ID;
+                thisTransmitter.TechnicianID=technician.ID;
                 thisTransmitter.IsFreeVirtual=false;
                 thisTransmitter.SerialNo=dialog.SerialNo;
                 thisTransmitter.SerialNoRfid=dialog.SerialNoRfid;
@@ -326,24 +326,24 @@ namespace Draleria.TVSPro.Main.Controls
 
         private void AddVirtualSerial_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // How many virtuaö serials?
-            string res=Interaction.InputBox(I18n.HowManyVirtualReceivers
+            // How many virtual serials?
+            string input=Interaction.InputBox(I18n.HowManyVirtualReceivers
                            , I18n.HowManyVirtualReceiversTitle, "1", 200, 200);
-            int z;
+            int count;
             // Non-numeric input, a cancelled box (which returns an empty string), or 0 aborts
             // without fetching serials.
-            if ((!Int32.TryParse(res, out z))||(0==z))
+            if ((!Int32.TryParse(input, out count))||(0==count))
                 return;
 
             // Save Virtual Serial
-            IList<DTO.Transmitters> virtuelleSeriennummern=BL.Controller.FetchVirtualSerials(z);
+            IList<DTO.Transmitters> virtuelleSeriennummern=BL.Controller.FetchVirtualSerials(count);
             foreach (var transmitter in virtuelleSeriennummern)
             {
-                DTO.People p=ContactPeople1.currentContactPerson;
-                transmitter.Name=p.FullName;
+                DTO.People technician=ContactPeople1.currentContactPerson;
+                transmitter.Name=technician.FullName;
                 transmitter.IsUseKey=false;
                 transmitter.ObjektID=0;
-                transmitter.TechnicianID=p.ID;
+                transmitter.TechnicianID=technician.ID;
                 // Clearing IsFreeVirtual takes these serials out of the pool once they are saved,
                 // which lowers CountAvailableVirtualSerials.
                 transmitter.IsFreeVirtual=false;
