@@ -55,13 +55,13 @@ namespace Draleria.TVSPro.Main.Controls
             // hook-up the callback for the filter text-box
             this.flTechnician.FilterCallback = x =>
                 { 
-                    var people = x as People; 
+                    var person = x as People; 
 
                     // Items that are not People are hidden. The name is lower-cased with the
                     // current culture before matching, so the filter is expected to be lower case.
                     return 
-                        people != null && this.flTechnician.ElementFilter.Matches(
-                                people.Name.ToLower(System.Globalization.CultureInfo.CurrentCulture));
+                        person != null && this.flTechnician.ElementFilter.Matches(
+                                person.Name.ToLower(System.Globalization.CultureInfo.CurrentCulture));
                 };
         }
 
@@ -94,15 +94,15 @@ namespace Draleria.TVSPro.Main.Controls
         public void AddContactPerson_Executed(object sender, RoutedEventArgs e)
         {
             this.Cursor = Cursors.Wait;
-            People newPeople = new People() { Addresses = new Addresses() };
+            People newPerson = new People() { Addresses = new Addresses() };
             
             // DB ID 0 means the root directory of the hierarchical view
             if (this.FolderID != 0)
             {
-                newPeople.FolderID = this.FolderID;
+                newPerson.FolderID = this.FolderID;
             }
 
-            DlgContactPerson dlg = new DlgContactPerson(newPeople, true);
+            DlgContactPerson dlg = new DlgContactPerson(newPerson, true);
 
             dlg.ShowDialog();
 
@@ -144,22 +144,22 @@ namespace Draleria.TVSPro.Main.Controls
         public void DeleteContactPerson_Executed(object sender, RoutedEventArgs e)
         {
             this.Cursor = Cursors.Wait;
-            People deletePersons = this.lvContactPeople.SelectedItem as People;            
+            People person = this.lvContactPeople.SelectedItem as People;            
 
-            if (deletePersons != null)
+            if (person != null)
             {
                 // A FolderID above 0 marks a contact person, which is deleted directly. Anything
                 // else is treated as a technician and goes through the dialog that can move its
                 // work to another technician.
-                if (deletePersons.FolderID > 0)
+                if (person.FolderID > 0)
                 {
-                    Controller.Controller.DeletePerson(deletePersons);
-                    this.contactPeople.Remove(deletePersons);
+                    Controller.Controller.DeletePerson(person);
+                    this.contactPeople.Remove(person);
                     this.RaiseEvent(new RoutedEventArgs(ContactPeopleChangingEvent));
                 }
                 else
                 {
-                    DlgDeleteTechnician dlg = new DlgDeleteTechnician(deletePersons);
+                    DlgDeleteTechnician dlg = new DlgDeleteTechnician(person);
                     dlg.ShowDialog();
                     if (dlg.DialogResult.HasValue && dlg.DialogResult.Value)
                     {
@@ -167,16 +167,15 @@ namespace Draleria.TVSPro.Main.Controls
                         // calendar entries and folders.
                         if (dlg.TechnicianToMoveTo != null)
                         {
-                            Controller.Controller.DeleteTechnicianButMoveCalendarEntriesAndFolders(deletePersons,
-                                                                                                   dlg.
-                                                                                                       TechnicianToMoveTo);
+                            Controller.Controller.DeleteTechnicianButMoveCalendarEntriesAndFolders(person,
+                                                                                                   dlg.TechnicianToMoveTo);
                         }
                         else
                         {
-                            Controller.Controller.DeletePerson(deletePersons);
+                            Controller.Controller.DeletePerson(person);
                         }
 
-                        this.contactPeople.Remove(deletePersons);
+                        this.contactPeople.Remove(person);
                         this.RaiseEvent(new RoutedEventArgs(ContactPeopleChangingEvent));
                     }
                 }
@@ -212,11 +211,11 @@ namespace Draleria.TVSPro.Main.Controls
                     Controller.Controller.UpdatePerson(dlg.ContactPerson);
 
                     // update the transmitter names aswell
-                    var transList = Controller.Controller.GetTransmittersForTechnician(person.ID);
-                    foreach (var trans in transList)
+                    var transmitters = Controller.Controller.GetTransmittersForTechnician(person.ID);
+                    foreach (var transmitter in transmitters)
                     {
-                        trans.Name = string.Format("{0} {1}", dlg.ContactPerson.FirstName, dlg.ContactPerson.Name);
-                        Controller.Controller.SaveTransmitter(trans);    
+                        transmitter.Name = string.Format("{0} {1}", dlg.ContactPerson.FirstName, dlg.ContactPerson.Name);
+                        Controller.Controller.SaveTransmitter(transmitter);    
                     }
                     
                     this.lvContactPeople.SelectedItem = dlg.ContactPerson;
@@ -249,26 +248,25 @@ namespace Draleria.TVSPro.Main.Controls
         public void AddVirtualTechnicians_Executed(object sender, RoutedEventArgs e)
         {
             DlgVirtualtechnician dlg = new DlgVirtualtechnician();
-            // ShowDialog returns the DialogResult, so both checks test the same confirmation.
-            if (dlg.ShowDialog().GetValueOrDefault() && dlg.DialogResult.GetValueOrDefault())
+            if (dlg.ShowDialog().GetValueOrDefault())
             {
                 this.Cursor = Cursors.Wait;
 
-                IList<Transmitters> virtualTransmittors;
+                IList<Transmitters> transmitters;
 
                 // Only when the normal-serials option is not checked are existing virtual serials
                 // fetched up front. Otherwise the list starts empty and is filled with new
                 // transmitters inside the loop.
                 if (dlg.rbnormaleSeriennummern.IsChecked == false)
                 {
-                    virtualTransmittors = Controller.Controller.FetchVirtualSerials(dlg.transmittersPerTechnician * dlg.Technicians);
+                    transmitters = Controller.Controller.FetchVirtualSerials(dlg.transmittersPerTechnician * dlg.Technicians);
                 }
                 else
                 {
-                    virtualTransmittors = new List<Transmitters>();                    
+                    transmitters = new List<Transmitters>();                    
                 }
 
-                int currentTechnik = 1;
+                int technicianNumber = 1;
 
                 for (int i = 0; i < dlg.Technicians; i++)
                 {
@@ -276,9 +274,9 @@ namespace Draleria.TVSPro.Main.Controls
                     // "Technician 1" and "Technician 2" exist, the first new one becomes number 3.
                     // The counter keeps going, so later technicians in the batch never reuse a
                     // number.
-                    while (nameWirdBenutzt(getNameFromNummer(currentTechnik))) { currentTechnik++; }
-                    var name = getNameFromNummer(currentTechnik);
-                    currentTechnik++;
+                    while (nameWirdBenutzt(getNameFromNummer(technicianNumber))) { technicianNumber++; }
+                    var name = getNameFromNummer(technicianNumber);
+                    technicianNumber++;
 
                     var person = new People { Name = name, Addresses = new Addresses() };
 
@@ -299,7 +297,7 @@ namespace Draleria.TVSPro.Main.Controls
                                 TechnicianID = person.ID,
                                 SerialNo = dlg.FirstSerialNumber + i * dlg.transmittersPerTechnician + j
                             };
-                            virtualTransmittors.Add(transmitter);
+                            transmitters.Add(transmitter);
                         }
                     }
                     else
@@ -309,7 +307,7 @@ namespace Draleria.TVSPro.Main.Controls
                             // FetchVirtualSerials returned transmittersPerTechnician * Technicians
                             // entries, so index i * perTechnician + j stays in range. Technician i
                             // takes the i-th consecutive block of that size.
-                            var transmitter = virtualTransmittors[i * dlg.transmittersPerTechnician + j];
+                            var transmitter = transmitters[i * dlg.transmittersPerTechnician + j];
                             transmitter.Name = name;
                             transmitter.IsFreeVirtual = false;
                             transmitter.TechnicianID = person.ID;
@@ -317,7 +315,7 @@ namespace Draleria.TVSPro.Main.Controls
                     }
                 }
                 // All transmitters are saved in one call after every technician has been added.
-                Controller.Controller.SaveTransmitters(virtualTransmittors);
+                Controller.Controller.SaveTransmitters(transmitters);
 
                 // The whole list is reloaded rather than added to. This replaces the ItemsSource
                 // through the ContactPeople setter.
@@ -335,9 +333,9 @@ namespace Draleria.TVSPro.Main.Controls
         private bool nameWirdBenutzt(string name)
         {
             // This compares case-sensitively against the currently loaded list only.
-            foreach (var people in contactPeople)
+            foreach (var person in contactPeople)
             {
-                if (people.Name.Equals(name))
+                if (person.Name.Equals(name))
                     return true;
             }
             return false;
