@@ -54,7 +54,7 @@ namespace Draleria.TVSPro.Main.Controls
 
         public void FolderSelected(object sender, RoutedEventArgs e)
         {
-            var folderControl = ((FolderControl)sender);
+            var folderControl = (FolderControl)sender;
             var newFolder = folderControl.CurrentFolder;
             if (newFolder == null || currentFolder == null || newFolder.ID != currentFolder.ID)
             {
@@ -143,8 +143,8 @@ namespace Draleria.TVSPro.Main.Controls
 
         private void transmitterLost()
         {
-            int lostindex = ((int?)currentTransmitter.LostIndex).HasValue ? (int)currentTransmitter.LostIndex + 1 : 1;
-            int lostindexRfid = ((int?)currentTransmitter.LostIndexRfid).HasValue ? (int)currentTransmitter.LostIndexRfid + 1 : 1;
+            int lostindex = currentTransmitter.LostIndex.HasValue ? (int)currentTransmitter.LostIndex + 1 : 1;
+            int lostindexRfid = currentTransmitter.LostIndexRfid.HasValue ? (int)currentTransmitter.LostIndexRfid + 1 : 1;
             if ((radioOnlyRfid.IsChecked == true || radioBoth.IsChecked == true) && lostindexRfid > 999)
             {
                 MessageBox.Show(I18n.TransponderIRPLimitReached, I18n.TransponderIRPLimitReachedTitle, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -213,7 +213,7 @@ namespace Draleria.TVSPro.Main.Controls
                     if (controller.SetTransponderAndTransmitterData(lostindex, lostindexRfid, currentTransmitter.SerialNo, currentTransmitter.SerialNoRfid,
                         currentTransmitter.IsUseKey == true ? currentFolder.DeviceKey : string.Empty, App.MSystem, updateIRP, updateRFID))
                         controller.ShowDialog();
-                    if (updateRFID && updateIRP != false && oldPmgtiTransmitter != null)
+                    if (updateRFID && updateIRP && oldPmgtiTransmitter != null)
                     {
                         Controller.Controller.StoreLostIndicesAndOriginalSerNo(currentTransmitter.ID, lostindex, lostindexRfid, (int)oldPmgtiTransmitter.OriginalSerialNo);
                     }
@@ -296,7 +296,7 @@ namespace Draleria.TVSPro.Main.Controls
         }
         public void CommitTransmitterChanges_Executed(object sender, RoutedEventArgs e)
         {
-            currentTransmitter.Name = tbName.Text.ToString();
+            currentTransmitter.Name = tbName.Text;
             Controller.Controller.SaveTransmitter(currentTransmitter);
             RaiseEvent(new RoutedEventArgs(TransmitterModifiedEvent));
         }
