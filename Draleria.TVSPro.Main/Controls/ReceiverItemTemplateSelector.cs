@@ -13,7 +13,7 @@ namespace Draleria.TVSPro.Main.Controls
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if (item != null && item is Receivers)
+            if (item is Receivers)
             {
                 Receivers receiver = item as Receivers;
 

@@ -20,9 +20,8 @@ namespace Draleria.TVSPro.Main.Controls
         /// </summary>
         public void SetTechniciansForFolder(object sender, RoutedEventArgs e) 
         {
-            FolderControl senderFolder = (FolderControl)sender;
-            Folders senderFolderDTO = senderFolder.CurrentFolder;
-            SetTechniciansForFolder(senderFolderDTO.ID);
+            FolderControl folderControl = (FolderControl)sender;
+            SetTechniciansForFolder(folderControl.CurrentFolder.ID);
         }
 
         public void SetTechniciansForFolder(int folderID)
