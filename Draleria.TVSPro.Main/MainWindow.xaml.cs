@@ -193,7 +193,7 @@ namespace Draleria.TVSPro.Main
 
             // A new receiver has been selected: Clear transmitter list
             ctrReceivers.ReceiverSelected += new RoutedEventHandler(ctrTransmitters.ReceiverSelected);
-            ctrReceivers.ReceiverSelected += new RoutedEventHandler(receiverSeleted);
+            ctrReceivers.ReceiverSelected += new RoutedEventHandler(receiverSelected);
 
             // New receivers + transmitters have been added: Clear transmitter list
             ctrFolders.AddReceiverExecuted += new RoutedEventHandler(ctrReceivers.AddReceiver_Executed);
@@ -226,7 +226,7 @@ namespace Draleria.TVSPro.Main
             ctrTransmitters.LvReceiver.MouseDoubleClick += new MouseButtonEventHandler(NavigateToReceiverOnFirstTab);
         }
 
-        private void receiverSeleted(object sender, RoutedEventArgs e)
+        private void receiverSelected(object sender, RoutedEventArgs e)
         {
             ReceiverControl rc = (ReceiverControl)sender;
             Receivers rec = rc.lvReceiver.SelectedItem as Receivers;
@@ -394,17 +394,17 @@ namespace Draleria.TVSPro.Main
 
         void SetEditMenuTitles()
         {
-            Folders CurrFolder = ctrFolders.CurrentFolder;
+            Folders folder = ctrFolders.CurrentFolder;
 
             mnuAddFolder.Visibility = Visibility.Visible;
             
-            if (CurrFolder.ParentID == null)
+            if (folder.ParentID == null)
             {
                 mnuEditFolder.Header = I18n.V2EditCustomer;
                 mnuDeleteFolder.Header = I18n.V2DeleteCustomer;
                 mnuAddFolder.Header = I18n.V2AddProperty;
             }
-            else if ( CurrFolder.ObjektID == null ) 
+            else if ( folder.ObjektID == null ) 
             {
                 mnuEditFolder.Header = I18n.V2EditProperty;
                 mnuDeleteFolder.Header = I18n.V2DeleteProperty;
@@ -531,11 +531,11 @@ namespace Draleria.TVSPro.Main
                 {
                     if (PmgtiController.IsPmgtiConnected(App.MSystem))
                     {
-                        MemoryType MemType;
+                        MemoryType memoryType;
                         while (true)
                         {
-                            MemType = PmgtiController.GetMemoryType(App.MSystem);
-                            if (!MemType.VirtualNumbers)
+                            memoryType = PmgtiController.GetMemoryType(App.MSystem);
+                            if (!memoryType.VirtualNumbers)
                             {
                                 if (MessageBoxResult.Cancel == MessageBox.Show(I18n.NoMemoryModuleWithVirtualSerialsFound,
                                        I18n.PleaseCheckMemoryModuleTitle, MessageBoxButton.OKCancel, MessageBoxImage.Warning))
@@ -602,7 +602,7 @@ namespace Draleria.TVSPro.Main
 
                 IEnumerable<XElement> serialRanges = doc.Elements("NumberRange");
 
-                int numtotal = 0;
+                int created = 0;
                 int requested = 0;
                 foreach (XElement serialRange in serialRanges)
                 {
@@ -617,11 +617,11 @@ namespace Draleria.TVSPro.Main
                         break;
                     }
                     requested += amount;
-                    numtotal += Controller.Controller.CreateVirtualSerialNumbers(start, amount);
+                    created += Controller.Controller.CreateVirtualSerialNumbers(start, amount);
                 }
-                string errorText = (numtotal < requested) ? String.Format(I18n.duplicateVirtualSerialError, requested - numtotal) : "";
+                string errorText = (created < requested) ? String.Format(I18n.duplicateVirtualSerialError, requested - created) : "";
 
-                MessageBox.Show(string.Format(I18n.createdVirtualSerialCount, numtotal) + errorText,
+                MessageBox.Show(string.Format(I18n.createdVirtualSerialCount, created) + errorText,
                                 I18n.importVirtualSerialTitle, MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception)
@@ -1002,7 +1002,7 @@ namespace Draleria.TVSPro.Main
         private void GenerateTestdata_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             bool NOT_FOR_RELEASE = false;
-            e.CanExecute = App.IsWritePermitted ? NOT_FOR_RELEASE : NOT_FOR_RELEASE;
+            e.CanExecute = NOT_FOR_RELEASE;
         }
 
         public void CreateCustomerReportPdf_Executed(object sender, RoutedEventArgs e)
@@ -1055,9 +1055,7 @@ namespace Draleria.TVSPro.Main
                 ReportHelper.SetFilter(dlg, ro.Format);
                 dlg.OverwritePrompt = true;
 
-                bool? res = dlg.ShowDialog();
-
-                if (res != true)
+                if (dlg.ShowDialog() != true)
                 {
                     return;
                 }
@@ -1283,21 +1281,21 @@ namespace Draleria.TVSPro.Main
         private void SaveTransponderData(RfidTransponder transponder)
         {
             int serialNo = (int) transponder.SerialNo;
-            var rt = Controller.Controller.FindTransmitterByRfidSerialNo(serialNo);
-            if (rt == null)
+            var transmitter = Controller.Controller.FindTransmitterByRfidSerialNo(serialNo);
+            if (transmitter == null)
             {
-                rt = Controller.Controller.FindTransmitterBySerialNo(serialNo);
+                transmitter = Controller.Controller.FindTransmitterBySerialNo(serialNo);
             }
-            if (rt != null)
+            if (transmitter != null)
             {
-                bool dataIsCurrenOrNewer = rt.LostIndexRfid > transponder.LostIndex;
-                bool dataIsAcutallyTheSame = ((rt.OriginalSerialNo == (int)transponder.OriginalSerialNo) && (rt.LostIndexRfid == transponder.LostIndex));
+                bool dataIsCurrentOrNewer = transmitter.LostIndexRfid > transponder.LostIndex;
+                bool dataIsActuallyTheSame = ((transmitter.OriginalSerialNo == (int)transponder.OriginalSerialNo) && (transmitter.LostIndexRfid == transponder.LostIndex));
 
-                if (!dataIsCurrenOrNewer && !dataIsAcutallyTheSame)
+                if (!dataIsCurrentOrNewer && !dataIsActuallyTheSame)
                 {
-                    rt.OriginalSerialNo = (int)transponder.OriginalSerialNo;
-                    rt.LostIndexRfid = transponder.LostIndex;
-                    Controller.Controller.SaveTransmitter(rt);
+                    transmitter.OriginalSerialNo = (int)transponder.OriginalSerialNo;
+                    transmitter.LostIndexRfid = transponder.LostIndex;
+                    Controller.Controller.SaveTransmitter(transmitter);
 
                     this.RaiseEvent(new RoutedEventArgs(MainWindow.TransmittersModifiedEvent));
                 }
@@ -1354,8 +1352,7 @@ namespace Draleria.TVSPro.Main
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
-            WINDOWPLACEMENT windowPlacement;
-            windowPlacement = default(WINDOWPLACEMENT);
+            WINDOWPLACEMENT windowPlacement = default(WINDOWPLACEMENT);
 
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
             GetWindowPlacement(hwnd, out windowPlacement);
@@ -1480,24 +1477,23 @@ namespace Draleria.TVSPro.Main
         private string RandomCustomerName()
         {
 
-            var vn = new[] { "Josephine", "Charlotte", "Antonia & Louise", "Benita", "Alexandra", "Thorsten", "Jens", "Heinz", "Gustav", "Gebrüder", "" };
-            var nn = new[] { "Heinsson", "Meyer", "Markscheffel", "Winterfest", "Ritter & Reiter", "Schoell", "Geibsen", "Eisbein", "Helsenfest" };
-            var cn = new[] { "GmbH", "AG", "GmbH & Co.KG", "Limited", "" };
+            var firstNames = new[] { "Josephine", "Charlotte", "Antonia & Louise", "Benita", "Alexandra", "Thorsten", "Jens", "Heinz", "Gustav", "Gebrüder", "" };
+            var lastNames = new[] { "Heinsson", "Meyer", "Markscheffel", "Winterfest", "Ritter & Reiter", "Schoell", "Geibsen", "Eisbein", "Helsenfest" };
+            var legalForms = new[] { "GmbH", "AG", "GmbH & Co.KG", "Limited", "" };
 
             var name = new List<string>();
 
-            string v = vn[random.Next(vn.Length)];
-            string n = nn[random.Next(nn.Length)];
-            string c = cn[random.Next(cn.Length)];
+            string firstName = firstNames[random.Next(firstNames.Length)];
+            string lastName = lastNames[random.Next(lastNames.Length)];
+            string legalForm = legalForms[random.Next(legalForms.Length)];
 
-            if (!string.IsNullOrEmpty(v))
-                name.Add(v);
-            name.Add(n);
-            if (!string.IsNullOrEmpty(c))
-                name.Add(c);
+            if (!string.IsNullOrEmpty(firstName))
+                name.Add(firstName);
+            name.Add(lastName);
+            if (!string.IsNullOrEmpty(legalForm))
+                name.Add(legalForm);
 
-            string re = string.Join(" ", name.ToArray());
-            return re;
+            return string.Join(" ", name.ToArray());
         }
 
         private string RandomObjectName(List<string> forbidden)
