@@ -251,19 +251,19 @@ namespace Draleria.TVSPro.Main
         {
             int available = Controller.Controller.CountAvailableVirtualSerials();
             SettingsCollection settings = Controller.Controller.GetSettings();
-            imgSerialWarn.Text = string.Format(I18n.VirtualSerialsRemaining, available);
+            tbSerialWarn.Text = string.Format(I18n.VirtualSerialsRemaining, available);
             if (settings.MinSerials >= available)
             {
-                imgSerialWarn.Foreground = new SolidColorBrush(Colors.Red);
-                imgSerialWarn.Visibility = Visibility.Visible;
-                imgSerialWarn.ToolTip = available == 0 ? I18n.NoVirtualSerialsRemainingWarning
+                tbSerialWarn.Foreground = new SolidColorBrush(Colors.Red);
+                tbSerialWarn.Visibility = Visibility.Visible;
+                tbSerialWarn.ToolTip = available == 0 ? I18n.NoVirtualSerialsRemainingWarning
                                   : string.Format(I18n.FewVirtualSerialsRemainingWarning, available);
             }
             else
             {
-                imgSerialWarn.Visibility = Visibility.Visible;
-                imgSerialWarn.Foreground = new SolidColorBrush(Colors.Black);
-                imgSerialWarn.ToolTip = "";
+                tbSerialWarn.Visibility = Visibility.Visible;
+                tbSerialWarn.Foreground = new SolidColorBrush(Colors.Black);
+                tbSerialWarn.ToolTip = "";
             }
         }
 
