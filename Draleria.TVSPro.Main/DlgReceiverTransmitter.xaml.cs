@@ -150,13 +150,13 @@ namespace Draleria.TVSPro.Main {
             // All four key combo boxes share one list instance, so every key offers the same
             // choices.
             items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.NotSet, Lib.EnumHelper.GetDescription(Receivers.Function.NotSet), receiver));
-            if ((Receivers.Function)receiver.R1Function != Receivers.Function.NotSet)
+            if (receiver.R1Function != Receivers.Function.NotSet)
                 items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.A, receiver.NameAndFunctionRelais1, receiver));
-            if ((Receivers.Function)receiver.R2Function != Receivers.Function.NotSet)
+            if (receiver.R2Function != Receivers.Function.NotSet)
                 items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.B, receiver.NameAndFunctionRelais2, receiver));
-            if ((Receivers.Function)receiver.R3Function != Receivers.Function.NotSet)
+            if (receiver.R3Function != Receivers.Function.NotSet)
                 items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.C, receiver.NameAndFunctionRelais3, receiver));
-            if ((Receivers.Function)receiver.R4Function != Receivers.Function.NotSet)
+            if (receiver.R4Function != Receivers.Function.NotSet)
                 items.Add(new KeyValueReceiverTriplet(ReceiversTransmitters.Relais.D, receiver.NameAndFunctionRelais4, receiver));
             cbRelaisKey1.ItemsSource = items;
             cbRelaisKey2.ItemsSource = items;
@@ -214,23 +214,23 @@ namespace Draleria.TVSPro.Main {
             // The flag stops the end-serial update from firing tbSerialNoEnd_TextChanged, which
             // would rewrite the start serial in turn.
             if (!recalculating) {
-                int num = getAmount();
+                int amount = getAmount();
                 int start = getStartSerial();
-                if (num > 0 && start > 0) {
+                if (amount > 0 && start > 0) {
                     recalculating = true;
                     // End is inclusive: start 100 with quantity 5 gives 104.
-                    tbSerialNoEnd.Text = (start + num - 1).ToString();
+                    tbSerialNoEnd.Text = (start + amount - 1).ToString();
                     recalculating = false;
                 }
             }
         }
         private void tbQuantity_TextChanged(object sender, TextChangedEventArgs e) {
             if (!recalculating) {
-                int num = getAmount();
+                int amount = getAmount();
                 int start = getStartSerial();
-                if (num > 0 && start > 0) {
+                if (amount > 0 && start > 0) {
                     recalculating = true;
-                    tbSerialNoEnd.Text = (start + num - 1).ToString();
+                    tbSerialNoEnd.Text = (start + amount - 1).ToString();
                     recalculating = false;
                 }
             }
@@ -238,13 +238,13 @@ namespace Draleria.TVSPro.Main {
 
         private void tbSerialNoEnd_TextChanged(object sender, TextChangedEventArgs e) {
             if (!recalculating) {
-                int num = getAmount();
+                int amount = getAmount();
                 int end = getEndSerial();
                 // Recomputes start from end and quantity, only when the result stays at least 2:
                 // end 104 with quantity 5 gives start 100.
-                if (num > 0 && end > 0 && end - num > 0) {
+                if (amount > 0 && end > 0 && end - amount > 0) {
                     recalculating = true;
-                    tbSerialNoStart.Text = (end - num + 1).ToString();
+                    tbSerialNoStart.Text = (end - amount + 1).ToString();
                     recalculating = false;
                 }
             }
@@ -254,9 +254,9 @@ namespace Draleria.TVSPro.Main {
         /// Empty or non-numeric text yields 0, which the change handlers treat as "not set".
         /// </summary>
         private int getAmount() {
-            int num = 0;
-            if (!string.IsNullOrEmpty(tbQuantity.Text)) Int32.TryParse(tbQuantity.Text, out num);
-            return num;
+            int amount = 0;
+            if (!string.IsNullOrEmpty(tbQuantity.Text)) Int32.TryParse(tbQuantity.Text, out amount);
+            return amount;
         }
 
         private int getStartSerial() {
@@ -319,28 +319,28 @@ namespace Draleria.TVSPro.Main {
             for (int i = regularStart; i <= regularEnd; i++) {
                 // One serial number can match two stored transmitters: one by regular serial and
                 // another by RFID serial.
-                var newTransmitter = oldTransmitters.Where(t => t.SerialNo == i).FirstOrDefault();
+                var regularTransmitter = oldTransmitters.Where(t => t.SerialNo == i).FirstOrDefault();
                 var rfidTransmitter = oldTransmitters.Where(t => t.SerialNoRfid == i).FirstOrDefault();
 
                 // When two different records match, the one matched on the other technology is
                 // dropped from the list and the one matching this receiver's technology is kept.
-                bool doesSecondNumberExist = newTransmitter != null && rfidTransmitter != null &&
-                (newTransmitter != rfidTransmitter);
+                bool doesSecondNumberExist = regularTransmitter != null && rfidTransmitter != null &&
+                (regularTransmitter != rfidTransmitter);
 
-                bool transmitterNotRequired = true;
+                bool createNewTransmitter = true;
 
                 if (doesSecondNumberExist) {
                     if (doingRfid)
-                        oldTransmitters.Remove(newTransmitter);
+                        oldTransmitters.Remove(regularTransmitter);
                     else
                         oldTransmitters.Remove(rfidTransmitter);
 
-                    transmitterNotRequired = false;
+                    createNewTransmitter = false;
                 }
 
-                Transmitters transmitter = rfidTransmitter ?? newTransmitter;
+                Transmitters transmitter = rfidTransmitter ?? regularTransmitter;
                 if (transmitter != null && (!doesSecondNumberExist)) {
-                    if (transmitterUnavailabe(transmitter)) {
+                    if (transmitterUnavailable(transmitter)) {
                         unavailableTransmitters.Add(transmitter);
                     }
                     else if (doingRfid && transmitter.SerialNoRfid == null || !doingRfid && transmitter.SerialNo == null) {
@@ -352,15 +352,15 @@ namespace Draleria.TVSPro.Main {
                             if (doingRfid)
                                 transmitter.SerialNoRfid = i;
                             else transmitter.SerialNo = i;
-                            transmitterNotRequired = false;
+                            createNewTransmitter = false;
                         }
                         else oldTransmitters.Remove(transmitter);
                     }
-                    else transmitterNotRequired = false;
+                    else createNewTransmitter = false;
                 }
                 // Serials with no usable existing record get a fresh unnamed transmitter in the
                 // transmitters folder.
-                if (transmitterNotRequired) {
+                if (createNewTransmitter) {
                     if (doingRfid) newTransmitters.Add(new Transmitters { SerialNoRfid = i, Name = string.Empty, IsUseKey = CurrentFolder.IsUseKey, ObjektID = CurrentFolder.FolderIdForTransmitters});
                     else newTransmitters.Add(new Transmitters { SerialNo = i, Name = string.Empty, IsUseKey = CurrentFolder.IsUseKey, ObjektID = CurrentFolder.FolderIdForTransmitters });
                 }
@@ -370,7 +370,7 @@ namespace Draleria.TVSPro.Main {
             if (virtualStart <= virtualEnd) {
                 virtualTransmitters = Controller.Controller.GetTransmittersInRange(virtualStart, virtualEnd);
                 foreach (Transmitters vt in virtualTransmitters) {
-                    if (transmitterUnavailabe(vt)) {
+                    if (transmitterUnavailable(vt)) {
                         unavailableTransmitters.Add(vt);
                     }
                     else {
@@ -422,7 +422,7 @@ namespace Draleria.TVSPro.Main {
         /// A transmitter is unavailable only if it belongs to another folder and already has
         /// receiver bindings.
         /// </summary>
-        private bool transmitterUnavailabe(Transmitters transmitter) {
+        private bool transmitterUnavailable(Transmitters transmitter) {
             if (transmitter.ObjektID > 0 && transmitter.ObjektID != CurrentFolder.FolderIdForTransmitters) {
                 var receiverTransmitterBindings = Controller.Controller.GetReceiverTransmitterBindingsByTransmitterId(transmitter.ID);
                 if (receiverTransmitterBindings.Count > 0)
@@ -440,15 +440,10 @@ namespace Draleria.TVSPro.Main {
                 i++;
             }
             foreach (var item in removeList) {
-                Func<Transmitters, bool> predicate;
-                var item1 = item;
-                {
-                    var serials = Serials;
-                    // Items are matched by the serial relevant to this receiver's technology, then
-                    // removed from the collection.
-                    predicate = t => receiver.IsRfid == true ? t.SerialNoRfid == item1.SerialNoRfid : t.SerialNo == item1.SerialNo;
-                    serials.Remove(Serials.Where(predicate).First());
-                }
+                // Items are matched by the serial relevant to this receiver's technology, then
+                // removed from the collection.
+                Func<Transmitters, bool> predicate = t => receiver.IsRfid == true ? t.SerialNoRfid == item.SerialNoRfid : t.SerialNo == item.SerialNo;
+                Serials.Remove(Serials.Where(predicate).First());
             }
         }
 
@@ -564,8 +559,7 @@ namespace Draleria.TVSPro.Main {
             if (string.IsNullOrEmpty(names)) return new string[0];
             // Splitting on CR and LF with empty entries removed treats "\r\n" as one break and
             // ignores blank lines.
-            string[] lines = names.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            return lines;
+            return names.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public void Help_Executed(object sender, RoutedEventArgs e) {
@@ -618,10 +612,10 @@ namespace Draleria.TVSPro.Main {
                     else lastRejectedRfidSerial = null;
                 }
             }
-            catch (Exception f) {
+            catch (Exception ex) {
                 // Read errors are only logged, so a missing device does not interrupt the dialog.
                 App.log.InfoFormat("Error retrieving RfidSerialNo from programming device: {0}",
-                                   f.ToString());
+                                   ex.ToString());
             }
             finally {
                 try {
