@@ -157,7 +157,7 @@ namespace Draleria.TVSPro.Main
       receiverDataPmgti.Visibility = Visibility.Visible;
       // The password read from the module is shown for editing. Export passes this text back to a
       // new controller before writing, so clearing it changes what is sent.
-      tbPassword.Text = (string)pmgtiController.CurrentPassword.password;
+      tbPassword.Text = pmgtiController.CurrentPassword.password;
       // Clearing the busy flag here is what lets CanExecute enable the buttons. If the read fails
       // before this event fires, the buttons stay disabled.
       pmgtiBusy = false;
@@ -174,7 +174,7 @@ namespace Draleria.TVSPro.Main
       readerDataPmgti.SetData(pmgtiReader, I18n.DataInSpeicherModul);
       pleaseWait.Visibility = Visibility.Collapsed;
       readerDataPmgti.Visibility = Visibility.Visible;
-      tbPassword.Text = (string)pmgtiController.CurrentPassword.password;
+      tbPassword.Text = pmgtiController.CurrentPassword.password;
       pmgtiBusy = false;
       this.Cursor = Cursors.Arrow;
     }
@@ -344,43 +344,43 @@ namespace Draleria.TVSPro.Main
 
       r.RelaisA = new IRP_Relais
       {
-        Duration = (int)(Receiver.Relais1Duration ?? 0),
+        Duration = Receiver.Relais1Duration ?? 0,
         IsDisabled = Receiver.IsRelais1Disabled is true,
         Mode = ConvertMode(Receiver.R1Function)
       };
 
       r.RelaisB = new IRP_Relais
       {
-        Duration = (int)(Receiver.Relais2Duration ?? 0),
+        Duration = Receiver.Relais2Duration ?? 0,
         IsDisabled = Receiver.IsRelais2Disabled is true,
         Mode = ConvertMode(Receiver.R2Function)
       };
 
       r.RelaisC = new IRP_Relais
       {
-        Duration = (int)(Receiver.Relais3Duration ?? 0),
+        Duration = Receiver.Relais3Duration ?? 0,
         IsDisabled = Receiver.IsRelais3Disabled is true,
         Mode = ConvertMode(Receiver.R3Function)
       };
 
       r.RelaisD = new IRP_Relais
       {
-        Duration = (int)(Receiver.Relais4Duration ?? 0),
+        Duration = Receiver.Relais4Duration ?? 0,
         IsDisabled = Receiver.IsRelais4Disabled is true,
         Mode = ConvertMode(Receiver.R4Function)
       };
 
       r.Locked = Receiver.IsDisabled is true;
 
-      IList<Draleria.TVSPro.DTO.Transmitters> t = Draleria.TVSPro.Controller.Controller.GetTransmittersAndBindingsByReceiverId(Receiver.ID);
+      IList<Draleria.TVSPro.DTO.Transmitters> transmitters = Draleria.TVSPro.Controller.Controller.GetTransmittersAndBindingsByReceiverId(Receiver.ID);
       // The count of used slots equals the number of bound transmitters, and mappings are packed
       // from index 0 with no gaps. For example, 3 transmitters fill slots 0 to 2 and set
       // LastUsedTransmitter to 3.
-      r.LastUsedTransmitter = (uint)t.Count;
-      r.Mappings = new IRP_ReceiverTransmitter[t.Count];
+      r.LastUsedTransmitter = (uint)transmitters.Count;
+      r.Mappings = new IRP_ReceiverTransmitter[transmitters.Count];
 
       int i = 0;
-      foreach (Draleria.TVSPro.DTO.Transmitters transmitter in t)
+      foreach (Draleria.TVSPro.DTO.Transmitters transmitter in transmitters)
       {
         var m = new IRP_ReceiverTransmitter();
 
@@ -396,28 +396,28 @@ namespace Draleria.TVSPro.Main
         IRP_ReceiverTransmitter.Relais key1Relais = ConvertRelais(rt.Key1Relais);
         m.Key1 = new IRP_ReceiverTransmitter.RelaisAndFunction
                  {
-                   OnOff = ConvertOnOff((DTO_ReceiversTransmitters.OnOrOff)(rt.Key1OnOrOff), selectRelais(r, key1Relais)),
+                   OnOff = ConvertOnOff(rt.Key1OnOrOff, selectRelais(r, key1Relais)),
                    Rel = key1Relais
                  };
 
         IRP_ReceiverTransmitter.Relais key2Relais = ConvertRelais(rt.Key2Relais);
         m.Key2 = new IRP_ReceiverTransmitter.RelaisAndFunction
                  {
-                   OnOff = ConvertOnOff((DTO_ReceiversTransmitters.OnOrOff)(rt.Key2OnOrOff), selectRelais(r, key2Relais)),
+                   OnOff = ConvertOnOff(rt.Key2OnOrOff, selectRelais(r, key2Relais)),
                    Rel = key2Relais
                  };
 
         IRP_ReceiverTransmitter.Relais key3Relais = ConvertRelais(rt.Key3Relais);
         m.Key3 = new IRP_ReceiverTransmitter.RelaisAndFunction
                  {
-                   OnOff = ConvertOnOff((DTO_ReceiversTransmitters.OnOrOff)(rt.Key3OnOrOff), selectRelais(r, key3Relais)),
+                   OnOff = ConvertOnOff(rt.Key3OnOrOff, selectRelais(r, key3Relais)),
                    Rel = key3Relais
                  };
 
         IRP_ReceiverTransmitter.Relais key4Relais = ConvertRelais(rt.Key4Relais);
         m.Key4 = new IRP_ReceiverTransmitter.RelaisAndFunction
                  {
-                   OnOff = ConvertOnOff((DTO_ReceiversTransmitters.OnOrOff)(rt.Key4OnOrOff), selectRelais(r, key4Relais)),
+                   OnOff = ConvertOnOff(rt.Key4OnOrOff, selectRelais(r, key4Relais)),
                    Rel = key4Relais
                  };
 
@@ -441,26 +441,26 @@ namespace Draleria.TVSPro.Main
     {
       // A reader has only two relays and no relay modes. Its mappings hold a plain trigger flag
       // for each relay.
-      IList<Draleria.TVSPro.DTO.Transmitters> t = Draleria.TVSPro.Controller.Controller.GetTransmittersAndBindingsByReceiverId(Receiver.ID);
+      IList<Draleria.TVSPro.DTO.Transmitters> transmitters = Draleria.TVSPro.Controller.Controller.GetTransmittersAndBindingsByReceiverId(Receiver.ID);
       var r = new Reader
               {
                 RelaisA = new RfidRelais
                           {
-                            Duration = (int)(Receiver.Relais1Duration ?? 0),
+                            Duration = Receiver.Relais1Duration ?? 0,
                             IsDisabled = Receiver.IsRelais1Disabled is true
                           },
                 RelaisB = new RfidRelais
                           {
-                            Duration = (int)(Receiver.Relais2Duration ?? 0),
+                            Duration = Receiver.Relais2Duration ?? 0,
                             IsDisabled = Receiver.IsRelais2Disabled is true
                           },
                 Locked = Receiver.IsDisabled is true,
-                LastUsedTransponder = (uint)t.Count,
-                Mappings = new ReaderTransponder[t.Count]
+                LastUsedTransponder = (uint)transmitters.Count,
+                Mappings = new ReaderTransponder[transmitters.Count]
               };
 
       int i = 0;
-      foreach (Draleria.TVSPro.DTO.Transmitters transmitter in t)
+      foreach (Draleria.TVSPro.DTO.Transmitters transmitter in transmitters)
       {
         var m = new ReaderTransponder();
 
@@ -659,9 +659,9 @@ namespace Draleria.TVSPro.Main
         // assignments are stored.
         if (m != null && m.SerialNo > 0)
         {
-          var t = new DTO_ReceiversTransmitters();
+          var binding = new DTO_ReceiversTransmitters();
 
-          var tr = new DTO_Transmitters
+          var transmitter = new DTO_Transmitters
                    {
                      SerialNo = m.SerialNo,
                      LostIndex = m.LostIndex,
@@ -669,16 +669,16 @@ namespace Draleria.TVSPro.Main
                    };
 
           // Capture Data
-          t.Transmitters = tr;
-          t.Key1OnOrOff = ConvertOnOff(m.Key1.OnOff);
-          t.Key2OnOrOff = ConvertOnOff(m.Key2.OnOff);
-          t.Key3OnOrOff = ConvertOnOff(m.Key3.OnOff);
-          t.Key4OnOrOff = ConvertOnOff(m.Key4.OnOff);
-          t.Key1Relais = ConvertRelais(m.Key1.Rel);
-          t.Key2Relais = ConvertRelais(m.Key2.Rel);
-          t.Key3Relais = ConvertRelais(m.Key3.Rel);
-          t.Key4Relais = ConvertRelais(m.Key4.Rel);
-          receiver.ReceiversTransmitters.Add(t);
+          binding.Transmitters = transmitter;
+          binding.Key1OnOrOff = ConvertOnOff(m.Key1.OnOff);
+          binding.Key2OnOrOff = ConvertOnOff(m.Key2.OnOff);
+          binding.Key3OnOrOff = ConvertOnOff(m.Key3.OnOff);
+          binding.Key4OnOrOff = ConvertOnOff(m.Key4.OnOff);
+          binding.Key1Relais = ConvertRelais(m.Key1.Rel);
+          binding.Key2Relais = ConvertRelais(m.Key2.Rel);
+          binding.Key3Relais = ConvertRelais(m.Key3.Rel);
+          binding.Key4Relais = ConvertRelais(m.Key4.Rel);
+          receiver.ReceiversTransmitters.Add(binding);
         }
       }
 
@@ -708,9 +708,9 @@ namespace Draleria.TVSPro.Main
       {
         if (m != null && m.SerialNo > 0)
         {
-          var t = new DTO_ReceiversTransmitters();
+          var binding = new DTO_ReceiversTransmitters();
 
-          var tr = new DTO_Transmitters
+          var transmitter = new DTO_Transmitters
                    {
                      SerialNoRfid = m.SerialNo,
                      LostIndexRfid = m.LostIndex,
@@ -718,13 +718,13 @@ namespace Draleria.TVSPro.Main
                    };
 
           // Capture Data
-          t.Transmitters = tr;
+          binding.Transmitters = transmitter;
           // A reader's trigger flags are stored in the key relay fields. Key1 holds relay A and
           // Key2 holds relay B, and a flag that is false is stored as NotSet.
-          t.Key1Relais = m.RelaisA ? DTO_ReceiversTransmitters.Relais.A : DTO_ReceiversTransmitters.Relais.NotSet;
-          t.Key2Relais = m.RelaisB ? DTO_ReceiversTransmitters.Relais.B : DTO_ReceiversTransmitters.Relais.NotSet;
-          t.IsRfid = true;
-          receiver.ReceiversTransmitters.Add(t);
+          binding.Key1Relais = m.RelaisA ? DTO_ReceiversTransmitters.Relais.A : DTO_ReceiversTransmitters.Relais.NotSet;
+          binding.Key2Relais = m.RelaisB ? DTO_ReceiversTransmitters.Relais.B : DTO_ReceiversTransmitters.Relais.NotSet;
+          binding.IsRfid = true;
+          receiver.ReceiversTransmitters.Add(binding);
         }
       }
 
@@ -755,8 +755,8 @@ namespace Draleria.TVSPro.Main
       if (pmgtiReader == null)
         return false;
 
-      List<ReaderTransponder> t = new List<ReaderTransponder>(pmgtiReader.Mappings);
-      return (null != t.Find((t1) => t1 != null && t1.SerialNo > 0));
+      List<ReaderTransponder> mappings = new List<ReaderTransponder>(pmgtiReader.Mappings);
+      return (null != mappings.Find((m) => m != null && m.SerialNo > 0));
     }
 
     //
@@ -767,8 +767,8 @@ namespace Draleria.TVSPro.Main
       if (pmgtiReceiver == null)
         return false;
 
-      List<IRP_ReceiverTransmitter> t = new List<IRP_ReceiverTransmitter>(pmgtiReceiver.Mappings);
-      return (null != t.Find((t1) => t1 != null && t1.SerialNo > 0));
+      List<IRP_ReceiverTransmitter> mappings = new List<IRP_ReceiverTransmitter>(pmgtiReceiver.Mappings);
+      return (null != mappings.Find((m) => m != null && m.SerialNo > 0));
     }
 
     //
