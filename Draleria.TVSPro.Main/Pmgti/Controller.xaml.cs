@@ -74,8 +74,7 @@ namespace Draleria.TVSPro.Main.Pmgti
         {
             try
             {
-                var pwd = new Password(password);
-                CurrentPassword = pwd;
+                CurrentPassword = new Password(password);
                 return true;
             }
             catch (InvalidPasswordException)
@@ -290,10 +289,9 @@ namespace Draleria.TVSPro.Main.Pmgti
             {
                 Receiver receiver = ProgrammingDevice.ReadAllReceiverData(StatusChanged);
                 App.log.Info("PMGTI success reading receiver data");
-                var ev = new ReceiverReadEventArgs {Receiver = receiver};
                 // Raised without a null check, so a subscriber must be attached before reading
                 // starts.
-                ReceiverDataRead(this, ev);
+                ReceiverDataRead(this, new ReceiverReadEventArgs {Receiver = receiver});
             }
             catch (ProgrammingDevice.PmgtiErrorException e)
             {
@@ -317,10 +315,9 @@ namespace Draleria.TVSPro.Main.Pmgti
             {
                 Reader reader = ProgrammingDevice.RfidReadAllReceiverData(StatusChanged);
                 App.log.Info("PMGTI success reading reader data");
-                var ev = new ReaderReadEventArgs {Reader = reader};
                 // Raised without a null check, so a subscriber must be attached before reading
                 // starts.
-                ReaderDataRead(this, ev);
+                ReaderDataRead(this, new ReaderReadEventArgs {Reader = reader});
             }
             catch (ProgrammingDevice.PmgtiErrorException e)
             {
@@ -822,8 +819,8 @@ namespace Draleria.TVSPro.Main.Pmgti
         {
             try
             {
-                var vsn = ProgrammingDevice.GetVirtualSerials();
-                if (vsn == null)
+                var virtualSerials = ProgrammingDevice.GetVirtualSerials();
+                if (virtualSerials == null)
                 {
                     App.log.Warn("PMGTI hat keine virtuellen Seriennummern zurückgegeben.");
                     MessageBox.Show(String.Format(I18n.V4ErrorReadingVirtualSerialsFromPmgti, string.Empty),
@@ -838,9 +835,9 @@ namespace Draleria.TVSPro.Main.Pmgti
                 // Start and count come from the device as unsigned values and are cast to int. The
                 // last serial is inclusive. For example, start 1000 with count 50 covers 1000 to
                 // 1049.
-                var firstVirtualSerial = (int) vsn.VirtualSerialStart;
-                var n = (int) vsn.Count;
-                var lastVirtualSerial = firstVirtualSerial + n - 1;
+                var firstVirtualSerial = (int) virtualSerials.VirtualSerialStart;
+                var count = (int) virtualSerials.Count;
+                var lastVirtualSerial = firstVirtualSerial + count - 1;
 
                 // The whole range must fit within the controller's allowed virtual serial limits.
                 // Otherwise nothing is imported and the device copy is left untouched.
@@ -850,20 +847,20 @@ namespace Draleria.TVSPro.Main.Pmgti
                     MessageBox.Show(I18n.V4InvalidVirtualSerialsOnEEprom, I18n.V4InvalidVirtualSerialsOnEEpromTitle,
                                     MessageBoxButton.OK,
                                     MessageBoxImage.Exclamation);
-                    App.log.ErrorFormat("Pgmti Ungültige Seriennummern: Start={0}, Anzahl={1}.", firstVirtualSerial, n);
+                    App.log.ErrorFormat("Pgmti Ungültige Seriennummern: Start={0}, Anzahl={1}.", firstVirtualSerial, count);
                     timer.Stop();
                     Close();
                     return;
                 }
 
-                // Creation reports how many serials were actually added. The shortfall from n is
+                // Creation reports how many serials were actually added. The shortfall from count is
                 // shown as duplicates. For example, 50 requested and 47 created reports 3
                 // duplicates.
-                numberOfCreatedSerials = global::Draleria.TVSPro.Controller.Controller.CreateVirtualSerialNumbers(firstVirtualSerial, n);
+                numberOfCreatedSerials = global::Draleria.TVSPro.Controller.Controller.CreateVirtualSerialNumbers(firstVirtualSerial, count);
                 // The device's virtual serials are deleted only after they were created locally.
                 // If creation throws first, they stay on the device.
                 ProgrammingDevice.DeleteVirtualSerials();
-                string doppelteSerialnummern = numberOfCreatedSerials < n?string.Format(I18n.duplicateVirtualSerialError,n - numberOfCreatedSerials):"";
+                string doppelteSerialnummern = numberOfCreatedSerials < count?string.Format(I18n.duplicateVirtualSerialError,count - numberOfCreatedSerials):"";
                 MessageBox.Show(string.Format(I18n.createdVirtualSerialCount, numberOfCreatedSerials) + doppelteSerialnummern,
                     I18n.importVirtualSerialTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
@@ -898,7 +895,7 @@ namespace Draleria.TVSPro.Main.Pmgti
                 MessageBox.Show(
                     String.Format(I18n.PmgtiGeneralError,
                                   GetPmgtiErrorDescriptionFromErrorNo(
-                                      (ProgrammingDevice.Errors) (int) error.ErrorCode)),
+                                      (ProgrammingDevice.Errors) error.ErrorCode)),
                     I18n.PmgtiGeneralErrorMsgboxTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 Close();
             }
@@ -906,14 +903,13 @@ namespace Draleria.TVSPro.Main.Pmgti
             // no task runs.
             if (status.IsIdle && tasks.Count > 0)
             {
-                TaskAndEffort te;
                 // The same lock is taken by Button_Click before it nulls the queue. A tick that
                 // has already dequeued finishes its task first. After that, tasks is null and the
                 // next tick would fail on tasks.Count, so the timer must be disabled before it is
                 // nulled.
                 lock (tasks)
                 {
-                    te = tasks.Dequeue();
+                    TaskAndEffort te = tasks.Dequeue();
                     App.log.DebugFormat("PMGTI invoking '{0}'...", te.ToString());
                     te.Task();
                     // Effort is added after the task returns. StatusChanged may have reset Maximum
