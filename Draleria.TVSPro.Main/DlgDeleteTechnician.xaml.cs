@@ -60,7 +60,7 @@ namespace Draleria.TVSPro.Main
         {
             // Delete needs write permission. In move mode it also needs a selected target
             // technician.
-            e.CanExecute = App.IsWritePermitted && ((moveTech.IsChecked == false || (moveTech.IsChecked == true && (TechnicianToMoveTo != null))));
+            e.CanExecute = App.IsWritePermitted && (moveTech.IsChecked == false || (moveTech.IsChecked == true && TechnicianToMoveTo != null));
         }
     }
 

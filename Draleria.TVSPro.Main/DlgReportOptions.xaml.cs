@@ -52,9 +52,9 @@ namespace Draleria.TVSPro.Main {
             get {
                 return new ReportOptions {
                     reportType = ReportType,
-                    DontIncludeTransmitters = cbDontShowTransmitters.IsChecked.GetValueOrDefault() && cbDontShowTransmitters.IsChecked.HasValue,
-                    DontIncludeTechnicians = cbDontShowTechnicians.IsChecked.GetValueOrDefault() && cbDontShowTechnicians.IsChecked.HasValue,
-                    DontIncludeVirtuals = cbDontShowVirtual.IsChecked.GetValueOrDefault() && cbDontShowVirtual.IsChecked.HasValue
+                    DontIncludeTransmitters = cbDontShowTransmitters.IsChecked == true,
+                    DontIncludeTechnicians = cbDontShowTechnicians.IsChecked == true,
+                    DontIncludeVirtuals = cbDontShowVirtual.IsChecked == true
 
                 };
             }
@@ -65,10 +65,10 @@ namespace Draleria.TVSPro.Main {
         /// </summary>
         public ReportOptions.ReportType ReportType {
                 get {
-                    if (rbAllCustomers.IsChecked.GetValueOrDefault() && rbAllCustomers.IsChecked.HasValue) {
+                    if (rbAllCustomers.IsChecked == true) {
                         return ReportOptions.ReportType.AllCustomers;
                     }
-                    if (rbCurrentBuilding.IsChecked.GetValueOrDefault() && rbCurrentBuilding.IsChecked.HasValue) {
+                    if (rbCurrentBuilding.IsChecked == true) {
                         return ReportOptions.ReportType.CurrentProperty;
                     }
                     return ReportOptions.ReportType.CurrentCustomer;
@@ -77,26 +77,26 @@ namespace Draleria.TVSPro.Main {
 
         public bool DontIncludeTransmitters {
             get {
-                return cbDontShowTransmitters.IsChecked.GetValueOrDefault() && cbDontShowTransmitters.IsChecked.HasValue;
+                return cbDontShowTransmitters.IsChecked == true;
             }
         }
         public bool DontIncludeVirtuals {
             get {
-                return cbDontShowVirtual.IsChecked.GetValueOrDefault() && cbDontShowVirtual.IsChecked.HasValue;
+                return cbDontShowVirtual.IsChecked == true;
             }
         }
         public bool DontIncludeTechniciansInReport {
             get {
-                return cbDontShowTechnicians.IsChecked.GetValueOrDefault() && cbDontShowTechnicians.IsChecked.HasValue;
+                return cbDontShowTechnicians.IsChecked == true;
             }
         }
         public void CreateReport_Executed(object sender, RoutedEventArgs e) {
             // Writes the choices back only when the report is confirmed; Cancel closes without
             // touching the settings.
             Properties.Settings.Default.IncludeInReport = (ReportType == ReportOptions.ReportType.AllCustomers ? ALL_CUSTOMERS : (ReportType == ReportOptions.ReportType.CurrentProperty ? CURRENT_PROPERTY : CURRENT_CUSTOMER));
-            Properties.Settings.Default.DontIncludeTransmittersInReport = cbDontShowTransmitters.IsChecked.GetValueOrDefault() && cbDontShowTransmitters.IsChecked.HasValue;
-            Properties.Settings.Default.DontIncludeVirtualsInReport = cbDontShowVirtual.IsChecked.GetValueOrDefault() && cbDontShowVirtual.IsChecked.HasValue;
-            Properties.Settings.Default.DontIncludeTechniciansInReport = cbDontShowTechnicians.IsChecked.GetValueOrDefault() && cbDontShowTechnicians.IsChecked.HasValue;
+            Properties.Settings.Default.DontIncludeTransmittersInReport = cbDontShowTransmitters.IsChecked == true;
+            Properties.Settings.Default.DontIncludeVirtualsInReport = cbDontShowVirtual.IsChecked == true;
+            Properties.Settings.Default.DontIncludeTechniciansInReport = cbDontShowTechnicians.IsChecked == true;
             // Setting DialogResult lets ShowDialog callers see true; the settings are updated in
             // memory here and are not saved to disk in this method.
             this.DialogResult = true;

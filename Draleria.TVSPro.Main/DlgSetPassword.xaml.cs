@@ -17,7 +17,7 @@ namespace Draleria.TVSPro.Main
 
         public Boolean Result = false;
 
-		// if the dialog is used in case a modification is protected by the WritePassword, see Stati/v2_5
+		// if the dialog is used in case a modification is protected by the WritePassword
 		private bool inWritePwMode = false;
 		
 		public DlgSetPassword()
@@ -93,13 +93,7 @@ namespace Draleria.TVSPro.Main
 		// check that the new password was entered the same twice
 		private void ChangePwCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			if (inWritePwMode) {
-				e.CanExecute = App.IsWritePermitted && tbPassNew.Password == tbPassNew2.Password;
-			}
-			else
-			{
-				e.CanExecute = App.IsWritePermitted && tbPassNew.Password == tbPassNew2.Password;
-			}
+			e.CanExecute = App.IsWritePermitted && tbPassNew.Password == tbPassNew2.Password;
 		}
 	}
 }

@@ -31,23 +31,23 @@ namespace Draleria.TVSPro.Main
 
         private void ReadTransmitterData()
         {
-            Pmgti.Controller trc = new Pmgti.Controller();
-            trc.TransmitterDataRead += new Pmgti.Controller.TransmitterDataReadHandler(TransmitterDataRead);
+            Pmgti.Controller controller = new Pmgti.Controller();
+            controller.TransmitterDataRead += new Pmgti.Controller.TransmitterDataReadHandler(TransmitterDataRead);
             // When the retrieve call returns false, the controller's dialog is never shown and the
             // current data stays as it is.
-            if (trc.RetrieveTransmitterData(App.MSystem) == false) return;
+            if (controller.RetrieveTransmitterData(App.MSystem) == false) return;
 
-            trc.BringIntoView();
-            trc.ShowDialog();
+            controller.BringIntoView();
+            controller.ShowDialog();
         }
 
         private void TransmitterDataRead(object sender, EventArgs e)
         {
-            Transmitter tm = sender as Transmitter;
-            this.grid.DataContext = tm;
+            Transmitter transmitter = sender as Transmitter;
+            this.grid.DataContext = transmitter;
             // BatteryStatus is drawn on a 0 to 100 bar; below 35 it shows red, and a sender that
             // is not a Transmitter also gives green.
-            this.PbBattery.Foreground = new System.Windows.Media.SolidColorBrush(tm != null && tm.BatteryStatus < 35 ? System.Windows.Media.Colors.Red : System.Windows.Media.Colors.Green);
+            this.PbBattery.Foreground = new System.Windows.Media.SolidColorBrush(transmitter != null && transmitter.BatteryStatus < 35 ? System.Windows.Media.Colors.Red : System.Windows.Media.Colors.Green);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -67,12 +67,12 @@ namespace Draleria.TVSPro.Main
                     return false;
                 }
             }
-            var numberOfvirtuelleSeriennummernAvalilable = Controller.Controller.CountAvailableVirtualSerials();
+            var availableVirtualSerials = Controller.Controller.CountAvailableVirtualSerials();
             // The availability count is only checked when virtual serials are chosen, since normal
             // serials come from the start value instead.
             if (this.rbnormaleSeriennummern.IsChecked == false)
             {
-                if (numberOfvirtuelleSeriennummernAvalilable < this.Technicians * this.transmittersPerTechnician)
+                if (availableVirtualSerials < this.Technicians * this.transmittersPerTechnician)
                 {
                     MessageBox.Show(Draleria.TVSPro.Main.Resources.I18n.NotEnoughVirtualSerials, Draleria.TVSPro.Main.Resources.I18n.CannotCreateVirtualTechniciansTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;
