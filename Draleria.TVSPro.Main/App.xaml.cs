@@ -102,15 +102,15 @@ namespace Draleria.TVSPro.Main
         // Built fresh on every access from the settings, so each read re-parses the config and may
         // log the same parse error again.
         var system = new SystemParams();
-        var systems = Settings.Default.system;
+        var setting = Settings.Default.system;
         // The unreplaced placeholder means no system is configured and maps to 0xFF, which
         // AppStartup treats as "skip the PMGTI check". A value that fails to parse maps to
         // 0xFFFFFFFF instead, so it does not skip the check.
-        if (systems.Equals("@system@")) system.ProgrammingDevice = 0xFF;
+        if (setting.Equals("@system@")) system.ProgrammingDevice = 0xFF;
         else
           try
           {
-            system.ProgrammingDevice = Convert.ToUInt32(systems);
+            system.ProgrammingDevice = Convert.ToUInt32(setting);
           }
           catch (Exception exception)
           {
@@ -118,12 +118,12 @@ namespace Draleria.TVSPro.Main
             system.ProgrammingDevice = 0xFFFFFFFF;
           }
 
-        systems = Settings.Default.systemRadio;
-        if (systems.Equals("@systemRadio@")) system.Radio = 0xFF;
+        setting = Settings.Default.systemRadio;
+        if (setting.Equals("@systemRadio@")) system.Radio = 0xFF;
         else
           try
           {
-            system.Radio = Convert.ToUInt32(systems);
+            system.Radio = Convert.ToUInt32(setting);
           }
           catch (Exception exception)
           {
@@ -131,12 +131,12 @@ namespace Draleria.TVSPro.Main
             system.Radio = 0xFFFFFFFF;
           }
 
-        systems = Settings.Default.systemRfid;
-        if (systems.Equals("@systemRfid@")) system.Rfid = 0xFF;
+        setting = Settings.Default.systemRfid;
+        if (setting.Equals("@systemRfid@")) system.Rfid = 0xFF;
         else
           try
           {
-            system.Rfid = Convert.ToUInt32(systems);
+            system.Rfid = Convert.ToUInt32(setting);
           }
           catch (Exception exception)
           {
@@ -377,11 +377,10 @@ namespace Draleria.TVSPro.Main
 
     private static string GetDatabaseName(string applicationFolderCompanyName, string applicationFolderName, string db_name)
     {
-      var databaseName = Path.Combine(Environment.GetFolderPath(ApplicationParentFolder),
-                                      Path.Combine(applicationFolderCompanyName,
-                                                   Path.Combine(applicationFolderName,
-                                                                db_name)));
-      return databaseName;
+      return Path.Combine(Environment.GetFolderPath(ApplicationParentFolder),
+                          Path.Combine(applicationFolderCompanyName,
+                                       Path.Combine(applicationFolderName,
+                                                    db_name)));
     }
 
     private static void moveDatabase(string originalLocation, string newLocation)

@@ -39,62 +39,62 @@ namespace Draleria.TVSPro.Main.Helper
             }
             else if (element is ScrollViewer)
             {
-                ScrollViewer _sv = (ScrollViewer)element;
+                ScrollViewer scrollViewer = (ScrollViewer)element;
                 // A hidden scroll viewer is skipped entirely. Bindings inside it are neither
                 // pushed nor counted as errors.
-                if (_sv.Visibility == Visibility.Visible)
+                if (scrollViewer.Visibility == Visibility.Visible)
                 {
-                    err |= RecursiveUpdateSource((UIElement)_sv.Content);
+                    err |= RecursiveUpdateSource((UIElement)scrollViewer.Content);
                 }
             }
             else if (element is System.Windows.Controls.ListView)
             {
-                var _lv = (System.Windows.Controls.ListView)element;
+                var listView = (System.Windows.Controls.ListView)element;
                 // The list is walked through its visual tree, not its Items, so only item
                 // containers that have been generated are reached.
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_lv); i++)
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(listView); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_lv, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(listView, i));
                 }
             }
             else if (element is System.Windows.Controls.ListViewItem)
             {
-                var _lvi = (System.Windows.Controls.ListViewItem)element;
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_lvi); i++)
+                var listViewItem = (System.Windows.Controls.ListViewItem)element;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(listViewItem); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_lvi, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(listViewItem, i));
                 }
             }
             else if (element is System.Windows.Controls.GroupBox)
             {
-                var _gb = (System.Windows.Controls.GroupBox)element;
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_gb); i++)
+                var groupBox = (System.Windows.Controls.GroupBox)element;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(groupBox); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_gb, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(groupBox, i));
                 }
             }
             else if (element is System.Windows.Controls.DockPanel)
             {
-                var _dp = (System.Windows.Controls.DockPanel)element;
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_dp); i++)
+                var dockPanel = (System.Windows.Controls.DockPanel)element;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(dockPanel); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_dp, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(dockPanel, i));
                 }
             }
             else if (element is System.Windows.Controls.Border)
             {
-                var _b = (System.Windows.Controls.Border)element;
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_b); i++)
+                var border = (System.Windows.Controls.Border)element;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(border); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_b, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(border, i));
                 }
             }
             else if (element is System.Windows.Controls.ContentPresenter)
             {
-                var _cp = (System.Windows.Controls.ContentPresenter)element;
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(_cp); i++)
+                var presenter = (System.Windows.Controls.ContentPresenter)element;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(presenter); i++)
                 {
-                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(_cp, i));
+                    err |= RecursiveUpdateSource((UIElement)VisualTreeHelper.GetChild(presenter, i));
                 }
             }
             else

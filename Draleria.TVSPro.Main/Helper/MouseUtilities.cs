@@ -36,7 +36,7 @@ namespace Draleria.TVSPro.Main.Helper
 		{
 			Win32Point mouse = new Win32Point();
 			GetCursorPos(ref mouse);
-			return relativeTo.PointFromScreen(new Point((double)mouse.X, (double)mouse.Y));
+			return relativeTo.PointFromScreen(new Point(mouse.X, mouse.Y));
 		}
 	}
 }

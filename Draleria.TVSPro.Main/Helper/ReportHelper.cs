@@ -59,32 +59,32 @@ namespace Draleria.TVSPro.Main.Helper
             MemoryStream ms = new MemoryStream();
             using (XmlTextWriter ptw = new XmlTextWriter(ms, System.Text.Encoding.UTF8))
             {
-                Assembly a = Assembly.GetEntryAssembly();
+                Assembly assembly = Assembly.GetEntryAssembly();
                 // The stylesheet is read from a resource embedded in the entry assembly, so
                 // xsltTemplateName must be the full manifest resource name.
-                Stream objStream = a.GetManifestResourceStream(xsltTemplateName);
+                Stream xsltStream = assembly.GetManifestResourceStream(xsltTemplateName);
                 XslCompiledTransform xslReportTransform = new XslCompiledTransform();
-                xslReportTransform.Load(XmlReader.Create(objStream));
+                xslReportTransform.Load(XmlReader.Create(xsltStream));
                 xslReportTransform.Transform(reportData.CreateReader(), ptw);
 
-                Siberix.Report.Report r = new Siberix.Report.Report();
-                r.Info.Title = I18n.V4CustomerReportTitle;
-                r.Info.Author = "Example Devices GmbH";
-                r.Info.Creator = "Teletaster Report Writer";
-                r.Info.Copyright = "© 2008 Example Devices GmbH, Germany";
+                Siberix.Report.Report report = new Siberix.Report.Report();
+                report.Info.Title = I18n.V4CustomerReportTitle;
+                report.Info.Author = "Example Devices GmbH";
+                report.Info.Creator = "Teletaster Report Writer";
+                report.Info.Copyright = "© 2008 Example Devices GmbH, Germany";
 
                 // The writer leaves the position at the end, so it must be reset before Load reads
                 // the stream.
                 ms.Position = 0;
-                r.Load(ms);
+                report.Load(ms);
                 // Every format other than XPS is published as PDF.
                 if (ReportOptions.OutputFormat.XPS == format)
                 {
-                    r.Publish(fileName, Siberix.Report.FileFormat.XPS);
+                    report.Publish(fileName, Siberix.Report.FileFormat.XPS);
                 }
                 else
                 {
-                    r.Publish(fileName, Siberix.Report.FileFormat.PDF);
+                    report.Publish(fileName, Siberix.Report.FileFormat.PDF);
                 }
             }
         }
@@ -98,12 +98,12 @@ namespace Draleria.TVSPro.Main.Helper
         public static void SaveReportAsExcel(string fileName, XDocument reportData, string xsltTemplateName)
         {
             XDocument xdoc = new XDocument();
-            Assembly a = Assembly.GetEntryAssembly();
-            Stream objStream = a.GetManifestResourceStream(xsltTemplateName);
+            Assembly assembly = Assembly.GetEntryAssembly();
+            Stream xsltStream = assembly.GetManifestResourceStream(xsltTemplateName);
             using (XmlWriter ptw = xdoc.CreateWriter())
             {
                 XslCompiledTransform xslReportTransform = new XslCompiledTransform();
-                xslReportTransform.Load(XmlReader.Create(objStream));
+                xslReportTransform.Load(XmlReader.Create(xsltStream));
                 xslReportTransform.Transform(reportData.CreateReader(), ptw);
             }
             // The transform output is built in memory first and written to the file only after the
