@@ -370,8 +370,8 @@ namespace Draleria.TVSPro.Main
         private void CheckAgainInOneHour()
         {
             App.log.Debug("Will check for update in one hour");
-            TimeSpan oneDay = new TimeSpan(0, 1, 0, 0);
-            updateCheckTimer.Interval = oneDay;
+            TimeSpan oneHour = new TimeSpan(0, 1, 0, 0);
+            updateCheckTimer.Interval = oneHour;
             updateCheckTimer.IsEnabled = true;
         }
 
