@@ -366,8 +366,7 @@ namespace Draleria.TVSPro.Pmgti
 		#endregion
 
 		/// <summary>
-		/// This is the number of mapping entries in each native block transfer. The write helpers
-		/// hard-code 64 as well.
+		/// This is the number of mapping entries in each native block transfer.
 		/// </summary>
 		public const int CHUNK_SIZE = 64;
 
@@ -557,10 +556,10 @@ namespace Draleria.TVSPro.Pmgti
 		    var convertedArray = new ReceiverTransmitter[CHUNK_SIZE];
             for (int i = 0; i < CHUNK_SIZE; i++)
             {
-                ReceiverTransmitterStruct rt = (ReceiverTransmitterStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReceiverTransmitterStruct));
+                ReceiverTransmitterStruct rt = (ReceiverTransmitterStruct)Marshal.PtrToStructure(ptr, typeof(ReceiverTransmitterStruct));
                 convertedArray[i] = new ReceiverTransmitter() {DataAsStruct = rt};
                 // The native 64-entry block is never freed here.
-                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
             }
             return convertedArray;
         }
@@ -573,15 +572,15 @@ namespace Draleria.TVSPro.Pmgti
 		public static void WriteReceiverTransmitter64(int offset, ReceiverTransmitterStruct[] rt)
 		{
 			// The buffer is laid out with the managed marshalled size, and the array passed in
-			// must contain at least 64 entries, or rt[i] throws.
+			// must contain at least CHUNK_SIZE entries, or rt[i] throws.
 			int size = Marshal.SizeOf(typeof(ReceiverTransmitterStruct));
 
 			// neue Methode - PmgtiProDll kommt nicht mit Size of ifdef struct klar.
-			IntPtr ptr = Marshal.AllocHGlobal(size * 64);
+			IntPtr ptr = Marshal.AllocHGlobal(size * CHUNK_SIZE);
 
 			try
 			{
-				for (int i = 0; i < 64; i++)
+				for (int i = 0; i < CHUNK_SIZE; i++)
 				{
 					IntPtr addr = IntPtr.Add(ptr, (i * size));
 					// fDeleteOld is false because the freshly allocated memory holds no earlier
@@ -1001,9 +1000,9 @@ namespace Draleria.TVSPro.Pmgti
             var convertedArray = new ReaderTransponder[CHUNK_SIZE];
             for (int i = 0; i < CHUNK_SIZE; i++)
             {
-                ReaderTransponderStruct rt = (ReaderTransponderStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReaderTransponderStruct));
+                ReaderTransponderStruct rt = (ReaderTransponderStruct)Marshal.PtrToStructure(ptr, typeof(ReaderTransponderStruct));
                 convertedArray[i] = new ReaderTransponder() { DataAsStruct = rt };
-                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReaderTransponderStruct)));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(ReaderTransponderStruct)));
             }
             return convertedArray;
         }
@@ -1018,11 +1017,11 @@ namespace Draleria.TVSPro.Pmgti
 			int size = Marshal.SizeOf(typeof(ReaderTransponderStruct));
 
 			// neue Methode - PmgtiProDll kommt nicht mit Size of ifdef struct klar.
-			IntPtr ptr = Marshal.AllocHGlobal(size * 64);
+			IntPtr ptr = Marshal.AllocHGlobal(size * CHUNK_SIZE);
 
 			try
 			{
-				for (int i = 0; i < 64; i++)
+				for (int i = 0; i < CHUNK_SIZE; i++)
 				{
 					IntPtr addr = IntPtr.Add(ptr, (i*size));
 					Marshal.StructureToPtr(rt[i], addr, false);
@@ -1172,7 +1171,7 @@ namespace Draleria.TVSPro.Pmgti
 		}
 
 		/// <summary>
-		/// Gibt den belegten Emreceiverpfangespeicher wieder frei
+		/// Gibt den belegten Empfängerspeicher wieder frei
 		/// </summary>
 		public static void ReleaseReader()
 		{
@@ -1437,7 +1436,7 @@ namespace Draleria.TVSPro.Pmgti
 			// An invalid format throws before anything is written.
 			if (!AnlagenschluesselHelper.TryConvertHexAnlagenschluesselTo2Ints(anlagenSchluessel, out low, out high))
 			{
-				throw new System.ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
+				throw new ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
 			}
 
 			// The false flag selects the low part for PmgtiTxSetAnlage.
@@ -1458,7 +1457,7 @@ namespace Draleria.TVSPro.Pmgti
 
 			if (!AnlagenschluesselHelper.TryConvertHexAnlagenschluesselTo2Ints(anlagenSchluessel, out low, out high))
 			{
-				throw new System.ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
+				throw new ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
 			}
 
 			// The true flag selects the high part.
@@ -1472,15 +1471,15 @@ namespace Draleria.TVSPro.Pmgti
 			/// ByValArray with SizeConst 64 fixes the marshalled layout at exactly 64 inline
 			/// entries.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-			public ReceiverTransmitter[] Mappings = new ReceiverTransmitter[64];
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = CHUNK_SIZE)]
+			public ReceiverTransmitter[] Mappings = new ReceiverTransmitter[CHUNK_SIZE];
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
 		public class ReaderTransponder64
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-			public ReaderTransponder[] Mappings = new ReaderTransponder[64];
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = CHUNK_SIZE)]
+			public ReaderTransponder[] Mappings = new ReaderTransponder[CHUNK_SIZE];
 		}
 
 		public class Error
