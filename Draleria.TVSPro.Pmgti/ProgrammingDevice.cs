@@ -383,9 +383,7 @@ namespace Draleria.TVSPro.Pmgti
 			// The pointer is not checked for zero, so a failed native read surfaces as a
 			// marshalling exception.
 			IntPtr p = PmgtiVirtRead();
-			VirtualSerial s = (VirtualSerial) Marshal.PtrToStructure(p, typeof (VirtualSerial));
-
-			return s;
+			return (VirtualSerial) Marshal.PtrToStructure(p, typeof (VirtualSerial));
 		}
 
 		/// <summary>
@@ -506,8 +504,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			// The enum value is cast to the native relay number. The import documents 0 to 3, so
 			// the enum values A to D are expected to match them.
-			IRP.Relais rel = PmgtiMemReadRelais((byte) relais);
-			return rel;
+			return PmgtiMemReadRelais((byte) relais);
 		}
 
 		/// <summary>
@@ -535,11 +532,8 @@ namespace Draleria.TVSPro.Pmgti
 			try
 			{
 				IntPtr p = PmgtiMemReadSender64((uint)offset);
-				
-				
-				ReceiverTransmitter[] mappings = MarshalNativeReceiverTransmitterToManaged(p);
 
-				return mappings;
+				return MarshalNativeReceiverTransmitterToManaged(p);
 			}
 			catch (Exception)
 			{
@@ -613,8 +607,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			try
 			{
-				ReceiverTransmitter rt = PmgtiMemReadSender((uint) position);
-				return rt;
+				return PmgtiMemReadSender((uint) position);
 			}
 			catch
 			{
@@ -955,8 +948,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>Arbeitsmodistruktur</returns>
 		public static Rfid.Relais ReadRfidRelais(ReaderTransponder.Relais relais)
 		{
-			Rfid.Relais rel = PmgtiRfidMemReadRelais((byte)relais);
-			return rel;
+			return PmgtiRfidMemReadRelais((byte)relais);
 		}
 
 		/// <summary>
@@ -1197,8 +1189,7 @@ namespace Draleria.TVSPro.Pmgti
 			// Open always enables native logging, and the import notes that pmgti.log must then
 			// exist in the program directory.
 			log.InfoFormat("Open programming device #{0}, radio #{1}, rfid #{2}", system.ProgrammingDevice, system.Radio, system.Rfid);
-			bool ok = PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, true);
-			return ok;
+			return PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, true);
 		}
 
 		/// <summary>
@@ -1208,8 +1199,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>true wenn ok</returns>
 		public static bool OpenWithoutLogging(SystemParams system)
 		{
-			bool ok = PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, false);
-			return ok;
+			return PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, false);
 		}
 
 		/// <summary>
@@ -1242,8 +1232,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns></returns>
 		public static bool Close()
 		{
-			bool ok = PmgtiClose(true);
-			return ok;
+			return PmgtiClose(true);
 		}
 
 		/// <summary>
@@ -1253,8 +1242,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns></returns>
 		public static bool CloseWithoutLogging()
 		{
-			bool ok = PmgtiClose(false);
-			return ok;
+			return PmgtiClose(false);
 		}
 
 		/// <summary>
@@ -1279,9 +1267,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			// The pointer is not checked for zero before marshalling.
 			IntPtr p = PmgtiMemChk();			
-			MemoryType s = (MemoryType) Marshal.PtrToStructure(p, typeof(MemoryType));
-
-			return s;
+			return (MemoryType) Marshal.PtrToStructure(p, typeof(MemoryType));
 		}
 
 		/// <summary>
@@ -1340,8 +1326,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>false wenn Fehler aufgetreten</returns>
 		public static bool ReadTransmitterData()
 		{
-			bool ok = PmgtiTxReadAll();
-			return ok;
+			return PmgtiTxReadAll();
 		}
 
 		/// <summary>
@@ -1355,9 +1340,7 @@ namespace Draleria.TVSPro.Pmgti
 				// This returns the data captured by the last read call, so ReadTransmitterData
 				// must have run first.
 				IntPtr p = PmgtiTxGetData();
-				Transmitter s = (Transmitter) Marshal.PtrToStructure(p, typeof (Transmitter));
-
-				return s;
+				return (Transmitter) Marshal.PtrToStructure(p, typeof (Transmitter));
 			}
 			catch (Exception)
 			{
@@ -1377,9 +1360,7 @@ namespace Draleria.TVSPro.Pmgti
 				// IntPtr.Zero when nothing is read, and that case ends up in the RFID_ERROR
 				// exception.
 				IntPtr p = PmgtiRfidTagRead(false);
-				RfidTransponder s = (RfidTransponder)Marshal.PtrToStructure(p, typeof(RfidTransponder));
-
-				return s;
+				return (RfidTransponder)Marshal.PtrToStructure(p, typeof(RfidTransponder));
 			}
 			catch (Exception)
 			{
@@ -1396,8 +1377,7 @@ namespace Draleria.TVSPro.Pmgti
 			// The signed arguments are cast to uint unchecked, so negative values wrap around.
 			Transmitter t = new Transmitter { LostIndex = (uint)lostIndex, SerialNo = (uint)serialNo };
 
-			bool ok = PmgtiTxWriteKeyCfgSer(t);
-			return ok;
+			return PmgtiTxWriteKeyCfgSer(t);
 		}
 
 		/// <summary>
@@ -1411,14 +1391,12 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			RfidTransponder rfid = new RfidTransponder() { LostIndex = lostIndex, SerialNo = (uint)serialNo };
 
-			bool ok = PmgtiRfidTagWrite(rfid);
-			return ok;
+			return PmgtiRfidTagWrite(rfid);
 		}
 
 		public static bool WriteRfid(RfidTransponder rfidTransponder)
 		{
-			bool ok = PmgtiRfidTagWrite(rfidTransponder);
-			return ok;
+			return PmgtiRfidTagWrite(rfidTransponder);
 		}
 
 		/// <summary>
