@@ -32,7 +32,7 @@ namespace Draleria.TVSPro.Pmgti.IRP
         {
             get { return RSperre == 1; }
             // Stored as 1 or 0; the getter treats only 1 as disabled.
-            set { RSperre = (value) ? (byte)1 : (byte)0; }
+            set { RSperre = value ? (byte)1 : (byte)0; }
         }
 
         public int Duration

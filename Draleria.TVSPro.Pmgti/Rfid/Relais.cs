@@ -16,7 +16,7 @@ namespace Draleria.TVSPro.Pmgti.Rfid
         public bool IsDisabled
         {
             get { return RSperre == 1; }
-            set { RSperre = (value) ? (byte)1 : (byte)0; }
+            set { RSperre = value ? (byte)1 : (byte)0; }
         }
 
         public int Duration
