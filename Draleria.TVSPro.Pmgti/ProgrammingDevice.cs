@@ -366,8 +366,7 @@ namespace Draleria.TVSPro.Pmgti
 		#endregion
 
 		/// <summary>
-		/// This is the number of mapping entries in each native block transfer. The write helpers
-		/// hard-code 64 as well.
+		/// This is the number of mapping entries in each native block transfer.
 		/// </summary>
 		public const int CHUNK_SIZE = 64;
 
@@ -384,9 +383,7 @@ namespace Draleria.TVSPro.Pmgti
 			// The pointer is not checked for zero, so a failed native read surfaces as a
 			// marshalling exception.
 			IntPtr p = PmgtiVirtRead();
-			VirtualSerial s = (VirtualSerial) Marshal.PtrToStructure(p, typeof (VirtualSerial));
-
-			return s;
+			return (VirtualSerial) Marshal.PtrToStructure(p, typeof (VirtualSerial));
 		}
 
 		/// <summary>
@@ -507,8 +504,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			// The enum value is cast to the native relay number. The import documents 0 to 3, so
 			// the enum values A to D are expected to match them.
-			IRP.Relais rel = PmgtiMemReadRelais((byte) relais);
-			return rel;
+			return PmgtiMemReadRelais((byte) relais);
 		}
 
 		/// <summary>
@@ -536,11 +532,8 @@ namespace Draleria.TVSPro.Pmgti
 			try
 			{
 				IntPtr p = PmgtiMemReadSender64((uint)offset);
-				
-				
-				ReceiverTransmitter[] mappings = MarshalNativeReceiverTransmitterToManaged(p);
 
-				return mappings;
+				return MarshalNativeReceiverTransmitterToManaged(p);
 			}
 			catch (Exception)
 			{
@@ -557,10 +550,10 @@ namespace Draleria.TVSPro.Pmgti
 		    var convertedArray = new ReceiverTransmitter[CHUNK_SIZE];
             for (int i = 0; i < CHUNK_SIZE; i++)
             {
-                ReceiverTransmitterStruct rt = (ReceiverTransmitterStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReceiverTransmitterStruct));
+                ReceiverTransmitterStruct rt = (ReceiverTransmitterStruct)Marshal.PtrToStructure(ptr, typeof(ReceiverTransmitterStruct));
                 convertedArray[i] = new ReceiverTransmitter() {DataAsStruct = rt};
                 // The native 64-entry block is never freed here.
-                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(ReceiverTransmitterStruct)));
             }
             return convertedArray;
         }
@@ -573,15 +566,15 @@ namespace Draleria.TVSPro.Pmgti
 		public static void WriteReceiverTransmitter64(int offset, ReceiverTransmitterStruct[] rt)
 		{
 			// The buffer is laid out with the managed marshalled size, and the array passed in
-			// must contain at least 64 entries, or rt[i] throws.
+			// must contain at least CHUNK_SIZE entries, or rt[i] throws.
 			int size = Marshal.SizeOf(typeof(ReceiverTransmitterStruct));
 
 			// neue Methode - PmgtiProDll kommt nicht mit Size of ifdef struct klar.
-			IntPtr ptr = Marshal.AllocHGlobal(size * 64);
+			IntPtr ptr = Marshal.AllocHGlobal(size * CHUNK_SIZE);
 
 			try
 			{
-				for (int i = 0; i < 64; i++)
+				for (int i = 0; i < CHUNK_SIZE; i++)
 				{
 					IntPtr addr = IntPtr.Add(ptr, (i * size));
 					// fDeleteOld is false because the freshly allocated memory holds no earlier
@@ -614,8 +607,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			try
 			{
-				ReceiverTransmitter rt = PmgtiMemReadSender((uint) position);
-				return rt;
+				return PmgtiMemReadSender((uint) position);
 			}
 			catch
 			{
@@ -956,8 +948,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>Arbeitsmodistruktur</returns>
 		public static Rfid.Relais ReadRfidRelais(ReaderTransponder.Relais relais)
 		{
-			Rfid.Relais rel = PmgtiRfidMemReadRelais((byte)relais);
-			return rel;
+			return PmgtiRfidMemReadRelais((byte)relais);
 		}
 
 		/// <summary>
@@ -1001,9 +992,9 @@ namespace Draleria.TVSPro.Pmgti
             var convertedArray = new ReaderTransponder[CHUNK_SIZE];
             for (int i = 0; i < CHUNK_SIZE; i++)
             {
-                ReaderTransponderStruct rt = (ReaderTransponderStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ReaderTransponderStruct));
+                ReaderTransponderStruct rt = (ReaderTransponderStruct)Marshal.PtrToStructure(ptr, typeof(ReaderTransponderStruct));
                 convertedArray[i] = new ReaderTransponder() { DataAsStruct = rt };
-                ptr = IntPtr.Add(ptr, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReaderTransponderStruct)));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(ReaderTransponderStruct)));
             }
             return convertedArray;
         }
@@ -1018,11 +1009,11 @@ namespace Draleria.TVSPro.Pmgti
 			int size = Marshal.SizeOf(typeof(ReaderTransponderStruct));
 
 			// neue Methode - PmgtiProDll kommt nicht mit Size of ifdef struct klar.
-			IntPtr ptr = Marshal.AllocHGlobal(size * 64);
+			IntPtr ptr = Marshal.AllocHGlobal(size * CHUNK_SIZE);
 
 			try
 			{
-				for (int i = 0; i < 64; i++)
+				for (int i = 0; i < CHUNK_SIZE; i++)
 				{
 					IntPtr addr = IntPtr.Add(ptr, (i*size));
 					Marshal.StructureToPtr(rt[i], addr, false);
@@ -1172,7 +1163,7 @@ namespace Draleria.TVSPro.Pmgti
 		}
 
 		/// <summary>
-		/// Gibt den belegten Emreceiverpfangespeicher wieder frei
+		/// Gibt den belegten Empfängerspeicher wieder frei
 		/// </summary>
 		public static void ReleaseReader()
 		{
@@ -1198,8 +1189,7 @@ namespace Draleria.TVSPro.Pmgti
 			// Open always enables native logging, and the import notes that pmgti.log must then
 			// exist in the program directory.
 			log.InfoFormat("Open programming device #{0}, radio #{1}, rfid #{2}", system.ProgrammingDevice, system.Radio, system.Rfid);
-			bool ok = PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, true);
-			return ok;
+			return PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, true);
 		}
 
 		/// <summary>
@@ -1209,8 +1199,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>true wenn ok</returns>
 		public static bool OpenWithoutLogging(SystemParams system)
 		{
-			bool ok = PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, false);
-			return ok;
+			return PmgtiOpen(system.ProgrammingDevice, system.Radio, system.Rfid, false);
 		}
 
 		/// <summary>
@@ -1243,8 +1232,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns></returns>
 		public static bool Close()
 		{
-			bool ok = PmgtiClose(true);
-			return ok;
+			return PmgtiClose(true);
 		}
 
 		/// <summary>
@@ -1254,8 +1242,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns></returns>
 		public static bool CloseWithoutLogging()
 		{
-			bool ok = PmgtiClose(false);
-			return ok;
+			return PmgtiClose(false);
 		}
 
 		/// <summary>
@@ -1280,9 +1267,7 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			// The pointer is not checked for zero before marshalling.
 			IntPtr p = PmgtiMemChk();			
-			MemoryType s = (MemoryType) Marshal.PtrToStructure(p, typeof(MemoryType));
-
-			return s;
+			return (MemoryType) Marshal.PtrToStructure(p, typeof(MemoryType));
 		}
 
 		/// <summary>
@@ -1341,8 +1326,7 @@ namespace Draleria.TVSPro.Pmgti
 		/// <returns>false wenn Fehler aufgetreten</returns>
 		public static bool ReadTransmitterData()
 		{
-			bool ok = PmgtiTxReadAll();
-			return ok;
+			return PmgtiTxReadAll();
 		}
 
 		/// <summary>
@@ -1356,9 +1340,7 @@ namespace Draleria.TVSPro.Pmgti
 				// This returns the data captured by the last read call, so ReadTransmitterData
 				// must have run first.
 				IntPtr p = PmgtiTxGetData();
-				Transmitter s = (Transmitter) Marshal.PtrToStructure(p, typeof (Transmitter));
-
-				return s;
+				return (Transmitter) Marshal.PtrToStructure(p, typeof (Transmitter));
 			}
 			catch (Exception)
 			{
@@ -1378,9 +1360,7 @@ namespace Draleria.TVSPro.Pmgti
 				// IntPtr.Zero when nothing is read, and that case ends up in the RFID_ERROR
 				// exception.
 				IntPtr p = PmgtiRfidTagRead(false);
-				RfidTransponder s = (RfidTransponder)Marshal.PtrToStructure(p, typeof(RfidTransponder));
-
-				return s;
+				return (RfidTransponder)Marshal.PtrToStructure(p, typeof(RfidTransponder));
 			}
 			catch (Exception)
 			{
@@ -1397,8 +1377,7 @@ namespace Draleria.TVSPro.Pmgti
 			// The signed arguments are cast to uint unchecked, so negative values wrap around.
 			Transmitter t = new Transmitter { LostIndex = (uint)lostIndex, SerialNo = (uint)serialNo };
 
-			bool ok = PmgtiTxWriteKeyCfgSer(t);
-			return ok;
+			return PmgtiTxWriteKeyCfgSer(t);
 		}
 
 		/// <summary>
@@ -1412,14 +1391,12 @@ namespace Draleria.TVSPro.Pmgti
 		{
 			RfidTransponder rfid = new RfidTransponder() { LostIndex = lostIndex, SerialNo = (uint)serialNo };
 
-			bool ok = PmgtiRfidTagWrite(rfid);
-			return ok;
+			return PmgtiRfidTagWrite(rfid);
 		}
 
 		public static bool WriteRfid(RfidTransponder rfidTransponder)
 		{
-			bool ok = PmgtiRfidTagWrite(rfidTransponder);
-			return ok;
+			return PmgtiRfidTagWrite(rfidTransponder);
 		}
 
 		/// <summary>
@@ -1437,7 +1414,7 @@ namespace Draleria.TVSPro.Pmgti
 			// An invalid format throws before anything is written.
 			if (!AnlagenschluesselHelper.TryConvertHexAnlagenschluesselTo2Ints(anlagenSchluessel, out low, out high))
 			{
-				throw new System.ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
+				throw new ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
 			}
 
 			// The false flag selects the low part for PmgtiTxSetAnlage.
@@ -1458,7 +1435,7 @@ namespace Draleria.TVSPro.Pmgti
 
 			if (!AnlagenschluesselHelper.TryConvertHexAnlagenschluesselTo2Ints(anlagenSchluessel, out low, out high))
 			{
-				throw new System.ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
+				throw new ArgumentException("Der Anlagenschluessel weist kein gültiges Format auf");
 			}
 
 			// The true flag selects the high part.
@@ -1472,15 +1449,15 @@ namespace Draleria.TVSPro.Pmgti
 			/// ByValArray with SizeConst 64 fixes the marshalled layout at exactly 64 inline
 			/// entries.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-			public ReceiverTransmitter[] Mappings = new ReceiverTransmitter[64];
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = CHUNK_SIZE)]
+			public ReceiverTransmitter[] Mappings = new ReceiverTransmitter[CHUNK_SIZE];
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
 		public class ReaderTransponder64
 		{
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-			public ReaderTransponder[] Mappings = new ReaderTransponder[64];
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = CHUNK_SIZE)]
+			public ReaderTransponder[] Mappings = new ReaderTransponder[CHUNK_SIZE];
 		}
 
 		public class Error
