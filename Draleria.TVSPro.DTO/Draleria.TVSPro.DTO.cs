@@ -29,13 +29,13 @@ namespace Draleria.TVSPro.DTO
 		[Column(Storage="_TechnicianID", DbType="Int NOT NULL", IsPrimaryKey=true)]
 		public int TechnicianID
 		{
-			get { return (int) this._TechnicianID; }
+			get { return this._TechnicianID; }
 			set {
 				if (_TechnicianID != value) {
 					// Once the People reference is loaded or assigned, the key can no longer be
 					// set directly; change it through the People property so key and object stay
 					// in step.
-					if ((_People.HasLoadedOrAssignedValue || (_People.HasLoadedOrAssignedValue))) { throw new ForeignKeyReferenceAlreadyHasValueException(); }
+					if (_People.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException(); }
 					// Raised before the field is written so a listener can still read the old
 					// value.
 					this.SendPropertyChanging();
@@ -45,7 +45,7 @@ namespace Draleria.TVSPro.DTO
 			}
 		}
 		[Column(Storage="_FolderID", DbType="Int NOT NULL", IsPrimaryKey=true)]
-		public int FolderID { get { return this._FolderID; } set { if (_FolderID != value) { if ((_Folders.HasLoadedOrAssignedValue || (_Folders.HasLoadedOrAssignedValue))) { throw new ForeignKeyReferenceAlreadyHasValueException(); } this.SendPropertyChanging(); this._FolderID = value; this.SendPropertyChanged("FolderID"); } } }
+		public int FolderID { get { return this._FolderID; } set { if (_FolderID != value) { if (_Folders.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException(); } this.SendPropertyChanging(); this._FolderID = value; this.SendPropertyChanged("FolderID"); } } }
 		
 		[Column(Storage="_CreatedAt", DbType="DateTime")]
 		public System.Nullable<System.DateTime> CreatedAt { get { return this._CreatedAt; } set { if ((this._CreatedAt != value)) { this.SendPropertyChanging(); this._CreatedAt = value; this.SendPropertyChanged("CreatedAt"); } } }
@@ -133,7 +133,7 @@ namespace Draleria.TVSPro.DTO
 				if (_TagID != value) {
 					// Same rule as the folder link: once Tags is loaded or assigned, change the
 					// key through Tags.
-					if ((_Tags.HasLoadedOrAssignedValue || (_Tags.HasLoadedOrAssignedValue))) { throw new ForeignKeyReferenceAlreadyHasValueException();}
+					if (_Tags.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException();}
 					this.SendPropertyChanging();
 					this._TagID = value;
 					this.SendPropertyChanged("TagID");
@@ -145,7 +145,7 @@ namespace Draleria.TVSPro.DTO
 		public int TechnicianID { get { return this._TechnicianID; }
 			set {
 				if (_TechnicianID != value) {
-					if ((_People.HasLoadedOrAssignedValue || (_People.HasLoadedOrAssignedValue))) { throw new ForeignKeyReferenceAlreadyHasValueException();}
+					if (_People.HasLoadedOrAssignedValue) { throw new ForeignKeyReferenceAlreadyHasValueException();}
 					this.SendPropertyChanging();
 					this._TechnicianID = value;
 					this.SendPropertyChanged("TechnicianID");
