@@ -84,9 +84,7 @@ namespace Draleria.TVSPro.DTO
 			rnd.GetBytes(data);
 			// Each byte becomes two uppercase hex digits, with no separator. For example, bytes
 			// 0x0A and 0xFF give "0AFF".
-			var key = HexEncode(data);
-
-			return key;
+			return HexEncode(data);
 		}
 
 		private string HexEncode(byte[] bytes)

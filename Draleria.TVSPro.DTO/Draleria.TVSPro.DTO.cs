@@ -322,8 +322,7 @@ namespace Draleria.TVSPro.DTO
 		{
 			if (value is Receivers.Function)
 			{
-				var operation = (Receivers.Function)value;
-				return EnumHelper.GetDescription(operation);
+				return EnumHelper.GetDescription((Receivers.Function)value);
 			}
 			// Any other value goes to the base converter, which gives ToString() for String and
 			// throws for types it cannot handle.

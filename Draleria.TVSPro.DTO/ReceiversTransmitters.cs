@@ -538,7 +538,7 @@ namespace Draleria.TVSPro.DTO
             }
             set
             {
-                T2Relais = (value == Relais.NotSet) ? (byte?)null : (byte?)value;
+                T2Relais = (value == Relais.NotSet) ? null : (byte?)value;
             }
         }
 
@@ -550,7 +550,7 @@ namespace Draleria.TVSPro.DTO
             }
             set
             {
-                T3Relais = (value == Relais.NotSet) ? (byte?)null : (byte?)value;
+                T3Relais = (value == Relais.NotSet) ? null : (byte?)value;
             }
         }
 
