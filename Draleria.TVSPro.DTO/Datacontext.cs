@@ -89,10 +89,10 @@ namespace Draleria.TVSPro.DTO
 
 		private string HexEncode(byte[] bytes)
 		{
-			string s = string.Empty;
+			string hex = string.Empty;
 			for (int i = 0; i < bytes.Length; i++)
-				s += bytes[i].ToString("X2");
-			return s;
+				hex += bytes[i].ToString("X2");
+			return hex;
 		}
 
         /// <summary>
@@ -117,13 +117,13 @@ namespace Draleria.TVSPro.DTO
 		/// </summary>
 		public void UpdateFolderInfo()
 		{
-	        var temp = new global::System.Collections.Generic.List<string>();
+	        var lines = new global::System.Collections.Generic.List<string>();
 
 	        if (Addresses != null) {
 	            // Empty parts are dropped before joining, so no " · " separators are doubled or
 	            // left dangling. "Code AB12", "Main St 1" and "12345 Town" become "Code AB12 ·
 	            // Main St 1 · 12345 Town".
-	            temp.Add(String.Join(" · ", GetNonEmptyElements(new string[] {
+	            lines.Add(String.Join(" · ", GetNonEmptyElements(new string[] {
 	                FormatDigicode(Addresses.DigiCode), 
 	                Addresses.Adresse1, 
 	                Addresses.ZipCode+" "+Addresses.City})
@@ -135,14 +135,14 @@ namespace Draleria.TVSPro.DTO
 			    // empty still adds an empty line.
 			    if (person == null) continue;
 
-                temp.Add(String.Join(" · ", GetNonEmptyElements(new string[] {
+                lines.Add(String.Join(" · ", GetNonEmptyElements(new string[] {
                     person.FullName, 
                     person.Phone1, 
                     person.MobilePhone1})
                 ));
             }
 
-		    string folderInfo = String.Join("\n", temp.ToArray());
+		    string folderInfo = String.Join("\n", lines.ToArray());
 			// The text is cut to 255 characters to fit the NVarChar(255) column. Three
 			// 100-character lines plus two newlines make 302 characters, and only the first 255
 			// are kept.
@@ -165,13 +165,13 @@ namespace Draleria.TVSPro.DTO
 		/// </summary>
 		private static string[] GetNonEmptyElements(string[] strings)
 		{
-            var temp = new System.Collections.Generic.List<string>();
+            var nonEmpty = new System.Collections.Generic.List<string>();
 
 			foreach (var str in strings)
 				if (!String.IsNullOrEmpty(str))
-				    temp.Add(str);
+				    nonEmpty.Add(str);
 	
-			return temp.ToArray();
+			return nonEmpty.ToArray();
 		}
 		
 		#endregion

@@ -397,10 +397,10 @@ namespace Draleria.TVSPro.DTO
 
        public bool IsVirtual {
             get {
-                bool substandardVirtual = (this.SerialNo >= VIRTUAL_SERIAL_MIN_VALUE && this.SerialNo <= VIRTUAL_SERIAL_MAX_VALUE)
+                bool serialInVirtualRange = (this.SerialNo >= VIRTUAL_SERIAL_MIN_VALUE && this.SerialNo <= VIRTUAL_SERIAL_MAX_VALUE)
                     || (this.SerialNoRfid >= VIRTUAL_SERIAL_MIN_VALUE && this.SerialNoRfid <= VIRTUAL_SERIAL_MAX_VALUE);
 
-                return OriginalSerialNo == null && substandardVirtual;
+                return OriginalSerialNo == null && serialInVirtualRange;
             }
         }
 
